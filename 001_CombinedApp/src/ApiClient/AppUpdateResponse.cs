@@ -1,0 +1,13 @@
+namespace CombinedApp.ApiClient
+{
+    using Newtonsoft.Json;
+    using System = global::System;
+
+
+    [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "10.3.1.0 (Newtonsoft.Json v11.0.0.0)")]
+    public class AppUpdateResponse
+    {
+        [JsonProperty("ResponseDownloadUrl", NullValueHandling = NullValueHandling.Ignore)]
+        public string ResponseDownloadUrl { get; set; } 
+    }
+}

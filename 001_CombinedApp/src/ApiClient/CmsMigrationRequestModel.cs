@@ -1,0 +1,16 @@
+namespace CombinedApp.ApiClient
+{
+    using Newtonsoft.Json;
+    using System = global::System;
+
+
+    [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "10.3.1.0 (Newtonsoft.Json v11.0.0.0)")]
+    public class CmsMigrationRequestModel
+    {
+        [JsonProperty("TrustShortCode", NullValueHandling = NullValueHandling.Ignore)]
+        public string TrustShortCode { get; set; }
+        
+        [JsonProperty("GuideCode", NullValueHandling = NullValueHandling.Ignore)]
+        public string GuideCode { get; set; } 
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace CombinedApp.Extensions
+{
+    public static class LocationExtensions
+    {
+        // Calculate the distance between two lat longs in the given units.
+        public static double DistanceFrom(this Location cLocation, Point nLocation, DistanceUnits units)
+        {
+            // The Point carries latitude in X and longitude in Y.
+            double radlat1 = Math.PI * cLocation.Latitude / 180;
+            double radlat2 = Math.PI * nLocation.X / 180;
+            double theta = cLocation.Longitude - nLocation.Y;
+            double radtheta = Math.PI * theta / 180;
+            double dist =
+                Math.Sin(radlat1) * Math.Sin(radlat2) + Math.Cos(radlat1) * Math.Cos(radlat2) * Math.Cos(radtheta);
+            dist = Math.Acos(dist);
+            dist = dist * 180 / Math.PI;
+            // Degrees of arc times 60 gives nautical miles, and times 1.1515 gives statute miles.
+            // One degree is about 69.09 miles, or 111.2 km after the conversion below.
+            dist = dist * 60 * 1.1515;
+            if (units == DistanceUnits.Kilometers)
+            {
+                return dist * 1.609344;
+            }
+            else
+            {
+                return dist;
+            }
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+
+namespace CombinedApp.Extensions
+{
+    public static class MaxEventsExtensions
+    {
+        /// <summary>
+        /// Starts from a copy of the "_" defaults, then overrides only keys already present there.
+        /// Example: "_"={a:5,b:3} with code={b:1,c:9} gives {a:5,b:1}.
+        /// </summary>
+        public static Dictionary<string, int> GetShortcodeMaxEvents(this Dictionary<string, Dictionary<string, int>> maxEvents, string shortCode)
+        {
+            var retval = App.MaxEvents.ContainsKey("_") ? new Dictionary<string, int>(App.MaxEvents["_"]) : new Dictionary<string, int>();
+
+            if (string.IsNullOrEmpty(shortCode)) return retval;
+            
+            //if it exist, replace "_" keys provided by short code keys
+            if (App.MaxEvents.ContainsKey(shortCode))
+            {
+                foreach (var pair in App.MaxEvents[shortCode])
+                {
+                    if (retval.ContainsKey(pair.Key))
+                        retval[pair.Key] = pair.Value;
+                }
+            }
+
+            return retval;
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using CombinedApp.ApiClient;
+using CombinedApp.DAL;
+using CombinedApp.Interfaces;
+using Microsoft.AppCenter.Crashes;
+using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
+using NLog;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+
+namespace CombinedApp.Helpers
+{
+    /// <summary>
+    /// Uploads every locally queued metric in one request and clears the table only when the server
+    /// answers 200.
+    /// </summary>
+    public class MetricsHelper : IMetricsService
+    {
+        private MetricsClient _metricClient;
+        private RenreliaHttpClientFactory _hspcf;
+
+        private ILogger Logger = LogManager.GetLogger("MetricsHelper");
+
+        public MetricsHelper(RenreliaHttpClientFactory cf)
+        {
+            this._hspcf = cf;
+            Logger.Info("MetricsHelper has been constructed");
+        }
+
+        public async Task<bool> SendMetricsToServer()
+        {
+            Logger.Info("SendMetricsToServer called");
+
+            var complete = true;
+            // Offline returns false, the same as a failed upload, so callers cannot tell the two
+            // apart.
+            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+                return false;
+
+            using (var context = new DataContext(App.DatabasePath))
+            {
+                // Applies pending migrations so the Metrics table exists before the raw SELECT.
+                context.Database.Migrate();
+
+                //get all metrics
+                var metrics = context.Metrics.FromSqlRaw("SELECT * FROM Metrics").ToList();
+
+                // An empty table counts as success and makes no network call.
+                if (metrics.Count == 0)
+                    return true;
+
+                try
+                {
+                    _metricClient = _hspcf.CreateRenreliaMetricsClient();
+
+                    // Without a current guide the organisation is sent as the literal text "NULL".
+                    var result = await  _metricClient.RecordMetricsAsync(App.UserProfile?.CurrentGuide?.OrganisationShortCode ?? "NULL", metrics);
+
+                    if (result.StatusCode == 200)
+                    {
+                        // Deletes all rows, including any added after the SELECT above, so metrics
+                        // written during the upload are lost.
+                        await context.Database.ExecuteSqlRawAsync("DELETE FROM Metrics");
+                    }
+                    else
+                    {
+                        complete = false;
+                    }
+
+                    result.Dispose();
+                }
+                catch (ApiException e)
+                {
+                    // Exceptions are reported but leave complete true. A thrown upload returns
+                    // true even though nothing was deleted.
+                    Crashes.TrackError(e, new Dictionary<string, string> { { "API EXCEPTION", "Connection: " + Connectivity.NetworkAccess.ToString() } });
+                }
+                catch (System.Exception e)
+                {
+                    Crashes.TrackError(e,new Dictionary<string, string> { { "NONAPI EXCEPTION", "Connection: " + Connectivity.NetworkAccess.ToString() } });
+                }
+            }
+            return complete;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CombinedApp.Interfaces;
+
+/// <summary>
+/// Opens a URL in the platform browser.
+/// </summary>
+public interface IBrowserLauncher
+{
+    void LaunchBrowser( string url );
+}

@@ -1,0 +1,35 @@
+using System.Threading.Tasks;
+
+namespace CombinedApp.Services;
+
+using CombinedApp.ApiClient;
+
+/// <summary>
+/// Extends the API client with update-check and download helpers.
+/// </summary>
+public interface IHttpService : IAppClient
+{
+    /// <summary>
+    /// oldPackageId is optional; null omits the previous package from the check.
+    /// </summary>
+    Task<ICollection<UpdateResponse>>? UpdateCheckWrapper( string shortcode, int guideId, int? oldPackageId = null );
+
+    Task<AppUpdateResponse>? UpdateCheckOnlyAsync( string shortcode, int guideId, int? oldPackageId = null );
+
+    /// <summary>
+    /// The nullable Task return type means these can return null instead of a task, so check before
+    /// awaiting.
+    /// </summary>
+    Task<string>? DownloadJsonFromUrl( string jsonUrl );
+
+    Task<ICollection<UpdateResponse>>? DownloadUpdateResponseFromUrl( string url );
+
+    Task<bool>? RefreshActiveGuidesAsync();
+
+    Task DownloadFileAsync(string sourceUrl, string filename);
+
+    /// <summary>
+    /// Returns whether the file was saved into the output directory.
+    /// </summary>
+    Task<bool> DownloadFileToLocalFolderAsync(string sourceUrl, string outputDirectory);
+}

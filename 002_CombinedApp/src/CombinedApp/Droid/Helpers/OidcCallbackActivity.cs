@@ -1,0 +1,49 @@
+using System;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Util;
+using Prism;
+using Xamarin.Forms;
+
+namespace CombinedApp.Droid.Helpers
+{
+    [Service(Exported = true)]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable },
+        DataScheme = "com.googleusercontent.apps.YOUR_CLIENT_ID", DataPath = "/oauthRedirect")]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable },
+        DataScheme = "com.googleusercontent.apps.YOUR_CLIENT_ID", DataPath = "/oauthLogoutRedirect")]
+
+    [Activity(Label = "CombinedApp.Droid.Helpers.MyFirebaseMessagingService", Exported = true)]
+    public class OidcCallbackActivity : Activity
+    {
+        public OidcCallbackActivity()
+        {
+            Log.Debug("OidcCallbackActivity", $"constructing OidcCallbackActivity");
+        }
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            var activity = new Intent(this, typeof(MainActivity));
+            activity.AddFlags(ActivityFlags.ReorderToFront);
+            activity.PutExtra("uri", Intent.Data.ToString());
+            if(Intent.Data.Path == "/oauthLogoutRedirect")
+            {
+                MessagingCenter.Send(PrismApplicationBase.Current, "UserLoggedOut");
+            }
+            else if (Intent.Data.Fragment != null)
+            {
+                MessagingCenter.Send(PrismApplicationBase.Current, "UserLoggedIn", Intent.Data.Fragment.ToString());
+            }
+            else
+            {
+                MessagingCenter.Send(PrismApplicationBase.Current, "UserLoggedIn", Intent.Data.Query.ToString());
+            }
+            StartActivity(activity);
+            Finish();
+        }
+
+        public static event Action<string> Callbacks;
+    }
+}
