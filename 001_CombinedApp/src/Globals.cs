@@ -1,11 +1,9 @@
-using Syncfusion.SfListView.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using CombinedApp.Themes;
 using Prism;
 using Prism.Ioc;
 using CombinedApp.ViewModels;
-using CombinedApp.Aws;
 using CombinedApp.Models;
 using Prism.Navigation;
 

@@ -58,6 +58,17 @@ namespace CombinedApp.DAL
             // missing.
             optionsBuilder.UseSqlite($"Filename={_databasePath}");
         }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            // Bookmarks and notes are looked up by the UniqueId of the page they belong to.
+            modelBuilder.Entity<Bookmark>().HasKey(b => b.UniqueId);
+            modelBuilder.Entity<Note>().HasKey(n => n.UniqueId);
+            // Metric attributes are kept as one JSON text column.
+            modelBuilder.Entity<MetricModel>().Property(m => m.AttributeValues).HasConversion(
+                v => Newtonsoft.Json.JsonConvert.SerializeObject(v),
+                v => Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(v));
+        }
         
         public virtual DbSet<Grade> Grades { get; set; }
         

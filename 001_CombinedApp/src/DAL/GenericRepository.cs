@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using CombinedApp.Common.Models;
 using CombinedApp.DAL;
 using Microsoft.EntityFrameworkCore;
 using NLog;
@@ -127,7 +126,7 @@ namespace CombinedApp.DAL
             return _db.Set<T>().Where(match).ToList();
         }
 
-        public async Task<ICollection<T>> FindAllAsync(Expression<Func<T, bool>> match, int? limit = null)
+        public virtual async Task<ICollection<T>> FindAllAsync(Expression<Func<T, bool>> match, int? limit = null)
         {
             try
             {

@@ -81,9 +81,8 @@ namespace CombinedApp.DAL
 
         public async Task<bool> SetDownloadedAndActive(int guideId, bool isActive)
         {
-            // FindAsync looks up by primary key and may return an already tracked instance without
-            // a query.
-            PackageModel guide = await dbset.FindAsync(guideId);
+            // Matches on the GuideId column, like GuideExists (the key is PackageId).
+            PackageModel guide = await dbset.FirstOrDefaultAsync(g => g.GuideId == guideId);
             if (guide == null)
             {
                 // Nothing is saved when no row is found.

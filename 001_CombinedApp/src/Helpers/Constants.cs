@@ -49,6 +49,20 @@ namespace CombinedApp.Helpers
         public static Environment CurrentEnvironment = Environment.live;
 
         /// <summary>
+        /// Setting COMBINEDAPP_SERVER (e.g. "http://127.0.0.1:5080/", with the trailing slash): one
+        /// local server that stands in for the API, file, link and sign-in hosts below. Unset, the
+        /// environment's own hosts are used.
+        /// </summary>
+        public static string LocalServer => System.Environment.GetEnvironmentVariable("COMBINEDAPP_SERVER");
+
+        /// <summary>
+        /// Sentry is given no DSN here, which leaves it off; BuildAgent names the environment it
+        /// reports under.
+        /// </summary>
+        public static string SentryDsn() => "";
+        public static string BuildAgent => CurrentEnvironment.ToString();
+
+        /// <summary>
         /// Cognito lives in eu-west-2 while SNS below uses eu-west-1; the ARNs and AwsSnsBase must
         /// keep their eu-west-1 region.
         /// </summary>
@@ -217,7 +231,13 @@ namespace CombinedApp.Helpers
 		/// environment's domain and client id. Its redirect_uri is the escaped form of
 		/// CognitoCallbackUrl, so the two must keep the same path.
 		/// </summary>
-		public static string CognitoSignInUrl = $"https://{CognitoAuthDomain}/login?client_id={CognitoClientId}&redirect_uri={CognitoCallbackUrlEscaped}&scope={CognitoScope}&response_type=code&response_mode=form_post";
+		public static string CognitoSignInUrl = $"{CognitoAuthUrl}login?client_id={CognitoClientId}&redirect_uri={CognitoCallbackUrlEscaped}&scope={CognitoScope}&response_type=code&response_mode=form_post";
+
+		/// <summary>
+		/// Base address of the hosted sign-in pages and their token endpoint, ending in '/'.
+		/// </summary>
+		public static string CognitoAuthUrl => LocalServer ?? $"https://{CognitoAuthDomain}/";
+		public static string CognitoTokenUrl => $"{CognitoAuthUrl}oauth2/token";
 
 		public static string CognitoCallbackUrlEscaped
 		{
@@ -310,6 +330,7 @@ namespace CombinedApp.Helpers
         {
             get 
             {
+                if (LocalServer != null) return $"{LocalServer}files/corefiles.zip";
                 return string.Format($"https://{CurrentEnvironment}-core-files.s3.eu-west-2.amazonaws.com/corefiles.zip");
 			}
 		}
@@ -345,6 +366,7 @@ namespace CombinedApp.Helpers
 		{
 			get
 			{
+				if (LocalServer != null) return LocalServer;
 				switch (CurrentEnvironment)
 				{
 					case Environment.live:
@@ -484,6 +506,7 @@ namespace CombinedApp.Helpers
 		{
 			get
 			{
+				if (LocalServer != null) return $"{LocalServer}partner/link/";
 				// Unlisted values fall back to the live link endpoint.
 				switch (CurrentEnvironment)
 				{

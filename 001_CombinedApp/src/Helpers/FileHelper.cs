@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using CombinedApp.ApiClient.Helpers;
 using Newtonsoft.Json;
 using SharpCompress.Archives;
 using SharpCompress.Common;
-using CombinedApp.Adaptors;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
@@ -16,7 +14,6 @@ using CombinedApp.Resources;
 using CombinedApp.ApiClient;
 using Xamarin.Essentials;
 using NLog;
-using DryIoc;
 
 namespace CombinedApp.Helpers
 {

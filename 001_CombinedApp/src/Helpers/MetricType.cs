@@ -26,5 +26,17 @@ public enum MetricType
     ZipFileRetry = 1006,
     ZipFileComplete = 1007,
     ZipFileFailed = 1008,
-    FileFailedToDownload = 1009
+    FileFailedToDownload = 1009,
+    // Names the view models use for the codes above (same persisted values).
+    Feedback = FeedbackOnPage,
+    Calculator_View = CalculatorAccess,
+    RenderPage = GuidelineView,
+    RenderPageDrug = LogicalDrugPageHit,
+    LikeGuidance = LikeGuideline,
+    ShareGuidance = SharePage,
+    DownloadFileError = FileFailedToDownload,
+    SelectSearchResult = SearchComplete,
+    SearchTriggered = SearchTerm,
+    PackageRow = SearchComplete,
+    Search = SearchTerm
 }

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using CombinedApp.Helpers;
 using CombinedApp.Interfaces;
-using Prism.Events;
 using SQLitePCL;
 using System;
 using static System.Net.Mime.MediaTypeNames;

@@ -37,5 +37,13 @@ namespace CombinedApp.Models
         public bool IsInCurrentGuide => App.UserProfile.CurrentPackageId == PackageId;
         public string TitleCss { get; set; }
         public bool IsMedicalDevice { get; set; }
+        // Display-only fields of generated rows (recent searches); never stored.
+        [NotMapped] public string Summary { get; set; }
+        [NotMapped] public string GuideName { get; set; }
+        [NotMapped] public string Group { get; set; }
+        [NotMapped] public int? PreviousId { get; set; }
+        [NotMapped] public int? NextId { get; set; }
+        [NotMapped] public string OdsCode { get; set; }
+        [NotMapped] public string GuidelineUrl { get; set; }
     }
 }

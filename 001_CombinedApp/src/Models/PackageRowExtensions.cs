@@ -95,7 +95,7 @@ namespace CombinedApp.Models
         /// <summary>
         /// The new list holds the same row objects, each changed in place.
         /// </summary>
-        public static List<PackageRow> ToFormattedPackageRows(this List<PackageRow> models, string searchTerm)
+        public static List<PackageRow> ToFormattedPackageRows(this List<PackageRow> models, string searchTerm = "")
         {
             return models.Select(p => p.ToFormattedPackageRow(searchTerm)).ToList();
         }

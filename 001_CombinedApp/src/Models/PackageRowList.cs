@@ -4,6 +4,13 @@ namespace CombinedApp.Models
 {
     public class PackageRowList : List<PackageRow>
     {
+        public PackageRowList() { }
+
+        public PackageRowList(string heading, IEnumerable<PackageRow> rows) : base(rows)
+        {
+            Heading = heading;
+        }
+
         public string Heading { get; set; }
 
         public string SubHeading { get; set; }

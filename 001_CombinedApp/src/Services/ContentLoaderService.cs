@@ -3,9 +3,7 @@ using System.Threading.Tasks;
 using Prism.Navigation;
 using CombinedApp;
 using CombinedApp.Interfaces;
-using CombinedApp.Interfaces.Protos;
 using System.Net.Http;
-using CombinedApp.Shared;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
 using Xamarin.Forms;
@@ -25,10 +23,11 @@ namespace CombinedApp.Services
         private readonly IPageDialogService _dialogService;
 
         private static NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
-        public ContentLoaderService(INavigationService navigationService, IPageDialogService dialogService)
+        public ContentLoaderService(INavigationService navigationService, IPageDialogService dialogService, IPinService pinService)
         {
             this._navigationService = navigationService;
             _dialogService = dialogService;
+            _pinService = pinService;
         }
 
         /// <summary>

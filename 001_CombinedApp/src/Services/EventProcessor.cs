@@ -1,6 +1,7 @@
 using CombinedApp.ApiClient;
 using CombinedApp.DAL;
 using CombinedApp.Extensions;
+using CombinedApp.Helpers;
 using CombinedApp.Interfaces;
 using CombinedApp.Models;
 using NLog;

@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using NLog;
 using Prism.DryIoc;
 using Prism.Ioc;
-using Prism.Services.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.IO;

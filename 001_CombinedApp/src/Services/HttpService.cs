@@ -21,7 +21,7 @@ using Xamarin.Forms;
 
 namespace CombinedApp.Services
 {
-    public class HttpService : IHttpService, IAppClient, IDisposable
+    public class HttpService : IHttpService, IDisposable
     {
         private AppClient _appClient;
         private readonly RenreliaHttpClientFactory _hspcf;

@@ -7,8 +7,22 @@ using CombinedApp.ApiClient;
 /// <summary>
 /// Extends the API client with update-check and download helpers.
 /// </summary>
-public interface IHttpService : IAppClient
+public interface IHttpService
 {
+    Task<AppGuidesModel> GetGuidesBySiteMasterKeyAsync(string masterkey);
+
+    Task<SearchSitesResponse> SearchSitesAsync(string query);
+
+    Task<SearchSitesResponse> NearSitesAsync(DistanceQueryRequestModel request);
+
+    Task<CmsMigrationResponse> CmsMigrationAsync(IEnumerable<CmsMigrationRequestModel> migrations);
+
+    Task<FileResponse> SaveProfileAsync(ProfileModel model);
+
+    Task<ICollection<ActiveMasterSiteModel>> GetSitesByRegionAndLevelOfCareAsync(string masterKey, int region, int levelOfCare);
+
+    Task<bool> CheckPinAsync(CheckSecureGuideModel model);
+
     /// <summary>
     /// oldPackageId is optional; null omits the previous package from the check.
     /// </summary>

@@ -7,13 +7,11 @@ using CombinedApp.ApiClient;
 using CombinedApp.DAL;
 using CombinedApp.Services;
 using Microsoft.AppCenter.Crashes;
-using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Navigation;
 using Xamarin.Essentials;
 using CombinedApp.Helpers;
-using CombinedApp.Data;
 using CombinedApp.Resources;
 
 namespace CombinedApp.ViewModels

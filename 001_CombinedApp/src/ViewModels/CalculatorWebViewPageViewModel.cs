@@ -88,7 +88,7 @@ namespace CombinedApp.ViewModels
                     {
                         var _recordMetric = sc.Resolve<IRecordMetric>();
                         // One view metric is recorded on each forward navigation to this page.
-                        await _recordMetric.RecordMetric(MetricType.Calculator_View, calculator.Key, calculatorId: calculator.Id);
+                        await _recordMetric.RecordMetric(MetricType.Calculator_View, calculator.Key, ref1: calculator.Id);
                     }
                     IsBusy = false;
                 }

@@ -46,7 +46,7 @@ namespace CombinedApp.ViewModels
         private string _redirectUrl = "";
         private string _appLink = "";
         private readonly IPinService _pinService;
-        private bool _eolasInstalled = false;
+        private bool _bravivexInstalled = false;
         private bool _isRedirectBannerVisible = false;
         private double _bannerOpacity;
 
@@ -176,10 +176,10 @@ namespace CombinedApp.ViewModels
         public DelegateCommand DismissCommand { get; set; }
         public DelegateCommand InstallCommand { get; set; }
 
-        public bool EolasInstalled
+        public bool BravivexInstalled
         {
-            get => _eolasInstalled;
-            set => SetProperty(ref _eolasInstalled, value);
+            get => _bravivexInstalled;
+            set => SetProperty(ref _bravivexInstalled, value);
         }
 
         public ContentListPageViewModel(INavigationService navigationService, IPinService pinService)
@@ -191,7 +191,7 @@ namespace CombinedApp.ViewModels
             SearchBarHeight = 50;
             SearchBarToggle = true;
             IsRedirectBannerVisible = false;
-            EolasInstalled = false;
+            BravivexInstalled = false;
 
             RedirectCommand = new DelegateCommand(OnViewCommandExecuted);
             DismissCommand = new DelegateCommand(OnDismissCommandExecuted);
@@ -630,7 +630,7 @@ namespace CombinedApp.ViewModels
 
                 // record tapping on search result
                 var recorder = sc.Resolve<IRecordMetric>();
-                await recorder.RecordMetric(MetricType.PackageRow, details: $"{SearchText},{SearchSelectedItem.Title}");
+                await recorder.RecordMetric(MetricType.PackageRow, ref3: $"{SearchText},{SearchSelectedItem.Title}");
             }
 
             SearchSelectedItem = null;
@@ -755,7 +755,7 @@ namespace CombinedApp.ViewModels
 
                 // record search action
                 var recorder = sc.Resolve<IRecordMetric>();
-                Task.Run(async () => await recorder.RecordMetric(MetricType.Search, details: searchTerm)).GetAwaiter()
+                Task.Run(async () => await recorder.RecordMetric(MetricType.Search, ref3: searchTerm)).GetAwaiter()
                     .GetResult();
             }
         }
@@ -812,10 +812,10 @@ namespace CombinedApp.ViewModels
         private static async Task<string> GetRedirectUrlAsync(string shortcode)
         {
             // API URL
-            string url = Constants.EolasRedirectUrl + shortcode;
+            string url = Constants.BravivexRedirectUrl + shortcode;
 
             // Load the API Key
-            var apikey = Constants.EolasApiKey;
+            var apikey = Constants.BravivexApiKey;
 
             // Create HttpClient instance
             using var client = new HttpClient();
@@ -874,7 +874,7 @@ namespace CombinedApp.ViewModels
         /// Shows the banner only when the current short code has a redirect. When the external app
         /// is already installed, no install link is set.
         /// </summary>
-        public async void PerformEolasChecks()
+        public async void PerformBravivexChecks()
         {
             // check if guideline has a redirect.
             bool activeRedirect = await CheckRedirect(App.UserProfile.CurrentShortCode);
@@ -885,10 +885,10 @@ namespace CombinedApp.ViewModels
                 bool installed = App.AppChecker.IsAppInstalled("eolas-app://");
                 // The check probes the app's URL scheme, so it depends on the platform allowing
                 // that query.
-                EolasInstalled = installed;
+                BravivexInstalled = installed;
 
                 // get link
-                _appLink = installed ? null : Constants.GetEolasAppLink;
+                _appLink = installed ? null : Constants.GetBravivexAppLink;
 
                 IsRedirectBannerVisible = true;
             }

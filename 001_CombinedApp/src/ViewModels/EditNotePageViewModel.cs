@@ -10,8 +10,6 @@ using Prism.Ioc;
 using Prism.Navigation;
 using Syncfusion.XForms.RichTextEditor;
 using Xamarin.Forms;
-using Prism.Events;
-using CombinedApp.MyNotes;
 using Newtonsoft.Json;
 using CombinedApp.Models;
 using CombinedApp.Services;
@@ -69,7 +67,7 @@ namespace CombinedApp.ViewModels
                 // Other screens listening for NoteUpdated refresh only after the local save has
                 // finished.
                 MessagingCenter.Send(this, "NoteUpdated");
-                await _profileService.UpdateCognitoProfile(deviceUpdated: false, deviceDataUpdated: true);
+                await _profileService.UpdateCognitoProfile(updateBookmarks: false, updateNotes: true);
             }
         }
 

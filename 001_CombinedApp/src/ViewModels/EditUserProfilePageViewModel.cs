@@ -241,7 +241,7 @@ namespace CombinedApp.ViewModels
             using (var sc = ContainerLocator.Container.CreateScope())
             {
                 IProfileService _profileService = sc.Resolve<IProfileService>();
-                await _profileService.UpdateCognitoProfile(deviceUpdated: true, deviceDataUpdated: true);
+                await _profileService.UpdateCognitoProfile(updateBookmarks: true, updateNotes: true);
             }
         }
 

@@ -59,7 +59,7 @@ namespace CombinedApp.ViewModels
                 var recorder = sc.Resolve<IRecordMetric>();
                 // This blocks until the metric is recorded, so the page closes only once the
                 // feedback has gone.
-                Task.Run(async () => await recorder.RecordMetric(Helpers.MetricType.Feedback,feedback: htmlText)).GetAwaiter().GetResult();
+                Task.Run(async () => await recorder.RecordMetric(Helpers.MetricType.Feedback,ref3: htmlText)).GetAwaiter().GetResult();
 
                 // Going back happens before the toast, so the message shows on the page
                 // underneath.

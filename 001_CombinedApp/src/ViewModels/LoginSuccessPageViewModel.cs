@@ -13,7 +13,6 @@ using Xamarin.Essentials;
 using CombinedApp.DAL.Entities;
 using CombinedApp.ApiClient;
 using CombinedApp.DAL;
-using Prism.Logging;
 using Microsoft.Extensions.Logging;
 using CombinedApp.Resources;
 using Humanizer;

@@ -207,7 +207,7 @@ namespace CombinedApp.ViewModels
                 {
                     await LoadNotes(IsAllSwitchToggled);
                     // The profile is updated only when a row was actually deleted.
-                    await _profileService.UpdateCognitoProfile(false, latestNote: true);
+                    await _profileService.UpdateCognitoProfile(false, updateNotes: true);
                 }
             }
             catch (Exception exception)

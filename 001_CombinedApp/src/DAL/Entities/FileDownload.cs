@@ -20,21 +20,20 @@ namespace CombinedApp.DAL.Entities
 		/// Download file that is attachment to an event message, 
 		/// setting destinationFile to sourceUrl file name
 		/// </summary>
-		public FileDownload(string shortCode, string sourceUrl, int maxEventId = 0)
-			: this(shortCode, sourceUrl, Path.GetFileName(sourceUrl), maxEventId)
+		public FileDownload(string shortcode, string sourceUrl, int maxEventId = 0)
+			: this(shortcode, sourceUrl, null, maxEventId)
 		{
 		}
 
 
 		/// <summary>
-		/// Add file to queue for downloading
+		/// Add file to queue for downloading; a zip is unpacked into unzipPath
 		/// </summary>
-		public FileDownload(string shortCode, string sourceUrl, string destinationFile, int maxEventId = 0)
+		public FileDownload(string shortcode, string sourceUrl, string unzipPath, int maxEventId = 0)
 		{
-			// A new entry starts unattempted, neither complete nor failed, with no error or unzip
-			// path.
+			// A new entry starts unattempted, neither complete nor failed, with no error.
 			AttemptCount = 0;
-			TargetFile = destinationFile;
+			TargetFile = Path.GetFileName(sourceUrl);
 			ErrorDetails = null;
 			// Entries built by these constructors are always marked as manual files; other types
 			// must be set after construction.
@@ -43,9 +42,9 @@ namespace CombinedApp.DAL.Entities
 			IsFailed = false;
 			// Defaults to 0 when the caller gives no event id.
 			MaxEventId = maxEventId;
-			Shortcode = shortCode;
+			Shortcode = shortcode;
 			SourceUrl = sourceUrl;
-			UnzipPath = null;
+			UnzipPath = unzipPath;
 
 		}
 

@@ -1,4 +1,3 @@
-using CombinedApp.ViewModels.Content;
 using CombinedApp.ViewModels;
 using Syncfusion.SfListView.XForms;
 using Xamarin.Essentials;

@@ -1,13 +1,22 @@
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
 
 namespace CombinedApp.Views.MO
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MoGuideListPage : ContentPage
     {
+        public MoGuideListPage()
+        {
+            InitializeComponent();
+        }
+
         private sealed partial class GuideRowTemplate
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var outerFrame = new Frame();
@@ -210,5 +219,363 @@ namespace CombinedApp.Views.MO
                 throw new KeyNotFoundException($"Can not find the object referenced by `{name}`");
             }
         }
+
+		/// <summary>
+		/// Builds a new visual tree for one list row on every call; the caller gets the root frame
+		/// typed as object.
+		/// </summary>
+		internal object LoadDataTemplate ()
+		{
+			var rootFrame = new Frame ();
+			var guideFrame = new Frame ();
+			var grid = new Grid ();
+			var detailsLayout = new StackLayout ();
+			var sectorLabel = new Label ();
+			var organisationLabel = new Label ();
+			var infoLayout = new StackLayout ();
+			var versionLabel = new Label ();
+			var versionText = new FormattedString ();
+			var versionCaptionSpan = new Span ();
+			var versionValueSpan = new Span ();
+			var publishedLabel = new Label ();
+			var publishedText = new FormattedString ();
+			var publishedCaptionSpan = new Span ();
+			var publishedValueSpan = new Span ();
+			var GuideIcons = new StackLayout ();
+			var onSecureGuideImage = new Image ();
+			var selectionImageSource = new FontImageSource ();
+			var secureGuideIcons = new StackLayout ();
+			var guideLockImage = new Image ();
+			var lockImageSource = new FontImageSource ();
+			var guideUnLockImage = new Image ();
+			var unlockImageSource = new FontImageSource ();
+
+			// Each call gets its own name scope on the root frame, so every row created from this
+			// template can reuse the same names without clashing.
+			var nameScope = new Xamarin.Forms.Internals.NameScope ();
+			Xamarin.Forms.Internals.NameScope.SetNameScope (rootFrame, nameScope);
+			((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName ("grid", grid);
+			// StyleId is only filled in when nothing has set it yet, so an earlier value is kept.
+			if (grid.StyleId == null) grid.StyleId = "grid";
+			((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName ("selectionImage", onSecureGuideImage);
+			if (onSecureGuideImage.StyleId == null) onSecureGuideImage.StyleId = "selectionImage";
+			((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName ("lockIcon", guideLockImage);
+			if (guideLockImage.StyleId == null) guideLockImage.StyleId = "lockIcon";
+			((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName ("unlockIcon", guideUnLockImage);
+			if (guideUnLockImage.StyleId == null) guideUnLockImage.StyleId = "unlockIcon";
+
+			rootFrame.BackgroundColor = Color.Transparent;
+			rootFrame.Padding = new Thickness (4, 2, 4, 2);
+			rootFrame.HasShadow = false;
+
+			// The same item background is applied to the frame, the details and the icons, so no
+			// gaps show between them.
+			guideFrame.BackgroundColor = (Color)GetStaticResource ("ItemBgColor");
+			guideFrame.HasShadow = false;
+			guideFrame.Padding = new Thickness (0);
+
+			// The star column takes whatever width the icon column, sized to its content, leaves
+			// over.
+			grid.ColumnDefinitions.Add (new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) });
+			grid.ColumnDefinitions.Add (new ColumnDefinition { Width = GridLength.Auto });
+
+			Grid.SetColumn (detailsLayout, 0);
+			detailsLayout.BackgroundColor = (Color)GetStaticResource ("ItemBgColor");
+			detailsLayout.Padding = new Thickness (15, 15, 15, 15);
+
+			sectorLabel.SetBinding (Label.TextProperty, new Binding ("SectorName"));
+			sectorLabel.TextColor = (Color)GetStaticResource ("PrimaryTitle");
+			sectorLabel.FontSize = Device.GetNamedSize (NamedSize.Medium, typeof (Label));
+			sectorLabel.FontAttributes = FontAttributes.Bold;
+			detailsLayout.Children.Add (sectorLabel);
+
+			// This binds to the page's own BindingContext through PageRoot, not to the row item,
+			// so every row shows the same organisation name.
+			organisationLabel.SetBinding (Label.TextProperty, new Binding ("BindingContext.Site.OrganisationName", source: PageRoot));
+			organisationLabel.TextColor = (Color)GetStaticResource ("SecondaryTitle");
+			detailsLayout.Children.Add (organisationLabel);
+
+			infoLayout.Orientation = StackOrientation.Horizontal;
+			infoLayout.HorizontalOptions = LayoutOptions.Fill;
+
+			versionLabel.HorizontalOptions = LayoutOptions.Start;
+			versionCaptionSpan.Text = "Version: ";
+			versionCaptionSpan.TextColor = (Color)GetStaticResource ("SecondaryTitle");
+			versionText.Spans.Add (versionCaptionSpan);
+			versionValueSpan.SetBinding (Span.TextProperty, new Binding ("Version"));
+			versionValueSpan.TextColor = (Color)GetStaticResource ("SecondaryTitle");
+			versionText.Spans.Add (versionValueSpan);
+			versionLabel.FormattedText = versionText;
+			infoLayout.Children.Add (versionLabel);
+
+			// EndAndExpand takes up the spare width, pushing the published text to the right edge,
+			// away from the version.
+			publishedLabel.HorizontalOptions = LayoutOptions.EndAndExpand;
+			publishedCaptionSpan.Text = "Published: ";
+			publishedCaptionSpan.TextColor = (Color)GetStaticResource ("SecondaryTitle");
+			publishedText.Spans.Add (publishedCaptionSpan);
+			publishedValueSpan.SetBinding (Span.TextProperty, new Binding ("LastPublishHumanised"));
+			publishedValueSpan.TextColor = (Color)GetStaticResource ("SecondaryTitle");
+			publishedText.Spans.Add (publishedValueSpan);
+			publishedLabel.FormattedText = publishedText;
+			infoLayout.Children.Add (publishedLabel);
+
+			detailsLayout.Children.Add (infoLayout);
+			grid.Children.Add (detailsLayout);
+
+			Grid.SetColumn (GuideIcons, 1);
+			GuideIcons.Orientation = StackOrientation.Vertical;
+			GuideIcons.VerticalOptions = LayoutOptions.Center;
+			GuideIcons.BackgroundColor = (Color)GetStaticResource ("ItemBgColor");
+
+			// This icon is always shown and does not depend on the guide being secure.
+			onSecureGuideImage.IsVisible = true;
+			onSecureGuideImage.Margin = new Thickness (0, 0, 10, 0);
+			selectionImageSource.Color = Color.LightGray;
+			selectionImageSource.Size = 30;
+			selectionImageSource.FontFamily = (string)GetStaticResource ("FontelloFontFamily");
+			selectionImageSource.Glyph = "\uE810";
+			onSecureGuideImage.Source = selectionImageSource;
+			GuideIcons.Children.Add (onSecureGuideImage);
+
+			// When IsSecureGuide is false, the whole lock/unlock group is hidden whatever
+			// IsUnlocked holds.
+			secureGuideIcons.SetBinding (VisualElement.IsVisibleProperty, new Binding ("IsSecureGuide"));
+
+			guideLockImage.Margin = new Thickness (0, 0, 10, 0);
+			// The converter inverts IsUnlocked, so exactly one of the lock and unlock images is
+			// visible for a given value.
+			guideLockImage.SetBinding (VisualElement.IsVisibleProperty, new Binding ("IsUnlocked", converter: (IValueConverter)GetStaticResource ("InvertBooleanConverter")));
+			lockImageSource.Color = Color.LightGray;
+			lockImageSource.Size = 30;
+			lockImageSource.FontFamily = (string)GetStaticResource ("FontelloFontFamily");
+			lockImageSource.Glyph = "\uE823";
+			guideLockImage.Source = lockImageSource;
+			secureGuideIcons.Children.Add (guideLockImage);
+
+			guideUnLockImage.Margin = new Thickness (0, 0, 10, 0);
+			// This image shares the lock image's glyph and differs only in its colour and its
+			// visibility binding.
+			guideUnLockImage.SetBinding (VisualElement.IsVisibleProperty, new Binding ("IsUnlocked"));
+			unlockImageSource.Color = (Color)GetStaticResource ("Success");
+			unlockImageSource.Size = 30;
+			unlockImageSource.FontFamily = (string)GetStaticResource ("FontelloFontFamily");
+			unlockImageSource.Glyph = "\uE823";
+			guideUnLockImage.Source = unlockImageSource;
+			secureGuideIcons.Children.Add (guideUnLockImage);
+
+			GuideIcons.Children.Add (secureGuideIcons);
+			grid.Children.Add (GuideIcons);
+
+			guideFrame.Content = grid;
+			rootFrame.Content = guideFrame;
+			return rootFrame;
+		}
+
+		/// <summary>
+		/// Page resources take precedence over application resources. A missing key throws
+		/// KeyNotFoundException, and the casts at the call sites throw if the stored value has
+		/// another type.
+		/// </summary>
+		private object GetStaticResource (string key)
+		{
+			if (Resources != null && Resources.TryGetValue (key, out var value))
+				return value;
+			if (Application.Current != null && Application.Current.Resources.TryGetValue (key, out value))
+				return value;
+			throw new KeyNotFoundException ($"StaticResource not found for key {key}");
+		}
+
+        /// <summary>
+        /// Builds the row template for the guide list. The factory runs once per realised row, so
+        /// every row gets its own controls and its own name scope; nothing here is shared between
+        /// rows.
+        /// </summary>
+        public object CreateGuideRowTemplate() => new DataTemplate(() =>
+        {
+            var grid = new Grid();
+            Frame frame = new Frame();
+            // The transparent outer frame with padding 4,2 gives the visible gaps between rows.
+            // The inner frame carries the row background.
+            Frame holderFrame = new Frame
+            {
+                BackgroundColor = Color.Transparent,
+                Padding = new Thickness(4, 2, 4, 2),
+                HasShadow = false,
+                Content = frame
+            };
+
+            // Each row gets a private name scope on the outer frame, so the names "grid",
+            // "selectionImage", "lockIcon" and "unlockIcon" can repeat across rows without
+            // clashing. Registering the same name twice in one scope throws.
+            var nameScope = new NameScope();
+            NameScope.SetNameScope(holderFrame, nameScope);
+            ((INameScope)nameScope).RegisterName("grid", grid);
+            if (grid.StyleId == null)
+                grid.StyleId = "grid";
+
+            // Resource lookups index the application dictionary directly, so a missing key throws
+            // when a row is built, not at startup. The casts also need each entry to hold the
+            // matching type.
+            frame.BackgroundColor = (Color)Application.Current.Resources["ItemBgColor"];
+            frame.HasShadow = false;
+            frame.Padding = new Thickness(0);
+
+            #region PageRow1
+
+            // Column 0 takes the remaining width for the text, and column 1 is sized to its icons.
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
+
+            var stkPage1Col0 = new StackLayout
+            {
+                Padding = new Thickness(15, 15, 15, 15),
+                BackgroundColor = (Color)Application.Current.Resources["ItemBgColor"]
+            };
+            Grid.SetColumn(stkPage1Col0, 0);
+
+            var lblSectorName = new Label
+            {
+                TextColor = (Color)Application.Current.Resources["PrimaryTitle"],
+                FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Medium"),
+                FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold")
+            };
+            lblSectorName.SetBinding(Label.TextProperty, new Binding("SectorName"));
+
+            stkPage1Col0.Children.Add(lblSectorName);
+
+
+            var lblOrg = new Label
+            {
+                TextColor = (Color)Application.Current.Resources["SecondaryTitle"]
+            };
+            // This binds against the page's binding context rather than the row item, so every row
+            // shows the same organisation name. FindByName is resolved on the page when the
+            // template runs; if no element is called "PageRoot", the source is null and the label
+            // stays empty.
+            lblOrg.SetBinding(Label.TextProperty, new Binding { Source = FindByName("PageRoot"), Path = "BindingContext.Site.OrganisationName" });
+            stkPage1Col0.Children.Add(lblOrg);
+
+            var stkPage2Info = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                HorizontalOptions = LayoutOptions.Fill
+            };
+
+            var lblGuideAccessSub = new Label { HorizontalOptions = LayoutOptions.Start };
+
+            var lblGuideAccessSubSpan = new Span
+            {
+                Text = "Version: ",
+                TextColor = (Color)Application.Current.Resources["SecondaryTitle"]
+            };
+            var lblGuideAccessSubValue = new Span
+            {
+                TextColor = (Color)Application.Current.Resources["SecondaryTitle"]
+            };
+            lblGuideAccessSubValue.SetBinding(Span.TextProperty, new Binding { Path = "Version" });
+            var formattedStringAccessSub = new FormattedString();
+            formattedStringAccessSub.Spans.Add(lblGuideAccessSubSpan);
+            formattedStringAccessSub.Spans.Add(lblGuideAccessSubValue);
+            lblGuideAccessSub.FormattedText = formattedStringAccessSub;
+            stkPage2Info.Children.Add(lblGuideAccessSub);
+
+            // EndAndExpand pushes the published date to the right edge of the info line, with the
+            // version kept on the left.
+            var lblGuideAccessSubValueDate = new Label { HorizontalOptions = LayoutOptions.EndAndExpand };
+            var lblGuideAccessSubValueDateSpan = new Span
+            {
+                Text = "Published: ",
+                TextColor = (Color)Application.Current.Resources["SecondaryTitle"]
+            };
+            var lblGuideAccessSubValueDateValueSpan = new Span
+            {
+                TextColor = (Color)Application.Current.Resources["SecondaryTitle"]
+            };
+            lblGuideAccessSubValueDateValueSpan.SetBinding(Span.TextProperty, new Binding { Path = "LastPublishHumanised" });
+            var formattedStringAccessSubValueDate = new FormattedString();
+            formattedStringAccessSubValueDate.Spans.Add(lblGuideAccessSubValueDateSpan);
+            formattedStringAccessSubValueDate.Spans.Add(lblGuideAccessSubValueDateValueSpan);
+            lblGuideAccessSubValueDate.FormattedText = formattedStringAccessSubValueDate;
+            stkPage2Info.Children.Add(lblGuideAccessSubValueDate);
+            stkPage1Col0.Children.Add(stkPage2Info);
+
+            var stkPage1Col1 = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                VerticalOptions = LayoutOptions.Center
+            };
+            Grid.SetColumn(stkPage1Col1, 1);
+
+            // The selection mark starts visible and is not bound here. Code that shows or hides it
+            // per row finds it by the name "selectionImage" in the row's scope.
+            var lblSelectionImage = new Image
+            {
+                IsVisible = (bool)new VisualElement.VisibilityConverter().ConvertFromInvariantString("True"),
+                Margin = new Thickness(0, 0, 10, 0),
+                Source = new FontImageSource
+                {
+                    Color = (Color)Application.Current.Resources["Success"],
+                    Size = (double)new FontSizeConverter().ConvertFromInvariantString("30"),
+                    FontFamily = (string)Application.Current.Resources["FontelloFontFamily"],
+                    Glyph = "\uE810"
+                }
+            };
+            ((INameScope)nameScope).RegisterName("selectionImage", lblSelectionImage);
+            if (lblSelectionImage.StyleId == null)
+                lblSelectionImage.StyleId = "selectionImage";
+            stkPage1Col1.Children.Add(lblSelectionImage);
+
+            var stkLockIcons = new StackLayout();
+            // The parent stack hides both lock icons for guides that are not secure, whatever
+            // IsUnlocked holds.
+            stkLockIcons.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsSecureGuide" });
+
+            var lblLockIcon = new Image
+            {
+                Margin = new Thickness(0, 0, 10, 0),
+                Source = new FontImageSource
+                {
+                    Color = (Color)Application.Current.Resources["Primary"],
+                    Size = (double)new FontSizeConverter().ConvertFromInvariantString("30"),
+                    FontFamily = (string)Application.Current.Resources["FontelloFontFamily"],
+                    Glyph = "\uE823"
+                }
+            };
+            // The lock and unlock icons use the same glyph and differ only in colour. Exactly one
+            // shows at a time: the lock when IsUnlocked is false, via the inverting converter from
+            // application resources, and the unlock when it is true.
+            lblLockIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsUnlocked", Converter = (IValueConverter)Application.Current.Resources["InvertBooleanConverter"] });
+            ((INameScope)nameScope).RegisterName("lockIcon", lblLockIcon);
+            if (lblLockIcon.StyleId == null)
+                lblLockIcon.StyleId = "lockIcon";
+            stkLockIcons.Children.Add(lblLockIcon);
+
+            var lblUnLockIcon = new Image
+            {
+                Margin = new Thickness(0, 0, 10, 0),
+                Source = new FontImageSource
+                {
+                    Color = (Color)Application.Current.Resources["Success"],
+                    Size = (double)new FontSizeConverter().ConvertFromInvariantString("30"),
+                    FontFamily = (string)Application.Current.Resources["FontelloFontFamily"],
+                    Glyph = "\uE823"
+                }
+            };
+            lblUnLockIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsUnlocked" });
+            ((INameScope)nameScope).RegisterName("unlockIcon", lblUnLockIcon);
+            if (lblUnLockIcon.StyleId == null)
+                lblUnLockIcon.StyleId = "unlockIcon";
+            stkLockIcons.Children.Add(lblUnLockIcon);
+            stkPage1Col1.Children.Add(stkLockIcons);
+
+
+            grid.Children.Add(stkPage1Col0);
+            grid.Children.Add(stkPage1Col1);
+
+            frame.Content = grid;
+            #endregion
+            return holderFrame;
+        });
     }
 }

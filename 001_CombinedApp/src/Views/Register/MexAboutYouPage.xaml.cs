@@ -1,5 +1,4 @@
 using CombinedApp.Resources;
-using CombinedApp.ViewModels.Register;
 using Xamarin.Forms;
 
 namespace CombinedApp.Views.Register

@@ -1,9 +1,7 @@
-using CombinedApp.ViewModels.Register;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace CombinedApp.Views.Register {
-	[XamlFilePath ("Views/Register/MexInstitutionPage.xaml")]
 	public partial class MexInstitutionPage : ContentPage {
 		public MexInstitutionPage () {
 			// Builds the XAML controls; the bindings and combo box exist only after this.

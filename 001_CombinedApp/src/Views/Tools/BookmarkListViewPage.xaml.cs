@@ -1,14 +1,10 @@
 using Syncfusion.ListView.XForms;
-using Syncfusion.ListView.XForms.Internals.Events;
 using CombinedApp.Services;
 using Prism.Navigation;
 using CombinedApp.Helpers;
-using CombinedApp.Prism.MVVM;
-using CombinedApp.ViewModels.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Prism.Behaviors;
-using CombinedApp.Services.DataLayer;
 
 namespace CombinedApp.Views.Tools
 {

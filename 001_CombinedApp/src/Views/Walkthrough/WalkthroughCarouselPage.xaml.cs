@@ -1,7 +1,6 @@
 using CombinedApp.Interfaces;
 using CombinedApp.Models;
 using CombinedApp.Resources;
-using CombinedApp.ViewModels.Walkthrough;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,10 +1,8 @@
-using Android.Net.Http;
 using CombinedApp.Droid.Helpers;
 using CombinedApp.Droid.Services;
 using CombinedApp.Interfaces;
 using Prism.Ioc;
 using Xamarin.Forms;
-using PCLStorage;
 using Application = Android.App.Application;
 
 [assembly: Xamarin.Forms.ExportFont("MaterialIcons-Regular.ttf", Alias = "MaterialIcons-Regular")]
@@ -23,6 +21,7 @@ namespace CombinedApp.Droid
             containerRegistry.RegisterSingleton<IDownloadTaskManager, AndroidDownloadTaskManager>();
             containerRegistry.Register<IBrowserLauncher, BrowserLauncher>();
             containerRegistry.Register<IAppChecker, AppChecker>();
+            containerRegistry.Register<IKeyboardManager, KeyboardManager>();
         }
     }
 }

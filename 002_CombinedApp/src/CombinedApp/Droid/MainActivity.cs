@@ -111,7 +111,7 @@ namespace CombinedApp.Droid
                 var t = await FirebaseMessaging.Instance.GetToken();
 
                 Android.Util.Log.Debug(TAG, "CurrentToken: " + t);
-                MessagingCenter.Send(PrismApplicationBase.Current, "RefreshedToken", t);
+                MessagingCenter.Send(PrismApplicationBase.Current, "RefreshedToken", t.ToString());
             }
             catch (Exception e)
             {

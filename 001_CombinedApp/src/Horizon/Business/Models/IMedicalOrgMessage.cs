@@ -3,7 +3,7 @@ namespace Horizon.Business.Models
     /// <summary>
     /// Marks messages scoped to one organisation, identified by ShortCode.
     /// </summary>
-    public interface IMedicalOrgMessage
+    public interface IMedicalOrgMessage : IGlobalEventMessage
     {
         string ShortCode { get; set; }
     }

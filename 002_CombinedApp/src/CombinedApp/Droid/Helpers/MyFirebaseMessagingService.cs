@@ -72,7 +72,7 @@ namespace CombinedApp.Droid.Helpers
                                             {
                                                 var pkgRepository = sc.Resolve<IPackageRepository>();
                                                 var package = await pkgRepository.FindAsync(p => p.GuideId == guModel.GuideId);
-                                                if (package.IsActive)
+                                                if (package != null && package.IsActive)
                                                 {
                                                     SendNotification(eventMessage.Summary, message.Data);
                                                 }

@@ -1,0 +1,9 @@
+namespace CombinedApp.ApiClient
+{
+    using CombinedApp.Helpers;
+
+
+    public class ProfileType : LookupOption
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using CombinedApp.ApiClient;
+
+namespace CombinedApp.DAL;
+
+public interface IEventMessageRepository : IGenericRepository<EventMessage>
+{
+}

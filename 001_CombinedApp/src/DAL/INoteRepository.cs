@@ -1,0 +1,7 @@
+using CombinedApp.DAL.Entities;
+
+namespace CombinedApp.DAL;
+
+public interface INoteRepository : IGenericRepository<Note>
+{
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace CombinedApp.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MexMasterDetailPage : MasterDetailPage
+    {
+        public MexMasterDetailPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

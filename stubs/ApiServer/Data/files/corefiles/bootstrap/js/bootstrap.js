@@ -1,0 +1,1 @@
+/* local sample placeholder for bootstrap.js */
