@@ -96,7 +96,7 @@ namespace CombinedApp.Helpers
         /// Screens are shown in list order. Only the last entry sets IsLastScreen and it has no
         /// icon.
         /// </summary>
-        public static List<WalkthroughModel> WalkthroughItems = new List<WalkthroughModel>
+        public static List<WalkthroughModel> WalkthroughItems => new List<WalkthroughModel>
         {   
             new WalkthroughModel
             {

@@ -190,7 +190,7 @@ namespace CombinedApp.ViewModels
             // The Mex registration pages also store stage 1 with pages 1-6; this app lists only
             // RegistrationPage there, so a page past the stage's end resumes on its last screen.
             var screens = GetStageScreens(stage);
-            return screens[Math.Min(Math.Max(page, 0), screens.Length - 1)];
+            return screens[Math.Min(page, screens.Length - 1)];
         }
 
         private static string[] GetStageScreens(int stage)
