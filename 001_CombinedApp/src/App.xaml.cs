@@ -177,6 +177,14 @@ namespace CombinedApp
                 await Container.Resolve<IRecordMetric>().RecordMetric(MetricType.NotificationLaunch);
             });
 
+            // Pushes are applied by the master-detail page (MasterDetailViewModelBase); before the
+            // user reaches it, the lookup data the onboarding pages pick from is applied here.
+            MessagingCenter.Subscribe<PrismApplicationBase, EventMessage>(this, "pushNotification", async (sender, message) =>
+            {
+                if (!(MainPage is MasterDetailPage))
+                    await Container.Resolve<IEventProcessor>().ProcessEventMessage(message);
+            });
+
             MessagingCenter.Subscribe<PrismApplicationBase, string>(this, "UnhandledException", (sender, error) =>
             {
                 Logger.Error($"Unhandled exception: {error}");

@@ -118,9 +118,11 @@ namespace ApiServer
             app.MapPost("api/App/UpdateCheck", (HttpRequest http, UpdateRequest request) =>
             {
                 var guide = data.Guides.FirstOrDefault(g => g.GuideId == request.GuideId);
+                // A first download (PackageId 0) answers every guide of the guide's organisation; the app marks the ones chosen active.
                 return guide == null
                     ? Results.NotFound()
-                    : Results.Json(new { ResponseDownloadUrl = FileHost.UpdateUrl(http, new[] { guide.PackageId }, request.MaxEvents) });
+                    : Results.Json(new { ResponseDownloadUrl = FileHost.UpdateUrl(http, data.Guides.Where(g => g == guide || request.PackageId == 0
+                        && data.Site(g).OrgMasterKey == data.Site(guide).OrgMasterKey).Select(g => g.PackageId), request.MaxEvents) });
             });
 
             app.MapPost("api/App/SaveProfile", (ProfileRequest profile) =>

@@ -11,7 +11,6 @@ namespace Xamarin.Forms.Platform.Android
     public static class PlatformDialogs
     {
         static readonly object Subscriber = new object();
-        static bool _subscribed;
 
         /// <summary>Every alert shown, in order (Title, Message, Accept, Cancel).</summary>
         public static readonly List<AlertArguments> Alerts = new List<AlertArguments>();
@@ -27,12 +26,9 @@ namespace Xamarin.Forms.Platform.Android
 
         internal static void Subscribe()
         {
-            lock (Subscriber)
-            {
-                if (_subscribed)
-                    return;
-                _subscribed = true;
-            }
+            // Each start subscribes afresh: a test host may have cleared MessagingCenter's subscribers since.
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(Subscriber, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Subscriber, Page.ActionSheetSignalName);
 
             MessagingCenter.Subscribe<Page, AlertArguments>(Subscriber, Page.AlertSignalName, (page, arguments) =>
             {

@@ -358,9 +358,10 @@ namespace CombinedApp.DAL
         {
             try
             {
-              // UpdateRange attaches untracked entities and marks all their properties modified.
-              // An entity whose generated key is unset is marked as added instead.
-              _db.Set<T>().UpdateRange(entities);
+              // Attaches the entities and what they reference: rows already stored are marked
+              // modified, the others added.
+              foreach (var entity in entities)
+                  _db.ChangeTracker.TrackGraph(entity, n => n.Entry.State = n.Entry.GetDatabaseValues() == null ? EntityState.Added : EntityState.Modified);
               _db.SaveChanges();
               Logger.Info("UpdateRange " + typeof(T).Name);
               return true;

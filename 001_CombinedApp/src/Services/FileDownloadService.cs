@@ -49,7 +49,7 @@ namespace CombinedApp.Services
 
             // Core events are handled first so the core zip, when it is needed, is scheduled ahead
             // of the org downloads.
-            await ProcessCoreFileEvents(guide);
+            await _dl.ScheduleDownloads(await ProcessCoreFileEvents(guide), true);
 
             var guideFilesForDownload = await ProcessOrgFileEvents(guide);
             foreach (var orgMo in guideFilesForDownload)
@@ -184,9 +184,7 @@ namespace CombinedApp.Services
         }
 
         /// <summary>
-        /// The returned list is never scheduled by ProcessGuideFiles. Core patches reach the
-        /// repository only through whatever the downloader does with the zip, and the list is
-        /// simply dropped.
+        /// The returned core patches are scheduled by ProcessGuideFiles; the downloader saves them.
         /// </summary>
         private async Task<List<FileDownload>> ProcessCoreFileEvents(UpdateResponse guide)
         {

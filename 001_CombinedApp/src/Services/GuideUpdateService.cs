@@ -52,6 +52,8 @@ namespace CombinedApp.Services
                 var packageRowRepository = sc.Resolve<IPackageRowRepository>();
                 var appSiteRepository = sc.Resolve<IAppSiteRepository>();
                 var fileDownloadService = sc.Resolve<FileDownloadService>();
+                // The guides of one answer carry the same core and organisation events; each is processed once.
+                var processedEvents = new HashSet<int>();
 
                 foreach (var guide in updateResponse)
                 {
@@ -95,7 +97,8 @@ namespace CombinedApp.Services
                     await fileDownloadService.ProcessGuideFiles(guide);
                     foreach (var message in guide.NewEvents.Where(e => e.MessageType != "MF" && e.MessageType != "CF" && e.MessageType != "GU").OrderBy(e => e.Id))
                     {
-                        await _eventProcessor.ProcessEventMessage(message);
+                        if (processedEvents.Add(message.Id))
+                            await _eventProcessor.ProcessEventMessage(message);
                     }
 
                     // The login sync sets the current guide itself (ActivateCurrentGuide).
@@ -112,8 +115,8 @@ namespace CombinedApp.Services
 
         /// <summary>
         /// A secure guide is unlocked by a PIN the profile already holds for it (one entered on
-        /// another device); otherwise its pages ask for the PIN (SecureGuidePage). The packages
-        /// carry no disclaimer text, so opening one accepts it.
+        /// another device); otherwise SecureGuidePage asks for the PIN and the guide is not opened
+        /// here (false). The packages carry no disclaimer text, so opening one accepts it.
         /// </summary>
         public async Task<bool> CheckGuideForSecurePinAndDisclaimer(int packageId)
         {
@@ -126,6 +129,12 @@ namespace CombinedApp.Services
 
                 if (package.IsSecureGuide && App.UserProfile.SecureGuidePins.ContainsKey(package.GuideId))
                     package.IsUnlocked = true;
+                if (package.IsSecureGuide && !package.IsUnlocked)
+                {
+                    await Device.InvokeOnMainThreadAsync(() => _navigationService.NavigateAsync("SecureGuidePage",
+                        new NavigationParameters { { "packageId", package.PackageId }, { "siteId", package.AppSite?.Id ?? 0 } }));
+                    return false;
+                }
                 package.IsDisclaimerAccepted = true;
                 await packageRepository.SaveAsync();
                 return true;

@@ -231,6 +231,10 @@ namespace CombinedApp.Services
                     using (var s = ContainerLocator.Container.CreateScope())
                     {
                         var activeSiteRepository = s.Resolve<IActiveSiteRepository>();
+                        // Each guide brings its own copy of its site; the context tracks one per key.
+                        var appSites = new Dictionary<int, AppSiteModel>();
+                        foreach (var guide in ag.PublisherSites.SelectMany(ps => ps.Guides).Where(g => g.AppSite != null))
+                            guide.AppSite = appSites.TryGetValue(guide.AppSite.Id, out var site) ? site : appSites[guide.AppSite.Id] = guide.AppSite;
                         activeSiteRepository.UpdateRange(ag.PublisherSites);
                     }
                 }

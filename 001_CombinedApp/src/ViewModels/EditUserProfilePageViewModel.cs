@@ -266,12 +266,15 @@ namespace CombinedApp.ViewModels
 
                     var grades = (await gradesDb.GetAllAsync()).OrderBy(s => s.Title);
                     Grades = new ObservableCollection<Grade>(grades);
+                    GradeOptions = grades.ToList();
 
                     var professions = (await _professionDb.GetAllAsync()).OrderBy(s => s.Title);
                     Professions = new ObservableCollection<Profession>(professions);
+                    ProfessionOptions = professions.ToList();
 
                     var practiceAreas = (await _practiceAreaDb.GetAllAsync()).OrderBy(s => s.Title);
                     PracticeAreas = new ObservableCollection<PracticeArea>(practiceAreas);
+                    PracticeAreaOptions = practiceAreas.ToList();
                 }
 
                 UserName = App.UserProfile.Name ?? null;

@@ -1,5 +1,6 @@
 using CombinedApp.ApiClient;
 using CombinedApp.DAL;
+using CombinedApp.Interfaces;
 using CombinedApp.Services;
 using Newtonsoft.Json;
 using Prism.Commands;
@@ -14,7 +15,7 @@ namespace CombinedApp.ViewModels
     /// <summary>
     /// Unlocks a secure guide with the PIN its organisation hands out. The server checks the PIN;
     /// a right one is kept in the profile, the package is unlocked and the page goes back with
-    /// the row that was asked for ("gotoNode").
+    /// the row that was asked for ("gotoNode"), or, asked for the guide itself, opens it.
     /// </summary>
     public class SecureGuidePageViewModel : ViewModelBase
     {
@@ -70,6 +71,14 @@ namespace CombinedApp.ViewModels
                     App.UserProfile.SecureGuidePins[package.GuideId] = PinCode;
                     Preferences.Set("UserProfile", JsonConvert.SerializeObject(App.UserProfile));
                     await sc.Resolve<IProfileService>().UpdateCognitoProfile();
+
+                    // Asked for when the guide itself was opened (no row): it opens now.
+                    if (_uniqueId == null)
+                    {
+                        IsBusy = false;
+                        await sc.Resolve<IGuideUpdateService>().LoadPackage(package.GuideId, _packageId);
+                        return;
+                    }
 
                     var row = await sc.Resolve<IPackageRowRepository>().FindAsync(p => p.UniqueId == _uniqueId);
                     IsBusy = false;

@@ -120,7 +120,7 @@ namespace CombinedApp.ViewModels
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
                     // Get new identity from pool
-                    var cognitoResult = await _awsClient.GetIdAsync(new GetIdRequest() { IdentityPoolId = "YOUR_IDENTITY_POOL_ID" }).ConfigureAwait(true);
+                    var cognitoResult = await _awsClient.GetIdAsync(new GetIdRequest() { IdentityPoolId = Constants.AwsIdentityPoolId }).ConfigureAwait(true);
 
                     // ConfigureAwait(false) means the steps below may continue off the UI thread,
                     // which is why the welcome-page navigation is marshalled back with

@@ -20,7 +20,7 @@ namespace CombinedApp.Helpers.Behaviours
 
             // The option lists are read from this view model when items are generated. It must
             // therefore be set before the form builds its items.
-            _bcc = (BindingContext as EditUserProfilePageViewModel);
+            _bcc = (bindable.BindingContext as EditUserProfilePageViewModel);
             
             DataForm = bindable.FindByName<SfDataForm>("DataForm");
             DataForm.LayoutManager = new DataFormLayoutManagerExt(DataForm);

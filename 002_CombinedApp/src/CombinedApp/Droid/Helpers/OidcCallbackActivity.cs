@@ -10,9 +10,9 @@ namespace CombinedApp.Droid.Helpers
 {
     [Service(Exported = true)]
     [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable },
-        DataScheme = "com.googleusercontent.apps.YOUR_CLIENT_ID", DataPath = "/oauthRedirect")]
+        DataScheme = "com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID", DataPath = "/oauth2redirect")]
     [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable },
-        DataScheme = "com.googleusercontent.apps.YOUR_CLIENT_ID", DataPath = "/oauthLogoutRedirect")]
+        DataScheme = "com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID", DataPath = "/oauthLogoutRedirect")]
 
     [Activity(Label = "CombinedApp.Droid.Helpers.MyFirebaseMessagingService", Exported = true)]
     public class OidcCallbackActivity : Activity

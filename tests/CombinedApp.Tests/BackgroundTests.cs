@@ -1,0 +1,252 @@
+using Android.App;
+using AndroidX.Work;
+using CombinedApp.ApiClient;
+using CombinedApp.DAL;
+using CombinedApp.Droid;
+using CombinedApp.Droid.Helpers;
+using CombinedApp.Droid.Services;
+using CombinedApp.Helpers;
+using CombinedApp.Interfaces;
+using CombinedApp.Resources;
+using CombinedApp.Services;
+using CombinedApp.ViewModels;
+using CombinedApp.Views;
+using CombinedApp.Views.Content;
+using CombinedApp.Views.Login;
+using CombinedApp.Views.Walkthrough;
+using Firebase.Messaging;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Prism.Ioc;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace CombinedApp.Tests
+{
+    /// <summary>
+    /// Push messages, push registration, guide updates, metrics, logging and the Android parts, from the app's start.
+    /// </summary>
+    public class BackgroundTests
+    {
+        static int nextEventId = 1000;
+
+        /// <summary>
+        /// A first start where the user skips sign-in (LoginSuccessPage gives the visitor id), then the guide
+        /// got through the app's own update check and opened, as picking it in the guide list does.
+        /// </summary>
+        static async Task<PhoneApp> StartWithGuideAsync(int guideId = 1000, int packageId = 2000)
+        {
+            var phone = await PhoneApp.StartAsync();
+            (await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>()).SkipCommand.Execute();
+            PlatformDialogs.AlertAnswers.Enqueue(true);
+            (await phone.WaitForAsync<SignInPage, SignInPageViewModel>()).SkipAuthCommand.Execute();
+            await PhoneApp.Until(() => App.UserProfile.VisitorId.HasValue);
+            await phone.SettledAsync();
+            await OpenGuideAsync(phone, guideId, packageId);
+            return phone;
+        }
+
+        static async Task OpenGuideAsync(PhoneApp phone, int guideId, int packageId)
+        {
+            var updates = await Resolve<IHttpService>().UpdateCheckWrapper(null, guideId, 0);
+            var guides = Resolve<IGuideUpdateService>();
+            await guides.ProcessGuideUpdateResponse(updates);
+            await guides.LoadPackage(guideId, packageId);
+            await PhoneApp.Until(() => phone.Showing is ContentListPage && App.UserProfile.CurrentPackageId == packageId);
+            await ((AndroidDownloadTaskManager)Resolve<IDownloadTaskManager>()).WhenIdle();
+        }
+
+        static T Resolve<T>() => ContainerLocator.Container.Resolve<T>();
+
+        static EventMessage Event(string type, string action, object content, string shortCode = "DEMO", string summary = null) => new EventMessage
+        {
+            Id = Interlocked.Increment(ref nextEventId), Created = DateTimeOffset.UtcNow, ShortCode = shortCode, MessageType = type,
+            MessageAction = action, Summary = summary ?? type + " " + action, Content = JsonConvert.SerializeObject(content)
+        };
+
+        /// <summary>Delivers a data push the way Firebase does: the SNS message JSON under "message".</summary>
+        static void Push(EventMessage message) => new MyFirebaseMessagingService().OnMessageReceived(
+            new RemoteMessage("msg-" + message.Id, new Dictionary<string, string> { { "message", JsonConvert.SerializeObject(message) } }));
+
+        static async Task<EventMessage> StoredEventAsync(int id)
+        {
+            EventMessage stored = null;
+            await PhoneApp.Until(() => (stored = new DataContext().Events.Find(id)) != null);
+            return stored;
+        }
+
+        [Fact]
+        public async Task PushedEventsAreStoredAppliedAndCounted()
+        {
+            var phone = await StartWithGuideAsync();
+
+            var grade = Event("GR", "AD", new { Id = 77, Name = "Registrar" });
+            Push(grade);
+            await StoredEventAsync(grade.Id);
+            await PhoneApp.Until(() => new DataContext().Grades.Find(77) != null);
+            Assert.Equal(grade.Id, App.MaxEvents["DEMO"]["GR"]);
+            Assert.Contains($"\"GR\":{grade.Id}", Xamarin.Essentials.Preferences.Get("maxEvents", ""));
+
+            var removal = Event("GR", "RM", new { Id = 77, Name = "Registrar" });
+            Push(removal);
+            await PhoneApp.Until(() => new DataContext().Grades.Find(77) == null);
+
+            var broadcast = Event("BR", "PB", new { }, summary: "Service notice " + Guid.NewGuid());
+            Push(broadcast);
+            await PhoneApp.Until(() => AlertDialog.Shown.Any(d => d.Message == broadcast.Summary));
+        }
+
+        [Fact]
+        public async Task PushedFileEventsAreDownloaded()
+        {
+            var phone = await StartWithGuideAsync();
+            var coreFile = Path.Combine(phone.AppData, "global", "guide.css");
+            var orgFile = Path.Combine(phone.AppData, "UserImages", "DEMO", "extra.png");
+            File.Delete(coreFile);
+            File.Delete(orgFile);
+
+            Push(Event("CF", "UP", new { Filename = "global/guide.css", Url = LocalServer.Url + "files/corefiles/global/guide.css" }, "_"));
+            Push(Event("MF", "AD", new { Filename = "extra.png", Url = LocalServer.Url + "files/DEMO/userimages/" }));
+
+            await PhoneApp.Until(() => File.Exists(coreFile) && File.Exists(orgFile));
+        }
+
+        [Fact]
+        public async Task GuideUpdateEventUpdatesTheGuideAndTellsTheUser()
+        {
+            var phone = await StartWithGuideAsync();
+            using (var db = new DataContext())
+            {
+                db.Packages.Find(2000).Version = "2";
+                db.PackageRows.RemoveRange(db.PackageRows.Where(r => r.PackageId == 2000));
+                db.SaveChanges();
+            }
+
+            Push(Event("GU", "PB", new { GuideId = 1000, PackageId = 2000 }));
+
+            await PhoneApp.Until(() => PlatformDialogs.Alerts.Any(a => a.Title == AppResources.GuidelinesUpdated));
+            using (var db = new DataContext())
+            {
+                Assert.Equal("3", db.Packages.Find(2000).Version);
+                Assert.NotEmpty(db.PackageRows.Where(r => r.PackageId == 2000));
+            }
+            await PhoneApp.Until(() => phone.Showing is ContentListPage);
+        }
+
+        [Fact]
+        public async Task NotificationsShowAsDialogInForegroundAndAsNotificationInBackground()
+        {
+            var phone = await StartWithGuideAsync();
+            Assert.True(NotificationManager.Channels.ContainsKey("combinedapp_notification_channel"));
+
+            var body = "Foreground " + Guid.NewGuid();
+            new MyFirebaseMessagingService().OnMessageReceived(new RemoteMessage("n1", null, new RemoteMessage.Notification("MicroGuide", body)));
+            await PhoneApp.Until(() => AlertDialog.Shown.Any(d => d.Message == body));
+
+            phone.Instrumentation.CallActivityOnPause(phone.Activity);
+            phone.Instrumentation.CallActivityOnStop(phone.Activity);
+            Assert.False(App.IsInForeground);
+
+            var update = Event("GU", "PB", new { GuideId = 1000, PackageId = 2000 }, summary: "Guide updated " + Guid.NewGuid());
+            Push(update);
+            // A guide update for a guide this device lacks posts nothing.
+            var unknown = Event("GU", "PB", new { GuideId = 4242, PackageId = 1 }, summary: "Unknown guide " + Guid.NewGuid());
+            Push(unknown);
+            await PhoneApp.Until(() => NotificationManager.Posted.Any(p => p.Notification.ContentText == update.Summary));
+            var posted = NotificationManager.Posted.Last(p => p.Notification.ContentText == update.Summary).Notification;
+            Assert.Equal("combinedapp_notification_channel", posted.ChannelId);
+            Assert.DoesNotContain(NotificationManager.Posted, p => p.Notification.ContentText == unknown.Summary);
+
+            // Tapping it starts the app with the message as extras: "NotificationLaunch" records a metric.
+            var launch = posted.ContentIntent.Intent;
+            Assert.Contains("message", launch.Extras.KeySet());
+        }
+
+        [Fact]
+        public async Task DeviceTokenSubscribesToCoreAndOrganisationTopicsAndLeavesTheOldOne()
+        {
+            var phone = await StartWithGuideAsync();
+            await PhoneApp.Until(() => App.DeviceToken != null && App.EndpointArn != null);
+
+            async Task<List<string>> TopicsAsync() => JArray.Parse(await LocalServer.GetAsync("sns/subscriptions"))
+                .Where(s => (string)s["Endpoint"] == App.EndpointArn).Select(s => (string)s["TopicArn"]).ToList();
+
+            var demo = Constants.GetMoTopicArn("DEMO");
+            var nfh = Constants.GetMoTopicArn("NFH");
+            for (var i = 0; i < 100 && !(await TopicsAsync()).Contains(demo); i++) await Task.Delay(100);
+            Assert.Contains(Constants.GetCoreTopicArn(), await TopicsAsync());
+            Assert.Contains(demo, await TopicsAsync());
+
+            await OpenGuideAsync(phone, 1002, 2002);
+            for (var i = 0; i < 100 && (await TopicsAsync()).Contains(demo); i++) await Task.Delay(100);
+            Assert.Contains(nfh, await TopicsAsync());
+            Assert.DoesNotContain(demo, await TopicsAsync());
+        }
+
+        [Fact]
+        public async Task MetricsWorkerSendsStoredMetricsAndRemovesThem()
+        {
+            var phone = await StartWithGuideAsync();
+            using (var db = new DataContext())
+                Assert.NotEmpty(db.Metrics);
+
+            var results = WorkManager.GetInstance(Xamarin.Essentials.Platform.AppContext).RunAll();
+
+            Assert.Equal("Success", results.Single(r => r.Key == "Metrics").Value.ToString());
+            using (var db = new DataContext())
+                Assert.Empty(db.Metrics);
+            var batch = JArray.Parse(await LocalServer.GetAsync("api/Metrics/Recorded")).Last();
+            Assert.Equal("DEMO", (string)batch["Shortcode"]);
+            Assert.Contains(batch["Metrics"], m => (string)m["AttributeValues"]["VisitorId"] == App.UserProfile.VisitorId.ToString());
+        }
+
+        [Fact]
+        public async Task LogFileGetsLinesAndUnhandledExceptionsAndSentryStarts()
+        {
+            var phone = await PhoneApp.StartAsync();
+            var log = Path.Combine(phone.AppData, "nlog.log");
+            Assert.Equal(Constants.BuildAgent, Sentry.SentryXamarin.Options.Environment);
+
+            // An exception escaping an Android callback is offered to the app's handler first.
+            var callback = (OidcCallbackActivity)phone.Instrumentation.NewActivity(typeof(OidcCallbackActivity), new Android.Content.Intent(Android.Content.Intent.ActionView));
+            Assert.ThrowsAny<Exception>(() => phone.Instrumentation.CallActivityOnCreate(callback, null));
+
+            await PhoneApp.Until(() => File.Exists(log) && ReadShared(log).Contains("Unhandled exception"));
+            Assert.Contains("Start page", ReadShared(log));
+        }
+
+        static string ReadShared(string path)
+        {
+            using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            return new StreamReader(stream).ReadToEnd();
+        }
+
+        [Fact]
+        public async Task BackAtATabsRootOpensTheDrawer()
+        {
+            var phone = await StartWithGuideAsync();
+            var root = (Xamarin.Forms.MasterDetailPage)phone.Activity.ShownPage;
+            Assert.False(root.IsPresented);
+
+            phone.Activity.OnBackPressed();
+
+            Assert.True(root.IsPresented);
+            Assert.False(phone.Activity.IsFinishing);
+        }
+
+        [Fact]
+        public async Task SignOutRedirectReachesTheApp()
+        {
+            var phone = await PhoneApp.StartAsync();
+            var redirect = new Android.Content.Intent(Android.Content.Intent.ActionView,
+                Android.Net.Uri.Parse("com.googleusercontent.apps.YOUR_CLIENT_ID:/oauthLogoutRedirect"));
+            var callback = (OidcCallbackActivity)phone.Instrumentation.NewActivity(typeof(OidcCallbackActivity), redirect);
+
+            phone.Instrumentation.CallActivityOnCreate(callback, null);
+
+            Assert.True(callback.IsFinishing);
+            Assert.Equal(typeof(MainActivity), Instrumentation.StartedActivities.Last().Component);
+            await PhoneApp.Until(() => App.UserProfile.UserState == UserState.LoggedOut);
+        }
+    }
+}

@@ -1,0 +1,157 @@
+using CombinedApp.ApiClient;
+using CombinedApp.DAL;
+using CombinedApp.DAL.Entities;
+using CombinedApp.Droid.Services;
+using CombinedApp.Interfaces;
+using CombinedApp.ViewModels;
+using CombinedApp.Views;
+using CombinedApp.Views.Content;
+using CombinedApp.Views.MO;
+using CombinedApp.Views.Package;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Prism.Ioc;
+using Syncfusion.ListView.XForms;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace CombinedApp.Tests
+{
+    public class GuideTests
+    {
+        /// <summary>
+        /// Starts the app as it restarts after the user chose the organisation with this site
+        /// (SelectMoPage saves the profile's CurrentMO, the onboarding its stage and page): the
+        /// organisation's guide list shows.
+        /// </summary>
+        static async Task<(PhoneApp Phone, MoGuideListPageViewModel List)> StartInOrganisationAsync(string masterKey)
+        {
+            var site = JObject.Parse(await LocalServer.GetAsync("api/App/GetGuidesBySiteMasterKey?masterkey=" + masterKey))["SelectedSite"];
+            App.HasNoGuidesAlertBeenDisplayed = false;
+            var phone = await PhoneApp.StartAsync(prepare: _ =>
+            {
+                Preferences.Set("UserProfile", new JObject { ["CurrentMO"] = site, ["CurrentMoMasterKey"] = masterKey }.ToString());
+                Preferences.Set("currentStage", 2);
+                Preferences.Set("currentPage", 2);
+            });
+            return (phone, await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>());
+        }
+
+        /// <summary>Downloads all of Demo Hospital's guides (1000 and the secure 1001) from its guide list.</summary>
+        static async Task<(PhoneApp Phone, SelectPackagePageViewModel MyGuides)> DownloadDemoGuidesAsync()
+        {
+            var (phone, list) = await StartInOrganisationAsync("MK-DEMO");
+            await PhoneApp.Until(() => list.Guides?.Count == 2);
+            list.DownloadCommand.Execute("all");
+            var myGuides = await phone.WaitForAsync<SelectPackagePage, SelectPackagePageViewModel>(60);
+            await PhoneApp.Until(() => myGuides.Packages != null);
+            return (phone, myGuides);
+        }
+
+        static SfListView ListOf(Page page) => page.FindByName<SfListView>("listView");
+
+        static UserProfile SavedProfile => JsonConvert.DeserializeObject<UserProfile>(Preferences.Get("UserProfile", ""));
+
+        [Fact]
+        public async Task DownloadingAllGuidesStoresEachAndUnpacksTheirFilesIntoAppData()
+        {
+            var (phone, myGuides) = await DownloadDemoGuidesAsync();
+
+            Assert.Equal(new[] { 1000, 1001 }, myGuides.Packages.Select(p => p.GuideId).OrderBy(i => i));
+            await ((AndroidDownloadTaskManager)ContainerLocator.Container.Resolve<IDownloadTaskManager>()).WhenIdle();
+            foreach (var file in new[] { "UserImages/DEMO/chart.png", "UserImages/DEMO/extra.png", "global/guide.css", "calc/crcl.html", "img/no_image.png" })
+                Assert.True(File.Exists(Path.Combine(phone.AppData, file)), file);
+            Assert.True(Preferences.Get("coreFiles", false));
+            using var db = new DataContext();
+            Assert.True(db.Packages.All(p => p.IsDownloaded && p.IsActive));
+            Assert.Equal(9, db.PackageRows.Count());
+            Assert.Contains(db.Calculators, c => c.Key == "crcl");
+            // Zips, then single files from the events of the second guide (core and organisation).
+            Assert.All(db.FileDownloads, d => Assert.True(d.IsComplete && !d.IsFailed, d.SourceUrl));
+            Assert.Contains(db.FileDownloads, d => d.Shortcode == "_" && d.SourceUrl.EndsWith("corefiles/global/guide.css"));
+            Assert.Contains(db.FileDownloads, d => d.Shortcode == "DEMO" && d.SourceUrl.EndsWith("userimages/extra.png"));
+        }
+
+        [Fact]
+        public async Task MyGuidesReordersRemovesAndOpensAGuideOnItsRootRows()
+        {
+            var (phone, myGuides) = await DownloadDemoGuidesAsync();
+            var page = phone.Showing;
+            var first = myGuides.Packages[0];
+
+            ListOf(page).DragItem(0, 1);
+            Assert.Same(first, myGuides.Packages[1]);
+
+            var secure = myGuides.Packages.Single(p => p.GuideId == 1001);
+            myGuides.OnDeleteClickedCommand.Execute(secure);
+            await PhoneApp.Until(() => !myGuides.Packages.Contains(secure));
+            Assert.False(SavedProfile.DownloadedGuideIds[1001]);
+
+            ListOf(page).TapItem(myGuides.Packages.Single());
+            var content = await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
+            await PhoneApp.Until(() => content.Items != null);
+            Assert.Equal(new[] { "Infections", "Infusion pump settings" }, content.Items.Select(r => r.Title));
+            var profile = SavedProfile;
+            Assert.Equal((1000, 2000, "DEMO", "MK-DEMO"), (profile.CurrentGuideId, profile.CurrentPackageId, profile.CurrentShortCode, profile.CurrentGuideSiteMasterKey));
+
+            // The menu's "Add guides" lists the organisation's guides again: the removed one is
+            // still downloaded, no longer active.
+            ((MainMasterDetailPageViewModel)phone.Activity.ShownPage.BindingContext).AddGuidesCommand.Execute();
+            var list = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
+            await PhoneApp.Until(() => list.Guides != null);
+            Assert.Equal(new[] { (1000, true, true), (1001, true, false) },
+                list.Guides.OrderBy(g => g.GuideId).Select(g => (g.GuideId, g.IsDownloaded, g.IsActive)));
+        }
+
+        [Fact]
+        public async Task SecureGuideOpensOnlyAfterTheServerAcceptsItsPin()
+        {
+            var (phone, myGuides) = await DownloadDemoGuidesAsync();
+
+            ListOf(phone.Showing).TapItem(myGuides.Packages.Single(p => p.GuideId == 1001));
+            var pin = await phone.WaitForAsync<SecureGuidePage, SecureGuidePageViewModel>();
+            Assert.NotEqual(1001, SavedProfile.CurrentGuideId);
+
+            pin.PinCode = "0000";
+            pin.SubmitCommand.Execute();
+            await PhoneApp.Until(() => PlatformDialogs.Alerts.Any(a => a.Title == "Incorrect Pin" && a.Message.Contains("secure")));
+            Assert.IsType<SecureGuidePage>(await phone.SettledAsync());
+            Assert.NotEqual(1001, SavedProfile.CurrentGuideId);
+
+            pin.PinCode = "1234";
+            pin.SubmitCommand.Execute();
+            await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
+            var profile = SavedProfile;
+            Assert.Equal((1001, 2001, "1234"), (profile.CurrentGuideId, profile.CurrentPackageId, profile.SecureGuidePins[1001]));
+            using var db = new DataContext();
+            Assert.True(db.Packages.Single(p => p.PackageId == 2001).IsUnlocked);
+        }
+
+        [Fact]
+        public async Task OrganisationWithoutGuidesLeadsToOtherOrganisationsGuides()
+        {
+            PlatformDialogs.Alerts.Clear();
+            var (phone, list) = await StartInOrganisationAsync("MK-DEMO-COMM");
+
+            var others = await phone.WaitForAsync<FindActivePackage, FindActivePackageViewModel>();
+            Assert.True(list.NoGuidesForOrganisation);
+            Assert.Contains(PlatformDialogs.Alerts, a => a.Title == "No guides for selected Organisation");
+            await PhoneApp.Until(() => others.ActiveSites?.Count == 2);
+
+            others.SearchCommand.Execute("north");
+            await PhoneApp.Until(() => others.ActiveSites.Count == 1);
+            ListOf(phone.Showing).TapItem(others.ActiveSites.Single());
+
+            var nfh = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
+            await PhoneApp.Until(() => nfh.Guides != null);
+            Assert.Equal(("Northfield Health", 1002), (nfh.Title, nfh.Guides.Single().GuideId));
+
+            // Downloading with nothing selected is the code's failed download.
+            Plugin.Toast.CrossToastPopUp.Shown.Clear();
+            nfh.DownloadCommand.Execute("selection");
+            await PhoneApp.Until(() => Plugin.Toast.CrossToastPopUp.Shown.Any(t => t.Message.StartsWith("Guide download failed")));
+        }
+    }
+}

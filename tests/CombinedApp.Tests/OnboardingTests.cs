@@ -1,0 +1,312 @@
+using System.Reflection;
+using Amazon.CognitoIdentityProvider;
+using Android.App;
+using Android.Content;
+using CombinedApp.DAL;
+using CombinedApp.DAL.Entities;
+using CombinedApp.Droid.Helpers;
+using CombinedApp.Helpers;
+using CombinedApp.Resources;
+using CombinedApp.ViewModels;
+using CombinedApp.Views;
+using CombinedApp.Views.Login;
+using CombinedApp.Views.MO;
+using CombinedApp.Views.Package;
+using CombinedApp.Views.Register;
+using CombinedApp.Views.User;
+using CombinedApp.Views.Walkthrough;
+using Firebase.Messaging;
+using Newtonsoft.Json;
+using Plugin.Toast;
+using Syncfusion.SfMaps.XForms;
+using Syncfusion.XForms.ComboBox;
+using Syncfusion.XForms.PopupLayout;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace CombinedApp.Tests
+{
+    public class OnboardingTests
+    {
+        static CognitoLocalStore Store => new CognitoLocalStore();
+
+        static UserProfile SavedProfile => JsonConvert.DeserializeObject<UserProfile>(Preferences.Get("UserProfile", ""));
+
+        static void Answer(params bool[] answers)
+        {
+            while (PlatformDialogs.AlertAnswers.TryDequeue(out _)) { }
+            foreach (var answer in answers) PlatformDialogs.AlertAnswers.Enqueue(answer);
+        }
+
+        static async Task<SignInPageViewModel> ToSignInAsync(PhoneApp phone)
+        {
+            (await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>()).SkipCommand.Execute();
+            return await phone.WaitForAsync<SignInPage, SignInPageViewModel>();
+        }
+
+        /// <summary>Android hands the redirect to the activity whose intent filter takes it.</summary>
+        static void Callback(PhoneApp phone, string redirect)
+        {
+            Assert.Contains(typeof(OidcCallbackActivity).GetCustomAttributes<IntentFilterAttribute>(), f => redirect.StartsWith($"{f.DataScheme}:{f.DataPath}?"));
+            var activity = phone.Instrumentation.NewActivity(typeof(OidcCallbackActivity), new Intent(Intent.ActionView, Android.Net.Uri.Parse(redirect)));
+            phone.Instrumentation.CallActivityOnCreate(activity, null);
+        }
+
+        /// <summary>A new user of the sign-in service signs in (on the page the app opened) from a fresh start.</summary>
+        static async Task<(PhoneApp Phone, RegistrationPageViewModel Registration, string User)> SignInAsync(string serverProfile = null)
+        {
+            var phone = await PhoneApp.StartAsync();
+            var user = $"u{Guid.NewGuid():N}@example.org";
+            var attributes = new Dictionary<string, string> { ["email"] = user, ["name"] = "Dr Test" };
+            if (serverProfile != null) attributes["custom:UserProfile"] = serverProfile;
+            Store.SeedUser(user, "Secret1!", attributes);
+            var opened = Browser.Opened.Count;
+            (await ToSignInAsync(phone)).LoginCommand.Execute();
+            await PhoneApp.Until(() => Browser.Opened.Count > opened);
+            using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            var login = await http.GetAsync($"{Browser.Opened.Last()}&username={Uri.EscapeDataString(user)}&password=Secret1!");
+            Callback(phone, login.Headers.Location.OriginalString);
+            return (phone, await phone.WaitForAsync<RegistrationPage, RegistrationPageViewModel>(30), user);
+        }
+
+        static async Task<(PhoneApp Phone, EditUserProfilePageViewModel Edit, string User)> SignInAndEditProfileAsync()
+        {
+            var (phone, registration, user) = await SignInAsync();
+            Assert.Equal(("Dr Test", Sub(user)), (App.UserProfile.Name, App.UserProfile.UserGuid));
+            registration.NavigateCommand.Execute("EditUserProfilePage");
+            var edit = await phone.WaitForAsync<EditUserProfilePage, EditUserProfilePageViewModel>();
+            await PhoneApp.Until(() => edit.IsEnabled);
+            return (phone, edit, user);
+        }
+
+        static string Sub(string user) => Store.Update(d => d.Users.First(u => u.Username == user).Attributes["sub"]);
+
+        [Fact]
+        public async Task WalkthroughContinuesThroughItsItemsToSignIn()
+        {
+            var phone = await PhoneApp.StartAsync();
+            var walkthrough = await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>();
+            var page = phone.Showing;
+
+            for (var i = 1; i < walkthrough.Items.Count; i++) walkthrough.ContinueCommand.Execute();
+            Assert.True(walkthrough.CurrentItem.IsLastScreen);
+            Assert.False(page.ToolbarItems[0].IsEnabled);
+            walkthrough.ContinueCommand.Execute();
+
+            await phone.WaitForAsync<SignInPage, SignInPageViewModel>();
+            Assert.Equal((0, 1), (Preferences.Get("currentStage", -1), Preferences.Get("currentPage", -1)));
+        }
+
+        [Fact]
+        public async Task WalkthroughReopenedFromAboutGoesBackWithoutTouchingTheStage()
+        {
+            var phone = await PhoneApp.StartAsync();
+            (await ToSignInAsync(phone)).NavigateCommand.Execute("AboutPage");
+            (await phone.WaitForAsync<AboutPage, AboutPageViewModel>()).WalkthroughCommand.Execute();
+
+            (await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>()).SkipCommand.Execute();
+
+            await phone.WaitForAsync<AboutPage, AboutPageViewModel>();
+            Assert.Equal((0, 1), (App.CurrentStage, App.CurrentPage));
+        }
+
+        [Fact]
+        public async Task SigningInSyncsTheStoredProfileWithTheServiceAndTheApi()
+        {
+            var (_, _, user) = await SignInAsync("{\"CurrentMoMasterKey\":\"MK-DEMO\"}");
+
+            Assert.Equal("Demo Hospital", SavedProfile.CurrentMO.Name);
+            Assert.Equal(("Dr Test", user, Sub(user)), (App.UserProfile.Name, App.UserProfile.Email, App.UserProfile.UserGuid));
+            Assert.Contains("MK-DEMO", await LocalServer.GetAsync("api/App/Profile?uniqueId=" + Sub(user)));
+        }
+
+        [Fact]
+        public async Task ARefusedSignInCodeTellsTheUserAndStaysOnSignIn()
+        {
+            var phone = await PhoneApp.StartAsync();
+            var signIn = await ToSignInAsync(phone);
+            var alerts = PlatformDialogs.Alerts.Count;
+
+            Callback(phone, Constants.CognitoCallbackUrl + "?code=not-a-code");
+
+            await PhoneApp.Until(() => PlatformDialogs.Alerts.Count > alerts);
+            Assert.Equal(AppResources.LoginUnsuccessful, PlatformDialogs.Alerts.Last().Title);
+            Assert.IsType<SignInPage>(await phone.SettledAsync());
+            Assert.False(signIn.IsBusy);
+        }
+
+        [Fact]
+        public async Task ContinuingAnonymouslyTakesAnIdentityFromThePoolOnlyWhenConfirmed()
+        {
+            var phone = await PhoneApp.StartAsync();
+            var signIn = await ToSignInAsync(phone);
+            Answer(false);
+            signIn.SkipAuthCommand.Execute();
+            await PhoneApp.Until(() => PlatformDialogs.AlertAnswers.IsEmpty);
+            Assert.IsType<SignInPage>(await phone.SettledAsync());
+            Assert.Null(await SecureStorage.GetAsync("identity_id"));
+
+            Answer(true);
+            signIn.SkipAuthCommand.Execute();
+
+            await phone.WaitForAsync<RegistrationPage, RegistrationPageViewModel>(30);
+            Assert.Equal(UserState.Anonymous, SavedProfile.UserState);
+            Assert.Equal(await SecureStorage.GetAsync("identity_id"), SavedProfile.UserGuid);
+            Assert.Equal(Constants.AwsIdentityPoolId, Store.Update(d => d.Identities.Single(i => i.IdentityId == SavedProfile.UserGuid)).IdentityPoolId);
+        }
+
+        [Fact]
+        public async Task AnExpiredAccessTokenIsRefreshedBeforeTheProfileIsSaved()
+        {
+            var (_, edit, user) = await SignInAndEditProfileAsync();
+            var oldToken = await SecureStorage.GetAsync("access_token");
+            Preferences.Set("accessTokenCreated", JsonConvert.SerializeObject(DateTime.UtcNow.AddHours(-2)));
+
+            edit.UserName = "Dr Refreshed";
+            edit.SaveCommand.Execute();
+
+            await PhoneApp.Until(() => Store.Update(d => d.Users.First(u => u.Username == user).Attributes["name"]) == "Dr Refreshed");
+            Assert.NotEqual(oldToken, await SecureStorage.GetAsync("access_token"));
+            Assert.True(await AmazonCognitoHelper.IsAccessTokenValid());
+        }
+
+        [Fact]
+        public async Task ASessionThatCannotBeRenewedLeadsBackToSignIn()
+        {
+            var (phone, edit, _) = await SignInAndEditProfileAsync();
+            var (access, refresh) = (await SecureStorage.GetAsync("access_token"), await SecureStorage.GetAsync("refresh_token"));
+            Store.Update(d => d.AccessTokens.Remove(access) & d.RefreshTokens.Remove(refresh)); // revoked
+
+            edit.UserName = "Dr Expired";
+            edit.SaveCommand.Execute();
+
+            await phone.WaitForAsync<SignInPage, SignInPageViewModel>();
+            Assert.Equal(UserState.LoginExpired, App.UserProfile.UserState);
+            Assert.Contains(CrossToastPopUp.Shown, t => t.Message.StartsWith("Session expired"));
+        }
+
+        static void Push(int id, string type, string content) => new MyFirebaseMessagingService().OnMessageReceived(new RemoteMessage(id.ToString(),
+            new Dictionary<string, string> { ["message"] = JsonConvert.SerializeObject(new { Id = id, Created = DateTimeOffset.UtcNow, ShortCode = "_", MessageType = type, MessageAction = "AD", Summary = type, Content = content }) }));
+
+        [Fact]
+        public async Task RegistrationPicksFromPushedLookupsAndARestartResumesOnTheNextScreen()
+        {
+            var phone = await PhoneApp.StartAsync();
+            Push(501, "GR", "{\"Id\":7,\"Title\":\"Consultant\"}");
+            Push(502, "PR", "{\"Id\":8,\"Title\":\"Pharmacist\"}");
+            Push(503, "PA", "{\"Id\":9,\"Title\":\"Microbiology\"}");
+            await PhoneApp.Until(() => { using var db = new DataContext(); return db.PracticeAreas.Any() && db.Grades.Any() && db.Professions.Any(); });
+            Answer(true);
+            (await ToSignInAsync(phone)).SkipAuthCommand.Execute();
+            var registration = await phone.WaitForAsync<RegistrationPage, RegistrationPageViewModel>(30);
+            await PhoneApp.Until(() => registration.PracticeAreas.Count == 1);
+            var page = phone.Showing;
+
+            foreach (var (name, item) in new (string, object)[] { ("grades", registration.Grades[0]), ("professions", registration.Professions[0]), ("area", registration.PracticeAreas[0]) })
+                await Device.InvokeOnMainThreadAsync(() => page.FindByName<SfComboBox>(name).SelectedItem = item);
+            Assert.True(registration.ContinueEnabled);
+            registration.ContinueCommand.Execute();
+
+            await phone.WaitForAsync<MoDescriptionPage, MoDescriptionPageViewModel>();
+            Assert.Equal(("Consultant", 8, 9), (SavedProfile.Grade.Title, SavedProfile.ProfessionId, SavedProfile.PracticeAreaId));
+            var restarted = await PhoneApp.StartAsync(phone.AppData);
+            await restarted.WaitForAsync<MoDescriptionPage, MoDescriptionPageViewModel>();
+        }
+
+        [Fact]
+        public async Task MexPagesCheckTheEmailAndListTheUnitsOfTheChosenInstitutionRegionAndCareLevel()
+        {
+            // No route of this (MG) app reaches them: opened directly, on what the MX steps before store.
+            var phone = await PhoneApp.StartAsync(prepare: _ => Preferences.Set("UserProfile",
+                "{\"Institution\":{\"Id\":3,\"MasterKey\":\"ORG-DEMO\"},\"Region\":{\"Id\":1},\"LevelOfCare\":{\"Id\":2}}"));
+            (await ToSignInAsync(phone)).NavigateCommand.Execute("MexAboutYouPage");
+            var about = await phone.WaitForAsync<MexAboutYouPage, MexAboutYouPageViewModel>();
+            about.EmailEntryText = "not an email@";
+            Assert.True(about.EmailAddressHasError);
+            about.EmailEntryText = "sam@example.org";
+            Assert.False(about.EmailAddressHasError);
+
+            about.NavigateCommand.Execute("MexMedicalUnitPage");
+            var units = await phone.WaitForAsync<MexMedicalUnitPage, MexMedicalUnitPageViewModel>();
+            await PhoneApp.Until(() => units.MedicalUnits != null);
+            Assert.Equal(new[] { "Demo Hospital" }, units.MedicalUnits.Select(u => u.SiteName));
+            units.SelectedMedicalUnit = units.MedicalUnits[0];
+            Assert.True(units.IsEnabled);
+            Assert.Equal(10, SavedProfile.MedicalUnitId);
+        }
+
+        /// <summary>Restarts where the onboarding stored the organisation screen.</summary>
+        static async Task<(PhoneApp Phone, SelectMoPageViewModel Select)> StartOnSelectMoAsync(Action<string> prepare = null)
+        {
+            var phone = await PhoneApp.StartAsync(prepare: appData =>
+            {
+                prepare?.Invoke(appData);
+                Preferences.Set("currentStage", 2);
+                Preferences.Set("currentPage", 1);
+            });
+            var select = await phone.WaitForAsync<SelectMoPage, SelectMoPageViewModel>();
+            await PhoneApp.Until(() => select.SearchResults?.Count > 0);
+            return (phone, select);
+        }
+
+        /// <summary>Typing, on a UI thread with its synchronization context.</summary>
+        static void Type(Page page, string text)
+        {
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            try { page.FindByName<SearchBar>("MoSearchBar").Text = text; }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        }
+
+        static async Task ConfirmAsync(SelectMoPageViewModel select, string siteName)
+        {
+            select.ItemTappedCommand.Execute(select.SearchResults.First(s => s.Name == siteName));
+            await PhoneApp.Until(() => SfPopupLayout.Current?.IsOpen == true);
+            SfPopupLayout.Current.Accept();
+        }
+
+        [Fact]
+        public async Task SelectMoListsNearSitesSearchesByNameAndSavesTheConfirmedSite()
+        {
+            var (phone, select) = await StartOnSelectMoAsync();
+            Assert.Equal(new[] { "Demo Hospital", "Demo Community Hospital" }, select.SearchResults.Take(2).Select(s => s.Name));
+            Assert.Equal(select.SearchResults.Select(s => s.Name), select.MapMarkers.Select(m => m.Label));
+            ((ImageryLayer)phone.Showing.FindByName<SfMaps>("sfmap").Layers[0]).SelectMarker(select.MapMarkers[1]);
+            Assert.Equal("Demo Community Hospital", select.SelectedListItem.Name);
+
+            var nearSites = select.SearchResults;
+            Type(phone.Showing, "No");
+            await Task.Delay(1000);
+            Assert.Same(nearSites, select.SearchResults);
+            Type(phone.Showing, "Northfield");
+            await PhoneApp.Until(() => select.SearchResults != nearSites);
+            Assert.All(select.SearchResults, s => Assert.StartsWith("Northfield", s.Name));
+
+            await ConfirmAsync(select, "Northfield General Hospital");
+
+            await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
+            Assert.Equal(("MK-NFH-GEN", "Northfield General Hospital"), (SavedProfile.CurrentMoMasterKey, SavedProfile.CurrentMO.Name));
+        }
+
+        [Fact]
+        public async Task GuidesOfALegacyInstallAreOfferedAndRestoredWhenTheSiteIsConfirmed()
+        {
+            var (phone, select) = await StartOnSelectMoAsync(appData =>
+            {
+                Directory.CreateDirectory(Path.Combine(appData, "legacy", "abx"));
+                File.WriteAllText(Path.Combine(appData, "legacy", "abx", "info.json"), "{\"trust\":{\"shortname\":\"RDM\"},\"guide\":{\"code\":\"ABX\"}}");
+            });
+            Assert.Equal(("RDM", "ABX"), (App.OldGuideInfoList.Single().TrustShortCode, App.OldGuideInfoList.Single().GuideCode));
+            Answer(true);
+
+            await ConfirmAsync(select, "Demo Hospital");
+
+            var myGuides = await phone.WaitForAsync<SelectPackagePage, SelectPackagePageViewModel>(60);
+            Assert.Equal("Restore existing guides?", PlatformDialogs.Alerts.Last().Title);
+            await PhoneApp.Until(() => myGuides.Packages?.Count > 0);
+            Assert.Equal(new[] { 1000 }, myGuides.Packages.Select(p => p.GuideId));
+        }
+    }
+}

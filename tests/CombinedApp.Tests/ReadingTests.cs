@@ -1,0 +1,175 @@
+using CombinedApp.DAL;
+using CombinedApp.Droid.Services;
+using CombinedApp.Helpers;
+using CombinedApp.Interfaces;
+using CombinedApp.Services;
+using CombinedApp.ViewModels;
+using CombinedApp.Views.Content;
+using CombinedApp.Views.Package;
+using CombinedApp.Views.Tools;
+using Plugin.Toast;
+using Prism.Ioc;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace CombinedApp.Tests
+{
+    public class ReadingTests
+    {
+        /// <summary>
+        /// Starts the app, downloads the DEMO guides (1000 chosen) through the app's own services as the guide
+        /// list does, waits for their files and opens guide 1000 (package 2000) as LoadPackage does.
+        /// </summary>
+        static async Task<(PhoneApp Phone, ContentListPageViewModel List)> OpenGuideAsync()
+        {
+            var phone = await PhoneApp.StartAsync();
+            var container = ContainerLocator.Container;
+            var guides = container.Resolve<IGuideUpdateService>();
+            await guides.ProcessGuideUpdateResponse(await container.Resolve<IHttpService>().UpdateCheckWrapper("DEMO", 1000, 0), false, new List<int> { 1000 });
+            await ((AndroidDownloadTaskManager)container.Resolve<IDownloadTaskManager>()).WhenIdle();
+            await guides.LoadPackage(1000, 2000);
+            var list = await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
+            await PhoneApp.Until(() => list.Items != null);
+            return (phone, list);
+        }
+
+        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+        /// <summary>The user taps a row of a content list (the list's SelectedItem, as the view binds it).</summary>
+        static void Tap(PhoneApp phone, string title) =>
+            All(phone.Showing).OfType<ListView>().First().SelectedItem = ((ContentListPageViewModel)phone.Showing.BindingContext).Items.First(i => i.Title == title);
+
+        /// <summary>The user follows a link in the page's web view; returns whether the web view was told not to load it.</summary>
+        static bool Follow(PhoneApp phone, string url)
+        {
+            var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
+            ((IWebViewController)All(phone.Showing).OfType<WebView>().First()).SendNavigating(args);
+            return args.Cancel;
+        }
+
+        static async Task<ContentWebViewPageViewModel> ContentAsync(PhoneApp phone, string uniqueId)
+        {
+            await PhoneApp.Until(() => phone.Showing.BindingContext is ContentWebViewPageViewModel vm && vm.ParentItem?.UniqueId == uniqueId && vm.HtmlSource != null);
+            return (ContentWebViewPageViewModel)phone.Showing.BindingContext;
+        }
+
+        static int MetricCount(MetricType type)
+        {
+            using var scope = ContainerLocator.Container.CreateScope();
+            return scope.Resolve<IMetricRepository>().FindAll(m => m.MetricTypeId == (int)type).Count;
+        }
+
+        [Fact]
+        public async Task BrowsingListsLevelsIntroAndContentWithLocalImagesAndRewrittenLinks()
+        {
+            var (phone, list) = await OpenGuideAsync();
+
+            // The single root is skipped: its children are listed under its title.
+            Assert.Equal("Adult Antimicrobial Guide", list.Title);
+            Assert.Equal(new[] { "Infections", "Infusion pump settings" }, list.Items.Select(i => i.Title));
+
+            Tap(phone, "Infections");
+            var intro = await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
+            await PhoneApp.Until(() => intro.Items != null);
+            Assert.Contains("Choose an infection.", intro.HtmlSource.Html);
+            Assert.Equal($"file://{FileSystem.AppDataDirectory}/", intro.HtmlSource.BaseUrl);
+            Assert.Equal(new[] { "Pneumonia", "UTI" }, intro.Items.Select(i => i.Title));
+            All(phone.Showing).OfType<CollectionView>().First().SendScrolled(new ItemsViewScrolledEventArgs { VerticalDelta = 30 });
+            Assert.False(intro.IsSearchBarVisible);
+
+            Tap(phone, "Pneumonia");
+            var html = (await ContentAsync(phone, "g1000-pneumonia")).HtmlSource;
+            Assert.Equal($"file://{FileSystem.AppDataDirectory}/", html.BaseUrl);
+            Assert.Contains("Assess severity", html.Html);
+            Assert.Contains("Give amoxicillin", html.Html);
+            Assert.Contains("'UserImages/DEMO' + '/'+$(this).attr('data-appsrc')", html.Html);
+            Assert.True(File.Exists(Path.Combine(FileSystem.AppDataDirectory, "UserImages", "DEMO", "chart.png")));
+            Assert.Contains("'gl://'+$(this).attr('data-objid')", html.Html);
+            Assert.Contains("'dl://'+$(this).attr('data-drug-href')", html.Html);
+            Assert.Equal(1, MetricCount(MetricType.RenderPage));
+        }
+
+        [Fact]
+        public async Task LinksOpenRowsDrugsMailBrowserAndDocumentsAndUnknownOnesToast()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            Tap(phone, "Infections");
+            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
+            Tap(phone, "Pneumonia");
+            await ContentAsync(phone, "g1000-pneumonia");
+
+            Assert.True(Follow(phone, "gl://g1000-uti.html"));
+            await ContentAsync(phone, "g1000-uti");
+            Assert.True(Follow(phone, "dl://g1000-amox.html"));
+            await ContentAsync(phone, "g1000-amox");
+            Assert.Equal(1, MetricCount(MetricType.RenderPageDrug));
+
+            Follow(phone, "mailto:pharmacy@example.org?subject=Amoxicillin&body=Stock");
+            var mail = Email.Composed.Last();
+            Assert.Equal(("pharmacy@example.org", "Amoxicillin", "Stock"), (mail.To.Single(), mail.Subject, mail.Body));
+            Assert.True(Follow(phone, "https://www.example.org/cap"));
+            Assert.Equal(new Uri("https://www.example.org/cap"), Browser.Opened.Last());
+            Follow(phone, "https://www.example.org/cap.pdf");
+            Assert.Equal("http://docs.google.com/gview?embedded=true&url=https://www.example.org/cap.pdf", Launcher.Opened.Last().OriginalString);
+            Assert.True(Follow(phone, "gl://no-such-row.html"));
+            await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Content Unavailable, please notify guide author.");
+            Assert.True(Follow(phone, "tel:0123"));
+            await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Link cannot be opened");
+            Assert.Equal("g1000-amox", ((ContentWebViewPageViewModel)phone.Showing.BindingContext).ParentItem.UniqueId);
+        }
+
+        [Fact]
+        public async Task LinkIntoALockedSecureGuideComesBackFromItsPinToTheLinkedRow()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            Tap(phone, "Infections");
+            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
+            Tap(phone, "UTI");
+            await ContentAsync(phone, "g1000-uti");
+
+            Follow(phone, "gl://g1001-preop.html");
+            var pin = await phone.WaitForAsync<SecureGuidePage, SecureGuidePageViewModel>();
+            pin.PinCode = "1234";
+            pin.SubmitCommand.Execute();
+
+            var content = await ContentAsync(phone, "g1001-preop");
+            Assert.Contains("Cefuroxime 1.5 g IV", content.HtmlSource.Html);
+        }
+
+        [Fact]
+        public async Task SearchRanksSplitsByOrganisationOpensWithTheTermAndKeepsRecentSearches()
+        {
+            var (phone, list) = await OpenGuideAsync();
+            var container = ContainerLocator.Container;
+            await container.Resolve<IGuideUpdateService>().ProcessGuideUpdateResponse(await container.Resolve<IHttpService>().UpdateCheckWrapper("NFH", 1002, 0), false, new List<int> { 1002 });
+            var searchBar = All(phone.Showing).OfType<SearchBar>().First();
+
+            // "uti" is the UTI row's title but only in the content of Pneumonia: the title match ranks first.
+            searchBar.Text = "uti";
+            await PhoneApp.Until(() => list.PRList != null);
+            Assert.Equal(new[] { "Demo Trust", "Other Organisations" }, list.PRList.Select(g => g.Heading));
+            Assert.Equal(new[] { "g1000-uti", "g1000-pneumonia" }, list.PRList[0].Select(r => r.UniqueId));
+            Assert.Empty(list.PRList[1]);
+            searchBar.Text = "fever";
+            await PhoneApp.Until(() => list.PRList[1].Any());
+            Assert.Equal(("g1002-fever", 0), (list.PRList[1].Single().UniqueId, list.PRList[0].Count));
+            Assert.Equal(2, MetricCount(MetricType.Search));
+
+            searchBar.Text = "uti";
+            await PhoneApp.Until(() => list.PRList[0].Any());
+            All(phone.Showing).OfType<ListView>().Last().NotifyRowTapped(0, 0, null);
+            var content = await ContentAsync(phone, "g1000-uti");
+            Assert.Contains("var searchTerm =\"uti\";", content.HtmlSource.Html);
+
+            await PhoneApp.Until(() => App.SearchList?.FirstOrDefault()?.Any() == true);
+            Assert.Equal("Recent Searches", App.SearchList[0].Heading);
+            Assert.Equal("uti, UTI", App.SearchList[0].Single().Title);
+            phone.Activity.OnBackPressed();
+            searchBar.Text = "";
+            list.SearchFocusedCommand.Execute();
+            Assert.Same(App.SearchList, list.PRList);
+        }
+    }
+}
