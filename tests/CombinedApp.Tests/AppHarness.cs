@@ -53,7 +53,7 @@ namespace CombinedApp.Tests
         public Instrumentation Instrumentation { get; } = new Instrumentation();
         public string AppData { get; private set; }
 
-        public static async Task<PhoneApp> StartAsync(string appData = null, Action<string> prepare = null)
+        public static async Task<PhoneApp> StartAsync(string appData = null, Action<string> prepare = null, Intent launchIntent = null)
         {
             _ = LocalServer.Url;
             var app = new PhoneApp { AppData = appData ?? Path.Combine(Path.GetTempPath(), "combinedapp-app-" + Guid.NewGuid().ToString("N")) };
@@ -62,7 +62,7 @@ namespace CombinedApp.Tests
             prepare?.Invoke(app.AppData);
             // Subscriptions of an earlier run's app and view models would otherwise hear this run's messages.
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static)?.Invoke(null, null);
-            var launch = new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
+            var launch = launchIntent ?? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
             app.Activity = (MainActivity)app.Instrumentation.NewActivity(typeof(MainActivity), launch);
             app.Instrumentation.CallActivityOnCreate(app.Activity, new Bundle());
             app.Instrumentation.CallActivityOnStart(app.Activity);

@@ -115,20 +115,25 @@ namespace CombinedApp.Tests
         public async Task GuideUpdateEventUpdatesTheGuideAndTellsTheUser()
         {
             var phone = await StartWithGuideAsync();
+            int downloads;
             using (var db = new DataContext())
             {
                 db.Packages.Find(2000).Version = "2";
                 db.PackageRows.RemoveRange(db.PackageRows.Where(r => r.PackageId == 2000));
                 db.SaveChanges();
+                downloads = db.FileDownloads.Count();
             }
 
+            var alerts = PlatformDialogs.Alerts.Count;
             Push(Event("GU", "PB", new { GuideId = 1000, PackageId = 2000 }));
 
-            await PhoneApp.Until(() => PlatformDialogs.Alerts.Any(a => a.Title == AppResources.GuidelinesUpdated));
+            await PhoneApp.Until(() => PlatformDialogs.Alerts.Skip(alerts).Any(a => a.Title == AppResources.GuidelinesUpdated));
             using (var db = new DataContext())
             {
                 Assert.Equal("3", db.Packages.Find(2000).Version);
                 Assert.NotEmpty(db.PackageRows.Where(r => r.PackageId == 2000));
+                // The check sent the organisation's MF id too, so its image event, already applied, is not fetched again.
+                Assert.Equal(downloads, db.FileDownloads.Count());
             }
             await PhoneApp.Until(() => phone.Showing is ContentListPage);
         }
@@ -158,8 +163,8 @@ namespace CombinedApp.Tests
             Assert.DoesNotContain(NotificationManager.Posted, p => p.Notification.ContentText == unknown.Summary);
 
             // Tapping it starts the app with the message as extras: "NotificationLaunch" records a metric.
-            var launch = posted.ContentIntent.Intent;
-            Assert.Contains("message", launch.Extras.KeySet());
+            await PhoneApp.StartAsync(phone.AppData, launchIntent: posted.ContentIntent.Intent);
+            await PhoneApp.Until(() => new DataContext().Metrics.Any(m => m.MetricTypeId == (int)MetricType.NotificationLaunch));
         }
 
         [Fact]
@@ -181,6 +186,9 @@ namespace CombinedApp.Tests
             for (var i = 0; i < 100 && (await TopicsAsync()).Contains(demo); i++) await Task.Delay(100);
             Assert.Contains(nfh, await TopicsAsync());
             Assert.DoesNotContain(demo, await TopicsAsync());
+
+            new MyFirebaseMessagingService().OnNewToken("fcm-renewed");
+            await PhoneApp.Until(() => App.DeviceToken == "fcm-renewed");
         }
 
         [Fact]

@@ -1,10 +1,8 @@
-using CombinedApp.ApiClient;
 using CombinedApp.DAL;
 using CombinedApp.DAL.Entities;
 using CombinedApp.Droid.Services;
 using CombinedApp.Interfaces;
 using CombinedApp.ViewModels;
-using CombinedApp.Views;
 using CombinedApp.Views.Content;
 using CombinedApp.Views.MO;
 using CombinedApp.Views.Package;
@@ -24,9 +22,9 @@ namespace CombinedApp.Tests
         /// <summary>
         /// Starts the app as it restarts after the user chose the organisation with this site
         /// (SelectMoPage saves the profile's CurrentMO, the onboarding its stage and page): the
-        /// organisation's guide list shows.
+        /// organisation's guide list opens.
         /// </summary>
-        static async Task<(PhoneApp Phone, MoGuideListPageViewModel List)> StartInOrganisationAsync(string masterKey)
+        static async Task<PhoneApp> StartInOrganisationAsync(string masterKey)
         {
             var site = JObject.Parse(await LocalServer.GetAsync("api/App/GetGuidesBySiteMasterKey?masterkey=" + masterKey))["SelectedSite"];
             App.HasNoGuidesAlertBeenDisplayed = false;
@@ -36,13 +34,14 @@ namespace CombinedApp.Tests
                 Preferences.Set("currentStage", 2);
                 Preferences.Set("currentPage", 2);
             });
-            return (phone, await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>());
+            return phone;
         }
 
         /// <summary>Downloads all of Demo Hospital's guides (1000 and the secure 1001) from its guide list.</summary>
         static async Task<(PhoneApp Phone, SelectPackagePageViewModel MyGuides)> DownloadDemoGuidesAsync()
         {
-            var (phone, list) = await StartInOrganisationAsync("MK-DEMO");
+            var phone = await StartInOrganisationAsync("MK-DEMO");
+            var list = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
             await PhoneApp.Until(() => list.Guides?.Count == 2);
             list.DownloadCommand.Execute("all");
             var myGuides = await phone.WaitForAsync<SelectPackagePage, SelectPackagePageViewModel>(60);
@@ -130,17 +129,21 @@ namespace CombinedApp.Tests
         }
 
         [Fact]
-        public async Task OrganisationWithoutGuidesLeadsToOtherOrganisationsGuides()
+        public async Task OrganisationWithoutGuidesLeadsToAnotherOrganisationsGuideWhichOpensOnDownload()
         {
             PlatformDialogs.Alerts.Clear();
-            var (phone, list) = await StartInOrganisationAsync("MK-DEMO-COMM");
+            var phone = await StartInOrganisationAsync("MK-DEMO-COMM");
 
             var others = await phone.WaitForAsync<FindActivePackage, FindActivePackageViewModel>();
-            Assert.True(list.NoGuidesForOrganisation);
+            Assert.True(((MoGuideListPageViewModel)phone.Showing.Navigation.NavigationStack[0].BindingContext).NoGuidesForOrganisation);
             Assert.Contains(PlatformDialogs.Alerts, a => a.Title == "No guides for selected Organisation");
             await PhoneApp.Until(() => others.ActiveSites?.Count == 2);
 
+            // The search bar raises the command on the phone's UI thread, which has a synchronization context.
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             others.SearchCommand.Execute("north");
+            SynchronizationContext.SetSynchronizationContext(previous);
             await PhoneApp.Until(() => others.ActiveSites.Count == 1);
             ListOf(phone.Showing).TapItem(others.ActiveSites.Single());
 
@@ -152,6 +155,13 @@ namespace CombinedApp.Tests
             Plugin.Toast.CrossToastPopUp.Shown.Clear();
             nfh.DownloadCommand.Execute("selection");
             await PhoneApp.Until(() => Plugin.Toast.CrossToastPopUp.Shown.Any(t => t.Message.StartsWith("Guide download failed")));
+
+            // One guide selected is opened straight away.
+            ListOf(phone.Showing).TapItem(nfh.Guides.Single());
+            Assert.True(nfh.IsItemSelected);
+            nfh.DownloadCommand.Execute("selection");
+            await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
+            Assert.Equal((1002, "NFH"), (SavedProfile.CurrentGuideId, SavedProfile.CurrentShortCode));
         }
     }
 }

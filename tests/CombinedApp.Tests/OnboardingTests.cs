@@ -202,17 +202,15 @@ namespace CombinedApp.Tests
             (await ToSignInAsync(phone)).SkipAuthCommand.Execute();
             var registration = await phone.WaitForAsync<RegistrationPage, RegistrationPageViewModel>(30);
             await PhoneApp.Until(() => registration.PracticeAreas.Count == 1);
-            var page = phone.Showing;
 
             foreach (var (name, item) in new (string, object)[] { ("grades", registration.Grades[0]), ("professions", registration.Professions[0]), ("area", registration.PracticeAreas[0]) })
-                await Device.InvokeOnMainThreadAsync(() => page.FindByName<SfComboBox>(name).SelectedItem = item);
+                phone.Showing.FindByName<SfComboBox>(name).SelectedItem = item;
             Assert.True(registration.ContinueEnabled);
             registration.ContinueCommand.Execute();
 
             await phone.WaitForAsync<MoDescriptionPage, MoDescriptionPageViewModel>();
             Assert.Equal(("Consultant", 8, 9), (SavedProfile.Grade.Title, SavedProfile.ProfessionId, SavedProfile.PracticeAreaId));
-            var restarted = await PhoneApp.StartAsync(phone.AppData);
-            await restarted.WaitForAsync<MoDescriptionPage, MoDescriptionPageViewModel>();
+            await (await PhoneApp.StartAsync(phone.AppData)).WaitForAsync<MoDescriptionPage, MoDescriptionPageViewModel>();
         }
 
         [Fact]
@@ -237,7 +235,7 @@ namespace CombinedApp.Tests
             Assert.Equal(10, SavedProfile.MedicalUnitId);
         }
 
-        /// <summary>Restarts where the onboarding stored the organisation screen.</summary>
+        /// <summary>Restarts on the organisation screen the onboarding stored.</summary>
         static async Task<(PhoneApp Phone, SelectMoPageViewModel Select)> StartOnSelectMoAsync(Action<string> prepare = null)
         {
             var phone = await PhoneApp.StartAsync(prepare: appData =>
@@ -295,8 +293,8 @@ namespace CombinedApp.Tests
         {
             var (phone, select) = await StartOnSelectMoAsync(appData =>
             {
-                Directory.CreateDirectory(Path.Combine(appData, "legacy", "abx"));
-                File.WriteAllText(Path.Combine(appData, "legacy", "abx", "info.json"), "{\"trust\":{\"shortname\":\"RDM\"},\"guide\":{\"code\":\"ABX\"}}");
+                var legacy = Directory.CreateDirectory(Path.Combine(appData, "legacy", "abx")).FullName;
+                File.WriteAllText(Path.Combine(legacy, "info.json"), "{\"trust\":{\"shortname\":\"RDM\"},\"guide\":{\"code\":\"ABX\"}}");
             });
             Assert.Equal(("RDM", "ABX"), (App.OldGuideInfoList.Single().TrustShortCode, App.OldGuideInfoList.Single().GuideCode));
             Answer(true);

@@ -99,7 +99,10 @@ namespace CombinedApp.Tests
 
             edit.SelectMoCommand.Execute();
             var select = await phone.WaitForAsync<SelectMoPage, SelectMoPageViewModel>();
-            await Device.InvokeOnMainThreadAsync(() => select.SearchCommand.Execute("Northfield"));
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            try { select.SearchCommand.Execute("Northfield"); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
             await PhoneApp.Until(() => select.SearchResults?.Any(s => s.MasterKey == "MK-NFH-GEN") == true);
             select.ItemTappedCommand.Execute(select.SearchResults.First(s => s.MasterKey == "MK-NFH-GEN"));
             await PhoneApp.Until(() => SfPopupLayout.Current?.IsOpen == true);

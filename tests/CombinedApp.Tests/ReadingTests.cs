@@ -24,6 +24,7 @@ namespace CombinedApp.Tests
         /// </summary>
         static async Task<(PhoneApp Phone, ContentListPageViewModel List)> OpenGuideAsync()
         {
+            App.SearchList = null; // a new process has no recent searches yet
             var phone = await PhoneApp.StartAsync();
             var container = ContainerLocator.Container;
             var guides = container.Resolve<IGuideUpdateService>();
@@ -38,8 +39,20 @@ namespace CombinedApp.Tests
         static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
 
         /// <summary>The user taps a row of a content list (the list's SelectedItem, as the view binds it).</summary>
-        static void Tap(PhoneApp phone, string title) =>
-            All(phone.Showing).OfType<ListView>().First().SelectedItem = ((ContentListPageViewModel)phone.Showing.BindingContext).Items.First(i => i.Title == title);
+        static void Tap(PhoneApp phone, string title)
+        {
+            var row = ((ContentListPageViewModel)phone.Showing.BindingContext).Items.First(i => i.Title == title);
+            if (phone.Showing.FindByName("NavItemsCollection") is ListView list) list.SelectedItem = row;
+            else phone.Showing.FindByName<CollectionView>("NavItemsCollection").SelectedItem = row;
+        }
+
+        /// <summary>The user types into the page's search bar (on the UI thread, whose looper the search's debounce posts back to).</summary>
+        static void Type(PhoneApp phone, string text)
+        {
+            if (SynchronizationContext.Current == null)
+                SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            All(phone.Showing).OfType<SearchBar>().First().Text = text;
+        }
 
         /// <summary>The user follows a link in the page's web view; returns whether the web view was told not to load it.</summary>
         static bool Follow(PhoneApp phone, string url)
@@ -144,20 +157,19 @@ namespace CombinedApp.Tests
             var (phone, list) = await OpenGuideAsync();
             var container = ContainerLocator.Container;
             await container.Resolve<IGuideUpdateService>().ProcessGuideUpdateResponse(await container.Resolve<IHttpService>().UpdateCheckWrapper("NFH", 1002, 0), false, new List<int> { 1002 });
-            var searchBar = All(phone.Showing).OfType<SearchBar>().First();
 
             // "uti" is the UTI row's title but only in the content of Pneumonia: the title match ranks first.
-            searchBar.Text = "uti";
+            Type(phone, "uti");
             await PhoneApp.Until(() => list.PRList != null);
             Assert.Equal(new[] { "Demo Trust", "Other Organisations" }, list.PRList.Select(g => g.Heading));
             Assert.Equal(new[] { "g1000-uti", "g1000-pneumonia" }, list.PRList[0].Select(r => r.UniqueId));
             Assert.Empty(list.PRList[1]);
-            searchBar.Text = "fever";
+            Type(phone, "fever");
             await PhoneApp.Until(() => list.PRList[1].Any());
             Assert.Equal(("g1002-fever", 0), (list.PRList[1].Single().UniqueId, list.PRList[0].Count));
             Assert.Equal(2, MetricCount(MetricType.Search));
 
-            searchBar.Text = "uti";
+            Type(phone, "uti");
             await PhoneApp.Until(() => list.PRList[0].Any());
             All(phone.Showing).OfType<ListView>().Last().NotifyRowTapped(0, 0, null);
             var content = await ContentAsync(phone, "g1000-uti");
@@ -167,9 +179,126 @@ namespace CombinedApp.Tests
             Assert.Equal("Recent Searches", App.SearchList[0].Heading);
             Assert.Equal("uti, UTI", App.SearchList[0].Single().Title);
             phone.Activity.OnBackPressed();
-            searchBar.Text = "";
+            Type(phone, "");
             list.SearchFocusedCommand.Execute();
             Assert.Same(App.SearchList, list.PRList);
+        }
+
+        [Fact]
+        public async Task SearchFromAContentPageOpensTheResultBeforeAnyRecentSearchExists()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            Tap(phone, "Infections");
+            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
+            Tap(phone, "Pneumonia");
+            var page = await ContentAsync(phone, "g1000-pneumonia");
+
+            Type(phone, "uti");
+            await PhoneApp.Until(() => page.SearchItems != null);
+            All(phone.Showing).OfType<ListView>().Single().NotifyRowTapped(0, 0, null);
+
+            var content = await ContentAsync(phone, "g1000-uti");
+            Assert.Contains("var searchTerm =\"uti\";", content.HtmlSource.Html);
+            await PhoneApp.Until(() => MetricCount(MetricType.SelectSearchResult) == 1);
+        }
+
+        [Fact]
+        public async Task MissingImageIsOfferedDownloadedFromTheServerAndRenderedFromUserImages()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            var chart = Path.Combine(FileSystem.AppDataDirectory, "UserImages", "DEMO", "chart.png");
+            File.Delete(chart);
+            Tap(phone, "Infections");
+            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
+            PlatformDialogs.AlertAnswers.Enqueue(true);
+            Tap(phone, "Pneumonia");
+
+            var page = await ContentAsync(phone, "g1000-pneumonia");
+            await PhoneApp.Until(() => File.Exists(chart) && !page.IsBusy);
+            Assert.Equal("Missing images found", PlatformDialogs.Alerts.Last().Title);
+            Assert.Equal(File.ReadAllBytes(chart).Length, new FileInfo(chart).Length);
+            Assert.Contains("UserImages/DEMO", page.HtmlSource.Html);
+        }
+
+        [Fact]
+        public async Task MedicalDeviceRowAsksForThePinRefusesAWrongOneAndKeepsTheRightOne()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            Tap(phone, "Infusion pump settings");
+            var pin = await phone.WaitForAsync<MedicalDevicePinPage, MedicalDevicePinPageViewModel>();
+
+            pin.PinCode = "1111";
+            pin.SubmitCommand.Execute();
+            await PhoneApp.Until(() => PlatformDialogs.Alerts.LastOrDefault()?.Title == "Incorrect Pin");
+            Assert.IsType<MedicalDevicePinPage>(phone.Showing);
+
+            pin.PinCode = "2468";
+            pin.SubmitCommand.Execute();
+            Assert.Contains("Vancomycin: 10 ml/h.", (await ContentAsync(phone, "g1000-pump")).HtmlSource.Html);
+            Assert.Equal("DEMO", App.UserProfile.MedicalDevicePins.Single().ShortCode);
+
+            // Kept: the link in the Infections intro opens the device page without asking again.
+            phone.Activity.OnBackPressed();
+            await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
+            Tap(phone, "Infections");
+            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
+            Assert.True(Follow(phone, "gl://g1000-pump.html"));
+            await ContentAsync(phone, "g1000-pump");
+        }
+
+        [Fact]
+        public async Task ShareAndLikeFromTheToolbarRecordTheirMetrics()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            Tap(phone, "Infections");
+            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
+            Tap(phone, "UTI");
+            await ContentAsync(phone, "g1000-uti");
+
+            ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Share")).Activate();
+            Assert.Equal($"{Constants.EnvironmentViewerUrl}1000#content,g1000-uti", Share.Requests.Last().Uri);
+            ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Like")).Activate();
+            await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Liked");
+            Assert.Equal((1, 1), (MetricCount(MetricType.ShareGuidance), MetricCount(MetricType.LikeGuidance)));
+        }
+
+        [Fact]
+        public async Task PartnerBannerShowsTheServersLinkAndOpensIt()
+        {
+            Android.Content.PM.PackageManager.InstalledSchemes.Add("eolas-app");
+            try
+            {
+                var (_, list) = await OpenGuideAsync();
+                await PhoneApp.Until(() => list.IsRedirectBannerVisible && list.BravivexInstalled);
+                list.RedirectCommand.Execute();
+                await PhoneApp.Until(() => Browser.Opened.LastOrDefault()?.OriginalString == "https://partner.example/open/DEMO");
+            }
+            finally
+            {
+                Android.Content.PM.PackageManager.InstalledSchemes.Remove("eolas-app");
+            }
+        }
+
+        [Fact]
+        public async Task ToolsTabOpensTheDrugListAndTheCalculators()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            var tabs = (TabbedPage)((NavigationPage)phone.Showing.Parent).Parent;
+            tabs.CurrentPage = tabs.Children[1];
+            var tools = await phone.WaitForAsync<ToolsPage, ToolsPageViewModel>();
+            var buttons = All(phone.Showing).OfType<Button>().ToList();
+            Assert.All(buttons, b => Assert.True(b.IsVisible));
+
+            ((IButtonController)buttons[0]).SendClicked();
+            var drugs = await phone.WaitForAsync<DrugListPage, DrugListPageViewModel>();
+            await PhoneApp.Until(() => drugs.DrugItems != null);
+            Assert.Equal("Amoxicillin", drugs.DrugItems.Single().Title);
+            phone.Activity.OnBackPressed();
+            await phone.WaitForAsync<ToolsPage, ToolsPageViewModel>();
+            ((IButtonController)buttons[1]).SendClicked();
+            var calculators = await phone.WaitForAsync<CalculatorListPage, CalculatorListPageViewModel>();
+            await PhoneApp.Until(() => calculators.Calculators?.Any() == true);
+            Assert.Equal("crcl", calculators.Calculators.Single().Key);
         }
     }
 }

@@ -15,19 +15,18 @@ namespace CombinedApp.Tests
     /// </summary>
     public class ServerApiTests
     {
-        static async Task<T> Resolve<T>(Func<T, Task> use)
+        /// <summary>Uses a service resolved the way App registered it, in a scope of its own.</summary>
+        static async Task Use<T>(Func<T, Task> use)
         {
             using var scope = ContainerLocator.Container.CreateScope();
-            var service = scope.Resolve<T>();
-            await use(service);
-            return service;
+            await use(scope.Resolve<T>());
         }
 
         [Fact]
         public async Task SiteQueriesAreAnsweredFromTheRequest()
         {
             await PhoneApp.StartAsync();
-            await Resolve<IHttpService>(async http =>
+            await Use<IHttpService>(async http =>
             {
                 var search = await http.SearchSitesAsync("northfield");
                 Assert.Equal(new[] { "Northfield Clinic", "Northfield General Hospital" }, search.Sites.Select(s => s.Name));
@@ -46,10 +45,11 @@ namespace CombinedApp.Tests
         public async Task UpdateCheckForAGuideYieldsItsRows()
         {
             await PhoneApp.StartAsync();
-            await Resolve<IHttpService>(async http =>
+            await Use<IHttpService>(async http =>
             {
-                var update = Assert.Single(await http.UpdateCheckWrapper("DEMO", 1000));
-                Assert.Equal(2000, update.PackageId);
+                var updates = await http.UpdateCheckWrapper("DEMO", 1000, 2000);
+                Assert.Equal(new[] { 2000 }, updates.Select(u => u.PackageId));
+                var update = updates.Single();
                 Assert.Contains(update.PackageRows, r => r.IsDrug && r.Title == "Amoxicillin");
                 Assert.Contains(update.PackageRows, r => r.ParentId == null && !r.IsDrug);
             });
@@ -61,12 +61,12 @@ namespace CombinedApp.Tests
             await PhoneApp.StartAsync();
             App.ActiveGuides = new ActiveGuidesResponse { PublisherSites = new List<ActiveSiteModel>() };
 
-            Assert.True(await (await Resolve<IHttpService>(_ => Task.CompletedTask)).RefreshActiveGuidesAsync());
+            await Use<IHttpService>(async http => Assert.True(await http.RefreshActiveGuidesAsync()));
 
             using var db = new DataContext();
             Assert.Equal(App.ActiveGuides.PublisherSites.Select(s => s.Id).OrderBy(i => i), db.ActiveSites.Select(s => s.Id).OrderBy(i => i).ToList());
             Assert.Contains(10, db.ActiveSites.Select(s => s.Id));
-            Assert.Contains(db.Packages, p => p.PackageId == 2001 && p.AppSite.Id == 10);
+            Assert.Contains(db.Packages.Include(p => p.AppSite), p => p.PackageId == 2001 && p.AppSite.Id == 10);
         }
 
         [Fact]
@@ -81,11 +81,11 @@ namespace CombinedApp.Tests
             App.UserProfile.CurrentPackageId = 2000;
             var objectId = Guid.NewGuid().ToString();
 
-            await Resolve<IRecordMetric>(m => m.RecordMetric(MetricType.GuidelineView, objectId));
+            await Use<IRecordMetric>(m => m.RecordMetric(MetricType.GuidelineView, objectId));
             using (var db = new DataContext())
-                Assert.Equal(objectId, Assert.Single(db.Metrics).ObjectId);
+                Assert.Contains(db.Metrics, m => m.ObjectId == objectId && m.ModelType == 2);
 
-            Assert.True(await (await Resolve<IMetricsService>(_ => Task.CompletedTask)).SendMetricsToServer());
+            await Use<IMetricsService>(async metrics => Assert.True(await metrics.SendMetricsToServer()));
 
             var recorded = await LocalServer.GetAsync("api/Metrics/Recorded");
             Assert.Contains($"\"Shortcode\":\"DEMO\"", recorded);

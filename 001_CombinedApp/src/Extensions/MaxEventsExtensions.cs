@@ -5,8 +5,8 @@ namespace CombinedApp.Extensions
     public static class MaxEventsExtensions
     {
         /// <summary>
-        /// Starts from a copy of the "_" defaults, then overrides only keys already present there.
-        /// Example: "_"={a:5,b:3} with code={b:1,c:9} gives {a:5,b:1}.
+        /// Starts from a copy of the "_" defaults, then adds or overrides the short code's keys.
+        /// Example: "_"={a:5,b:3} with code={b:1,c:9} gives {a:5,b:1,c:9}.
         /// </summary>
         public static Dictionary<string, int> GetShortcodeMaxEvents(this Dictionary<string, Dictionary<string, int>> maxEvents, string shortCode)
         {
@@ -19,8 +19,7 @@ namespace CombinedApp.Extensions
             {
                 foreach (var pair in App.MaxEvents[shortCode])
                 {
-                    if (retval.ContainsKey(pair.Key))
-                        retval[pair.Key] = pair.Value;
+                    retval[pair.Key] = pair.Value;
                 }
             }
 

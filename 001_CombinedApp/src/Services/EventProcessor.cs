@@ -74,7 +74,7 @@ namespace CombinedApp.Services
                     case "CF":
                         if (message.Content.TryParseJsonToType<AppFile>(out var coreFile))
                         {
-                            await _dl.ProcessCoreFileEvents(new List<EventMessage> { message });
+                            await sc.Resolve<IDownloadTaskManager>().ScheduleDownloads(await _dl.ProcessCoreFileEvents(new List<EventMessage> { message }), true);
                         }
 
                         break;
@@ -111,7 +111,7 @@ namespace CombinedApp.Services
                     case "MF":
                         if (message.Content.TryParseJsonToType<AppFile>(out var moFile))
                         {
-                            await _dl.ProcessOrganisationFileEvents(new List<EventMessage> { message}, message.ShortCode);
+                            await sc.Resolve<IDownloadTaskManager>().ScheduleDownloads(await _dl.ProcessOrganisationFileEvents(new List<EventMessage> { message}, message.ShortCode), true);
                         }
 
                         break;

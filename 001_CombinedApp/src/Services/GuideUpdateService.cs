@@ -143,7 +143,7 @@ namespace CombinedApp.Services
 
         /// <summary>
         /// Records the package as the current guide in the database and the profile, and joins its
-        /// organisation's push topic.
+        /// organisation's push topic (leaving the previous organisation's).
         /// </summary>
         public async Task<bool> SetPackageAsCurrentGuide(int packageId, int guideId)
         {
@@ -162,6 +162,7 @@ namespace CombinedApp.Services
                 package.IsActive = true;
                 await packageRepository.SaveAsync();
 
+                var previousShortCode = App.UserProfile.CurrentShortCode;
                 App.UserProfile.CurrentGuideId = guideId;
                 App.UserProfile.CurrentPackageId = packageId;
                 App.UserProfile.CurrentShortCode = package.OrganisationShortCode;
@@ -170,7 +171,13 @@ namespace CombinedApp.Services
                 App.UserProfile.DownloadedGuideIds[guideId] = true;
                 Preferences.Set("UserProfile", JsonConvert.SerializeObject(App.UserProfile));
 
-                _ = Task.Run(() => _snsService.SubscribeToMoTopic(package.OrganisationShortCode));
+                // A guide of another organisation leaves the previous organisation's topic.
+                _ = Task.Run(async () =>
+                {
+                    if (previousShortCode != null && previousShortCode != package.OrganisationShortCode)
+                        await _snsService.UnsubscribeFromMoTopic(previousShortCode);
+                    await _snsService.SubscribeToMoTopic(package.OrganisationShortCode);
+                });
                 return true;
             }
         }

@@ -65,7 +65,7 @@ namespace CombinedApp.Services
             mdict.Add("ProfessionId", App.UserProfile?.ProfessionId?.ToString());
             mdict.Add("OS", DeviceInfo.Platform.ToString());
             
-            mdict.Add("VisitorId", App.UserProfile?.UserGuid?.ToString());
+            mdict.Add("VisitorId", App.UserProfile?.VisitorId?.ToString());
             // The key says local time but the value is UTC, formatted en-GB "G" as day/month/year
             // with 24-hour time, for example "05/03/2024 14:07:09".
             mdict.Add("LocalTime", DateTime.UtcNow.ToString("G", CultureInfo.GetCultureInfo("en-GB")));

@@ -40,7 +40,7 @@ namespace CombinedApp.Services
             {
                 using (var sc = ContainerLocator.Container.CreateScope())
                 {
-                    if (await sc.Resolve<IPackageRepository>().GuideExists(guideId))
+                    if ((await sc.Resolve<IPackageRepository>().FindAllAsync(p => p.GuideId == guideId && p.IsDownloaded)).Any())
                         continue;
                 }
 
@@ -60,7 +60,7 @@ namespace CombinedApp.Services
             int packageId;
             using (var sc = ContainerLocator.Container.CreateScope())
             {
-                packageId = (await sc.Resolve<IPackageRepository>().FindAllAsync(p => p.GuideId == guideId)).FirstOrDefault()?.PackageId ?? 0;
+                packageId = (await sc.Resolve<IPackageRepository>().FindAllAsync(p => p.GuideId == guideId && p.IsDownloaded)).FirstOrDefault()?.PackageId ?? 0;
             }
 
             if (packageId == 0)

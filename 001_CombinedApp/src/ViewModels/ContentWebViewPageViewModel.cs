@@ -826,7 +826,8 @@ public class ContentWebViewPageViewModel : ViewModelBase
                     (await _packageRowDb.FindAllAsync(p => groupResult.Select(r => r.Result.TappedRowId).Contains(p.Id)))
                     .ToList();
                 // Index 0 of App.SearchList is the history group, which is cleared and refilled in
-                // place; App.SearchList must already hold at least one list.
+                // place; it is created when no recent search has been kept yet.
+                App.SearchList ??= new List<PackageRowList> { new PackageRowList { Heading = "Recent Searches" } };
                 App.SearchList[0].Clear();
                 // Only top-level rows with no GuidelineUrl and no parent in the current package go
                 // into the history, so entries for other packages are dropped.
