@@ -10,7 +10,6 @@ using CombinedApp.Interfaces;
 using CombinedApp.Resources;
 using CombinedApp.Services;
 using CombinedApp.ViewModels;
-using CombinedApp.Views;
 using CombinedApp.Views.Content;
 using CombinedApp.Views.Login;
 using CombinedApp.Views.Walkthrough;
@@ -31,29 +30,27 @@ namespace CombinedApp.Tests
         static int nextEventId = 1000;
 
         /// <summary>
-        /// A first start where the user skips sign-in (LoginSuccessPage gives the visitor id), then the guide
-        /// got through the app's own update check and opened, as picking it in the guide list does.
+        /// Without a phone: a first start where the user skips sign-in (LoginSuccessPage gives the visitor id).
+        /// Then the guide is got through the app's own update check and opened, as picking it in the guide list does.
         /// </summary>
-        static async Task<PhoneApp> StartWithGuideAsync(int guideId = 1000, int packageId = 2000)
+        static async Task<PhoneApp> OpenGuideAsync(PhoneApp phone = null, int guideId = 1000, int packageId = 2000)
         {
-            var phone = await PhoneApp.StartAsync();
-            (await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>()).SkipCommand.Execute();
-            PlatformDialogs.AlertAnswers.Enqueue(true);
-            (await phone.WaitForAsync<SignInPage, SignInPageViewModel>()).SkipAuthCommand.Execute();
-            await PhoneApp.Until(() => App.UserProfile.VisitorId.HasValue);
-            await phone.SettledAsync();
-            await OpenGuideAsync(phone, guideId, packageId);
-            return phone;
-        }
-
-        static async Task OpenGuideAsync(PhoneApp phone, int guideId, int packageId)
-        {
+            if (phone == null)
+            {
+                phone = await PhoneApp.StartAsync();
+                (await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>()).SkipCommand.Execute();
+                PlatformDialogs.AlertAnswers.Enqueue(true);
+                (await phone.WaitForAsync<SignInPage, SignInPageViewModel>()).SkipAuthCommand.Execute();
+                await PhoneApp.Until(() => App.UserProfile.VisitorId.HasValue);
+                await phone.SettledAsync();
+            }
             var updates = await Resolve<IHttpService>().UpdateCheckWrapper(null, guideId, 0);
             var guides = Resolve<IGuideUpdateService>();
             await guides.ProcessGuideUpdateResponse(updates);
             await guides.LoadPackage(guideId, packageId);
             await PhoneApp.Until(() => phone.Showing is ContentListPage && App.UserProfile.CurrentPackageId == packageId);
             await ((AndroidDownloadTaskManager)Resolve<IDownloadTaskManager>()).WhenIdle();
+            return phone;
         }
 
         static T Resolve<T>() => ContainerLocator.Container.Resolve<T>();
@@ -68,21 +65,14 @@ namespace CombinedApp.Tests
         static void Push(EventMessage message) => new MyFirebaseMessagingService().OnMessageReceived(
             new RemoteMessage("msg-" + message.Id, new Dictionary<string, string> { { "message", JsonConvert.SerializeObject(message) } }));
 
-        static async Task<EventMessage> StoredEventAsync(int id)
-        {
-            EventMessage stored = null;
-            await PhoneApp.Until(() => (stored = new DataContext().Events.Find(id)) != null);
-            return stored;
-        }
-
         [Fact]
         public async Task PushedEventsAreStoredAppliedAndCounted()
         {
-            var phone = await StartWithGuideAsync();
+            await OpenGuideAsync();
 
             var grade = Event("GR", "AD", new { Id = 77, Name = "Registrar" });
             Push(grade);
-            await StoredEventAsync(grade.Id);
+            await PhoneApp.Until(() => new DataContext().Events.Find(grade.Id) != null);
             await PhoneApp.Until(() => new DataContext().Grades.Find(77) != null);
             Assert.Equal(grade.Id, App.MaxEvents["DEMO"]["GR"]);
             Assert.Contains($"\"GR\":{grade.Id}", Xamarin.Essentials.Preferences.Get("maxEvents", ""));
@@ -99,7 +89,7 @@ namespace CombinedApp.Tests
         [Fact]
         public async Task PushedFileEventsAreDownloaded()
         {
-            var phone = await StartWithGuideAsync();
+            var phone = await OpenGuideAsync();
             var coreFile = Path.Combine(phone.AppData, "global", "guide.css");
             var orgFile = Path.Combine(phone.AppData, "UserImages", "DEMO", "extra.png");
             File.Delete(coreFile);
@@ -114,7 +104,7 @@ namespace CombinedApp.Tests
         [Fact]
         public async Task GuideUpdateEventUpdatesTheGuideAndTellsTheUser()
         {
-            var phone = await StartWithGuideAsync();
+            var phone = await OpenGuideAsync();
             int downloads;
             using (var db = new DataContext())
             {
@@ -141,7 +131,7 @@ namespace CombinedApp.Tests
         [Fact]
         public async Task NotificationsShowAsDialogInForegroundAndAsNotificationInBackground()
         {
-            var phone = await StartWithGuideAsync();
+            var phone = await OpenGuideAsync();
             Assert.True(NotificationManager.Channels.ContainsKey("combinedapp_notification_channel"));
 
             var body = "Foreground " + Guid.NewGuid();
@@ -170,22 +160,29 @@ namespace CombinedApp.Tests
         [Fact]
         public async Task DeviceTokenSubscribesToCoreAndOrganisationTopicsAndLeavesTheOldOne()
         {
-            var phone = await StartWithGuideAsync();
+            var phone = await OpenGuideAsync();
             await PhoneApp.Until(() => App.DeviceToken != null && App.EndpointArn != null);
 
-            async Task<List<string>> TopicsAsync() => JArray.Parse(await LocalServer.GetAsync("sns/subscriptions"))
-                .Where(s => (string)s["Endpoint"] == App.EndpointArn).Select(s => (string)s["TopicArn"]).ToList();
+            // The endpoint's topics on the server, once they hold what is wanted (or after 10 s).
+            async Task<List<string>> TopicsAsync(Func<List<string>, bool> wanted)
+            {
+                List<string> topics = null;
+                for (var i = 0; i < 100 && (topics == null || !wanted(topics)); i++, await Task.Delay(100))
+                    topics = JArray.Parse(await LocalServer.GetAsync("sns/subscriptions"))
+                        .Where(s => (string)s["Endpoint"] == App.EndpointArn).Select(s => (string)s["TopicArn"]).ToList();
+                return topics;
+            }
 
             var demo = Constants.GetMoTopicArn("DEMO");
             var nfh = Constants.GetMoTopicArn("NFH");
-            for (var i = 0; i < 100 && !(await TopicsAsync()).Contains(demo); i++) await Task.Delay(100);
-            Assert.Contains(Constants.GetCoreTopicArn(), await TopicsAsync());
-            Assert.Contains(demo, await TopicsAsync());
+            var topics = await TopicsAsync(t => t.Contains(demo));
+            Assert.Contains(Constants.GetCoreTopicArn(), topics);
+            Assert.Contains(demo, topics);
 
             await OpenGuideAsync(phone, 1002, 2002);
-            for (var i = 0; i < 100 && (await TopicsAsync()).Contains(demo); i++) await Task.Delay(100);
-            Assert.Contains(nfh, await TopicsAsync());
-            Assert.DoesNotContain(demo, await TopicsAsync());
+            topics = await TopicsAsync(t => t.Contains(nfh) && !t.Contains(demo));
+            Assert.Contains(nfh, topics);
+            Assert.DoesNotContain(demo, topics);
 
             new MyFirebaseMessagingService().OnNewToken("fcm-renewed");
             await PhoneApp.Until(() => App.DeviceToken == "fcm-renewed");
@@ -194,7 +191,7 @@ namespace CombinedApp.Tests
         [Fact]
         public async Task MetricsWorkerSendsStoredMetricsAndRemovesThem()
         {
-            var phone = await StartWithGuideAsync();
+            await OpenGuideAsync();
             using (var db = new DataContext())
                 Assert.NotEmpty(db.Metrics);
 
@@ -232,7 +229,7 @@ namespace CombinedApp.Tests
         [Fact]
         public async Task BackAtATabsRootOpensTheDrawer()
         {
-            var phone = await StartWithGuideAsync();
+            var phone = await OpenGuideAsync();
             var root = (Xamarin.Forms.MasterDetailPage)phone.Activity.ShownPage;
             Assert.False(root.IsPresented);
 
@@ -247,7 +244,7 @@ namespace CombinedApp.Tests
         {
             var phone = await PhoneApp.StartAsync();
             var redirect = new Android.Content.Intent(Android.Content.Intent.ActionView,
-                Android.Net.Uri.Parse("com.googleusercontent.apps.YOUR_CLIENT_ID:/oauthLogoutRedirect"));
+                Android.Net.Uri.Parse("com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID:" + Constants.CognitoLogoutUrlDataPath));
             var callback = (OidcCallbackActivity)phone.Instrumentation.NewActivity(typeof(OidcCallbackActivity), redirect);
 
             phone.Instrumentation.CallActivityOnCreate(callback, null);

@@ -2,6 +2,7 @@ using CombinedApp.DAL;
 using CombinedApp.Droid.Services;
 using CombinedApp.Helpers;
 using CombinedApp.Interfaces;
+using CombinedApp.Models;
 using CombinedApp.Services;
 using CombinedApp.ViewModels;
 using CombinedApp.Views.Content;
@@ -24,7 +25,8 @@ namespace CombinedApp.Tests
         /// </summary>
         static async Task<(PhoneApp Phone, ContentListPageViewModel List)> OpenGuideAsync()
         {
-            App.SearchList = null; // a new process has no recent searches yet
+            App.SearchList = null; // a new process has no recent searches or partner links yet
+            App.RedirectCache.Clear();
             var phone = await PhoneApp.StartAsync();
             var container = ContainerLocator.Container;
             var guides = container.Resolve<IGuideUpdateService>();
@@ -61,6 +63,9 @@ namespace CombinedApp.Tests
             ((IWebViewController)All(phone.Showing).OfType<WebView>().First()).SendNavigating(args);
             return args.Cancel;
         }
+
+        /// <summary>The search results the page's result list shows.</summary>
+        static List<PackageRowList> Results(PhoneApp phone) => phone.Showing.FindByName<ListView>("SearchListView").ItemsSource as List<PackageRowList>;
 
         static async Task<ContentWebViewPageViewModel> ContentAsync(PhoneApp phone, string uniqueId)
         {
@@ -160,18 +165,18 @@ namespace CombinedApp.Tests
 
             // "uti" is the UTI row's title but only in the content of Pneumonia: the title match ranks first.
             Type(phone, "uti");
-            await PhoneApp.Until(() => list.PRList != null);
-            Assert.Equal(new[] { "Demo Trust", "Other Organisations" }, list.PRList.Select(g => g.Heading));
-            Assert.Equal(new[] { "g1000-uti", "g1000-pneumonia" }, list.PRList[0].Select(r => r.UniqueId));
-            Assert.Empty(list.PRList[1]);
+            await PhoneApp.Until(() => Results(phone) != null);
+            Assert.Equal(new[] { "Demo Trust", "Other Organisations" }, Results(phone).Select(g => g.Heading));
+            Assert.Equal(new[] { "g1000-uti", "g1000-pneumonia" }, Results(phone)[0].Select(r => r.UniqueId));
+            Assert.Empty(Results(phone)[1]);
             Type(phone, "fever");
-            await PhoneApp.Until(() => list.PRList[1].Any());
-            Assert.Equal(("g1002-fever", 0), (list.PRList[1].Single().UniqueId, list.PRList[0].Count));
+            await PhoneApp.Until(() => Results(phone)[1].Any());
+            Assert.Equal(("g1002-fever", 0), (Results(phone)[1].Single().UniqueId, Results(phone)[0].Count));
             Assert.Equal(2, MetricCount(MetricType.Search));
 
             Type(phone, "uti");
-            await PhoneApp.Until(() => list.PRList[0].Any());
-            All(phone.Showing).OfType<ListView>().Last().NotifyRowTapped(0, 0, null);
+            await PhoneApp.Until(() => Results(phone)[0].Any());
+            phone.Showing.FindByName<ListView>("SearchListView").NotifyRowTapped(0, 0, null);
             var content = await ContentAsync(phone, "g1000-uti");
             Assert.Contains("var searchTerm =\"uti\";", content.HtmlSource.Html);
 
@@ -181,7 +186,7 @@ namespace CombinedApp.Tests
             phone.Activity.OnBackPressed();
             Type(phone, "");
             list.SearchFocusedCommand.Execute();
-            Assert.Same(App.SearchList, list.PRList);
+            Assert.Same(App.SearchList, Results(phone));
         }
 
         [Fact]
@@ -194,8 +199,8 @@ namespace CombinedApp.Tests
             var page = await ContentAsync(phone, "g1000-pneumonia");
 
             Type(phone, "uti");
-            await PhoneApp.Until(() => page.SearchItems != null);
-            All(phone.Showing).OfType<ListView>().Single().NotifyRowTapped(0, 0, null);
+            await PhoneApp.Until(() => Results(phone) != null);
+            phone.Showing.FindByName<ListView>("SearchListView").NotifyRowTapped(0, 0, null);
 
             var content = await ContentAsync(phone, "g1000-uti");
             Assert.Contains("var searchTerm =\"uti\";", content.HtmlSource.Html);

@@ -142,6 +142,9 @@ namespace CombinedApp.Tests
             Assert.DoesNotContain("g1000-uti", saved);
 
             Menu(phone, "Bookmarks");
+            var seen = new List<string>();
+            for (int k = 0; k < 60; k++) { seen.Add(phone.Activity.ShownPage.GetType().Name + ":" + phone.Showing.GetType().Name); await Task.Delay(50); }
+            Console.WriteLine("SEEN " + string.Join(" ", seen.Distinct()));
             var bookmarks = await phone.WaitForAsync<BookmarkListViewPage, BookmarkListViewPageViewModel>();
             await PhoneApp.Until(() => bookmarks.Bookmarks?.Count == 2);
             Assert.Equal(new[] { "Pneumonia", "Amoxicillin" }, bookmarks.Bookmarks.Select(b => b.Title));

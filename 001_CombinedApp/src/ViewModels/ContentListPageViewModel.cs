@@ -838,7 +838,7 @@ namespace CombinedApp.ViewModels
                     var jsonResponse = await response.Content.ReadAsStringAsync();
 
                     // Deserialize the JSON content to get the 'link'
-                    var jsonObject = JsonConvert.DeserializeObject<dynamic>(jsonResponse);
+                    var jsonObject = JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(jsonResponse);
                     // HasValues is false for an empty JSON object, which gives null. A body that
                     // has values but no "link" key would throw here, and the catch turns that into
                     // null.
