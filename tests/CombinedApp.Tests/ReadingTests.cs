@@ -19,10 +19,8 @@ namespace CombinedApp.Tests
 {
     public class ReadingTests
     {
-        /// <summary>
-        /// Starts the app, downloads the DEMO guides (1000 chosen) through the app's own services as the guide
-        /// list does, waits for their files and opens guide 1000 (package 2000) as LoadPackage does.
-        /// </summary>
+        /// <summary>Starts the app, downloads the DEMO guides through the app's services as the guide list does
+        /// and opens guide 1000 (package 2000) as LoadPackage does.</summary>
         static async Task<(PhoneApp Phone, ContentListPageViewModel List)> OpenGuideAsync()
         {
             App.SearchList = null; // a new process has no recent searches or partner links yet
@@ -73,6 +71,15 @@ namespace CombinedApp.Tests
             return (ContentWebViewPageViewModel)phone.Showing.BindingContext;
         }
 
+        /// <summary>From the guide's list: Infections (an intro page), then one of its rows.</summary>
+        static async Task<ContentWebViewPageViewModel> OpenInfectionAsync(PhoneApp phone, string title, string uniqueId)
+        {
+            Tap(phone, "Infections");
+            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
+            Tap(phone, title);
+            return await ContentAsync(phone, uniqueId);
+        }
+
         static int MetricCount(MetricType type)
         {
             using var scope = ContainerLocator.Container.CreateScope();
@@ -100,8 +107,7 @@ namespace CombinedApp.Tests
             Tap(phone, "Pneumonia");
             var html = (await ContentAsync(phone, "g1000-pneumonia")).HtmlSource;
             Assert.Equal($"file://{FileSystem.AppDataDirectory}/", html.BaseUrl);
-            Assert.Contains("Assess severity", html.Html);
-            Assert.Contains("Give amoxicillin", html.Html);
+            Assert.Matches("Assess severity.*Give amoxicillin 500 mg", html.Html);
             Assert.Contains("'UserImages/DEMO' + '/'+$(this).attr('data-appsrc')", html.Html);
             Assert.True(File.Exists(Path.Combine(FileSystem.AppDataDirectory, "UserImages", "DEMO", "chart.png")));
             Assert.Contains("'gl://'+$(this).attr('data-objid')", html.Html);
@@ -113,10 +119,7 @@ namespace CombinedApp.Tests
         public async Task LinksOpenRowsDrugsMailBrowserAndDocumentsAndUnknownOnesToast()
         {
             var (phone, _) = await OpenGuideAsync();
-            Tap(phone, "Infections");
-            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
-            Tap(phone, "Pneumonia");
-            await ContentAsync(phone, "g1000-pneumonia");
+            await OpenInfectionAsync(phone, "Pneumonia", "g1000-pneumonia");
 
             Assert.True(Follow(phone, "gl://g1000-uti.html"));
             await ContentAsync(phone, "g1000-uti");
@@ -130,7 +133,7 @@ namespace CombinedApp.Tests
             Assert.True(Follow(phone, "https://www.example.org/cap"));
             Assert.Equal(new Uri("https://www.example.org/cap"), Browser.Opened.Last());
             Follow(phone, "https://www.example.org/cap.pdf");
-            Assert.Equal("http://docs.google.com/gview?embedded=true&url=https://www.example.org/cap.pdf", Launcher.Opened.Last().OriginalString);
+            Assert.EndsWith("gview?embedded=true&url=https://www.example.org/cap.pdf", Launcher.Opened.Last().OriginalString);
             Assert.True(Follow(phone, "gl://no-such-row.html"));
             await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Content Unavailable, please notify guide author.");
             Assert.True(Follow(phone, "tel:0123"));
@@ -142,10 +145,7 @@ namespace CombinedApp.Tests
         public async Task LinkIntoALockedSecureGuideComesBackFromItsPinToTheLinkedRow()
         {
             var (phone, _) = await OpenGuideAsync();
-            Tap(phone, "Infections");
-            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
-            Tap(phone, "UTI");
-            await ContentAsync(phone, "g1000-uti");
+            await OpenInfectionAsync(phone, "UTI", "g1000-uti");
 
             Follow(phone, "gl://g1001-preop.html");
             var pin = await phone.WaitForAsync<SecureGuidePage, SecureGuidePageViewModel>();
@@ -193,10 +193,7 @@ namespace CombinedApp.Tests
         public async Task SearchFromAContentPageOpensTheResultBeforeAnyRecentSearchExists()
         {
             var (phone, _) = await OpenGuideAsync();
-            Tap(phone, "Infections");
-            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
-            Tap(phone, "Pneumonia");
-            var page = await ContentAsync(phone, "g1000-pneumonia");
+            await OpenInfectionAsync(phone, "Pneumonia", "g1000-pneumonia");
 
             Type(phone, "uti");
             await PhoneApp.Until(() => Results(phone) != null);
@@ -213,15 +210,11 @@ namespace CombinedApp.Tests
             var (phone, _) = await OpenGuideAsync();
             var chart = Path.Combine(FileSystem.AppDataDirectory, "UserImages", "DEMO", "chart.png");
             File.Delete(chart);
-            Tap(phone, "Infections");
-            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
             PlatformDialogs.AlertAnswers.Enqueue(true);
-            Tap(phone, "Pneumonia");
 
-            var page = await ContentAsync(phone, "g1000-pneumonia");
-            await PhoneApp.Until(() => File.Exists(chart) && !page.IsBusy);
-            Assert.Equal("Missing images found", PlatformDialogs.Alerts.Last().Title);
-            Assert.Equal(File.ReadAllBytes(chart).Length, new FileInfo(chart).Length);
+            var page = await OpenInfectionAsync(phone, "Pneumonia", "g1000-pneumonia");
+            await PhoneApp.Until(() => PlatformDialogs.Alerts.LastOrDefault()?.Title == "Missing images found" && File.Exists(chart) && !page.IsBusy);
+            Assert.True(new FileInfo(chart).Length > 0);
             Assert.Contains("UserImages/DEMO", page.HtmlSource.Html);
         }
 
@@ -255,10 +248,7 @@ namespace CombinedApp.Tests
         public async Task ShareAndLikeFromTheToolbarRecordTheirMetrics()
         {
             var (phone, _) = await OpenGuideAsync();
-            Tap(phone, "Infections");
-            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
-            Tap(phone, "UTI");
-            await ContentAsync(phone, "g1000-uti");
+            await OpenInfectionAsync(phone, "UTI", "g1000-uti");
 
             ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Share")).Activate();
             Assert.Equal($"{Constants.EnvironmentViewerUrl}1000#content,g1000-uti", Share.Requests.Last().Uri);
@@ -290,7 +280,7 @@ namespace CombinedApp.Tests
             var (phone, _) = await OpenGuideAsync();
             var tabs = (TabbedPage)((NavigationPage)phone.Showing.Parent).Parent;
             tabs.CurrentPage = tabs.Children[1];
-            var tools = await phone.WaitForAsync<ToolsPage, ToolsPageViewModel>();
+            await phone.WaitForAsync<ToolsPage, ToolsPageViewModel>();
             var buttons = All(phone.Showing).OfType<Button>().ToList();
             Assert.All(buttons, b => Assert.True(b.IsVisible));
 

@@ -60,6 +60,11 @@ namespace CombinedApp.Tests
         {
             await PhoneApp.StartAsync();
             App.ActiveGuides = new ActiveGuidesResponse { PublisherSites = new List<ActiveSiteModel>() };
+            using (var stored = new DataContext())
+            {
+                stored.Packages.Add(new PackageModel { PackageId = 2000, GuideId = 1000, IsDownloaded = true, IsActive = true });
+                stored.SaveChanges();
+            }
 
             await Use<IHttpService>(async http => Assert.True(await http.RefreshActiveGuidesAsync()));
 
@@ -67,6 +72,8 @@ namespace CombinedApp.Tests
             Assert.Equal(App.ActiveGuides.PublisherSites.Select(s => s.Id).OrderBy(i => i), db.ActiveSites.Select(s => s.Id).OrderBy(i => i).ToList());
             Assert.Contains(10, db.ActiveSites.Select(s => s.Id));
             Assert.Contains(db.Packages.Include(p => p.AppSite), p => p.PackageId == 2001 && p.AppSite.Id == 10);
+            // A guide already on the device keeps its local state.
+            Assert.Contains(db.Packages, p => p.PackageId == 2000 && p.IsDownloaded && p.IsActive);
         }
 
         [Fact]

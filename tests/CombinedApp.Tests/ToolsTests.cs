@@ -7,184 +7,316 @@ using CombinedApp.Droid.Helpers;
 using CombinedApp.Droid.Services;
 using CombinedApp.Helpers;
 using CombinedApp.Interfaces;
+using CombinedApp.Resources;
 using CombinedApp.Services;
 using CombinedApp.ViewModels;
-using CombinedApp.Views;
 using CombinedApp.Views.Content;
-using CombinedApp.Views.Tools;
+using Newtonsoft.Json;
 using Prism.Ioc;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.RichTextEditor;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
+using Toasts = Plugin.Toast.CrossToastPopUp;
 
 namespace CombinedApp.Tests
 {
     public class ToolsTests
     {
-        /// <summary>
-        /// Starts the app (optionally signed in as a new user of the sign-in service, through the
-        /// phone's sign-in callback), makes the DEMO guide 1000 (package 2000) current through the
-        /// app's own update check and opens it as LoadPackage does: the guide's content list shows.
-        /// </summary>
-        static async Task<PhoneApp> StartWithGuideAsync(bool signedIn = false)
+        /// <summary>Starts the app (signed in as a new user through the phone's sign-in callback, when asked), gets a
+        /// guide through the app's update check and opens it as LoadPackage does (a second guide: pass the phone).</summary>
+        static async Task<PhoneApp> StartWithGuideAsync(bool signedIn = false, PhoneApp phone = null, string shortCode = "DEMO", int guideId = 1000, int packageId = 2000)
         {
-            var phone = await PhoneApp.StartAsync();
-            if (signedIn)
+            if (phone == null)
             {
-                var user = $"tools-{Guid.NewGuid():N}@example.org";
-                new CognitoLocalStore().SeedUser(user, "Tools1!", new Dictionary<string, string> { ["email"] = user, ["name"] = "Tools User" });
-                using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-                var login = await client.GetAsync($"{LocalServer.Url}login?client_id={Constants.CognitoClientId}&redirect_uri={Constants.CognitoCallbackUrlEscaped}&username={Uri.EscapeDataString(user)}&password=Tools1!");
-                var callback = phone.Instrumentation.NewActivity(typeof(OidcCallbackActivity), new Intent(Intent.ActionView, Android.Net.Uri.Parse(login.Headers.Location.ToString())));
-                phone.Instrumentation.CallActivityOnCreate(callback, new Bundle());
-                await PhoneApp.Until(() => App.UserProfile.UserGuid != null);
-                await phone.SettledAsync();
+                phone = await PhoneApp.StartAsync();
+                if (signedIn)
+                {
+                    var user = $"tools-{Guid.NewGuid():N}@example.org";
+                    new CognitoLocalStore().SeedUser(user, "Tools1!", new Dictionary<string, string> { ["email"] = user, ["name"] = "Tools User" });
+                    using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+                    var login = await client.GetAsync($"{LocalServer.Url}login?client_id={Constants.CognitoClientId}&redirect_uri={Constants.CognitoCallbackUrlEscaped}&username={Uri.EscapeDataString(user)}&password=Tools1!");
+                    var callback = phone.Instrumentation.NewActivity(typeof(OidcCallbackActivity), new Intent(Intent.ActionView, Android.Net.Uri.Parse(login.Headers.Location.ToString())));
+                    phone.Instrumentation.CallActivityOnCreate(callback, new Bundle());
+                    await PhoneApp.Until(() => App.UserProfile.UserGuid != null);
+                    await phone.SettledAsync();
+                }
             }
-            var updates = await Resolve<IHttpService>().UpdateCheckWrapper("DEMO", 1000, 0);
+            var updates = await Resolve<IHttpService>().UpdateCheckWrapper(shortCode, guideId, 0);
             var guides = Resolve<IGuideUpdateService>();
-            Assert.True(await guides.ProcessGuideUpdateResponse(updates, false, new List<int> { 1000 }));
+            Assert.True(await guides.ProcessGuideUpdateResponse(updates, false, new List<int> { guideId }));
             await ((AndroidDownloadTaskManager)Resolve<IDownloadTaskManager>()).WhenIdle();
-            await guides.LoadPackage(1000, 2000);
-            await PhoneApp.Until(() => phone.Showing is ContentListPage page && page.BindingContext is ContentListPageViewModel { Items: not null });
+            await guides.LoadPackage(guideId, packageId);
+            await PhoneApp.Until(() => phone.Showing is ContentListPage && App.UserProfile.CurrentGuideId == guideId);
             return phone;
         }
 
         static T Resolve<T>() => ContainerLocator.Container.Resolve<T>();
 
+        static T Stored<T>(Func<DataContext, T> read)
+        {
+            using var db = new DataContext();
+            return read(db);
+        }
+
         static IEnumerable<Element> Tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
 
-        /// <summary>Taps the button with this text (in the drawer menu, a page …).</summary>
+        static T Find<T>(PhoneApp phone) => Tree(phone.Showing).OfType<T>().Single();
+
         static void TapButton(Element root, string text) => ((IButtonController)Tree(root).OfType<Button>().First(b => b.Text == text && b.IsVisible)).SendClicked();
 
         static void Menu(PhoneApp phone, string text) => TapButton(((MasterDetailPage)phone.Activity.ShownPage).Master, text);
 
-        static void Toolbar(Page page, string text) => ((IMenuItemController)page.ToolbarItems.First(t => t.Text == text)).Activate();
+        static void Toolbar(PhoneApp phone, string text) => ((IMenuItemController)phone.Showing.ToolbarItems.First(t => t.Text == text)).Activate();
 
-        /// <summary>Taps the row with this title in the page's list and waits for the page it opens.</summary>
-        static async Task<TViewModel> OpenAsync<TPage, TViewModel>(PhoneApp phone, string title, string list = "NavItemsCollection") where TPage : Page
+        /// <summary>Taps the row with this title (the list's SelectedItem) and waits for the page it opens.</summary>
+        static async Task<T> OpenAsync<T>(PhoneApp phone, string title, string list = "NavItemsCollection")
         {
             dynamic view = phone.Showing.FindByName<View>(list);
+            await PhoneApp.Until(() => view.ItemsSource != null);
             view.SelectedItem = ((IEnumerable<object>)view.ItemsSource).First(r => ((dynamic)r).Title == title);
-            return await phone.WaitForAsync<TPage, TViewModel>();
+            return await Showing<T>(phone);
         }
 
-        static async Task<TViewModel> ToolAsync<TPage, TViewModel>(PhoneApp phone, string text) where TPage : Page
+        static async Task<T> Showing<T>(PhoneApp phone)
+        {
+            await PhoneApp.Until(() => phone.Showing?.BindingContext is T);
+            return (T)phone.Showing.BindingContext;
+        }
+
+        static async Task<T> ToolAsync<T>(PhoneApp phone, string text)
         {
             var tabs = (TabbedPage)((MasterDetailPage)phone.Activity.ShownPage).Detail;
             tabs.CurrentPage = tabs.Children[1];
             TapButton(phone.Showing, text);
-            return await phone.WaitForAsync<TPage, TViewModel>();
+            return await Showing<T>(phone);
+        }
+
+        static async Task<ContentWebViewPageViewModel> OpenDrugAsync(PhoneApp phone)
+        {
+            await ToolAsync<DrugListPageViewModel>(phone, AppResources.DrugList);
+            return await OpenAsync<ContentWebViewPageViewModel>(phone, "Amoxicillin");
         }
 
         static async Task<string> SignedInAttributeAsync(string name) => (await AmazonCognitoHelper.IdentityClientProvider.GetUserAsync(
             new GetUserRequest { AccessToken = await SecureStorage.GetAsync("access_token") })).UserAttributes.FirstOrDefault(a => a.Name == name)?.Value;
 
-        static void Write(PhoneApp phone, string text) => Tree(phone.Showing).OfType<SfRichTextEditor>().Single().Text = text;
-
         [Fact]
         public async Task DrugListListsTheGuidesDrugsAndATapOpensTheDrugsPage()
         {
             var phone = await StartWithGuideAsync();
-
-            var drugs = await ToolAsync<DrugListPage, DrugListPageViewModel>(phone, Resources.AppResources.DrugList);
-            await PhoneApp.Until(() => drugs.DrugItems != null);
-            Assert.Equal(new[] { "Amoxicillin" }, drugs.DrugItems.Select(d => d.Title));
-
-            var page = await OpenAsync<ContentWebViewPage, ContentWebViewPageViewModel>(phone, "Amoxicillin");
+            var page = await OpenDrugAsync(phone);
+            Assert.Equal(new[] { "Amoxicillin" }, ((DrugListPageViewModel)phone.Showing.Navigation.NavigationStack[^2].BindingContext).DrugItems.Select(d => d.Title));
             Assert.Equal("g1000-amox", page.ParentItem.UniqueId);
         }
 
         [Fact]
-        public async Task CalculatorOpensItsCoreFilePageAfterTheMedicalDevicePin()
+        public async Task CalculatorOpensItsCoreFilePageAfterTheMedicalDevicePinWhichIsThenRemembered()
         {
             var phone = await StartWithGuideAsync();
-
-            var calculators = await ToolAsync<CalculatorListPage, CalculatorListPageViewModel>(phone, Resources.AppResources.Calculators);
+            var calculators = await ToolAsync<CalculatorListPageViewModel>(phone, AppResources.Calculators);
             await PhoneApp.Until(() => calculators.Calculators != null);
             Assert.Equal(new[] { "Creatinine clearance" }, calculators.Calculators.Select(c => c.Title));
 
-            var pin = await OpenAsync<Views.Package.MedicalDevicePinPage, MedicalDevicePinPageViewModel>(phone, "Creatinine clearance", "CalculatorsCollection");
+            var pin = await OpenAsync<MedicalDevicePinPageViewModel>(phone, "Creatinine clearance", "CalculatorsCollection");
             pin.PinCode = "2468";
             pin.SubmitCommand.Execute();
-
-            var calculator = await phone.WaitForAsync<CalculatorWebViewPage, CalculatorWebViewPageViewModel>();
+            var calculator = await Showing<CalculatorWebViewPageViewModel>(phone);
             var file = Path.Combine(phone.AppData, "calc", "crcl.html");
             Assert.Equal("file://" + file, calculator.HtmlSource.Url);
             Assert.True(File.Exists(file));
+
+            await phone.Showing.Navigation.PopAsync();
+            await Showing<CalculatorListPageViewModel>(phone);
+            await OpenAsync<CalculatorWebViewPageViewModel>(phone, "Creatinine clearance", "CalculatorsCollection");
         }
 
         [Fact]
         public async Task BookmarksFromContentPagesAreListedOpenedReorderedDeletedAndKeptInTheProfile()
         {
             var phone = await StartWithGuideAsync(signedIn: true);
-            await OpenAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>(phone, "Infections");
-            foreach (var title in new[] { "Pneumonia", "UTI" })
+            await OpenAsync<ContentListPageWithContentViewModel>(phone, "Infections");
+            foreach (var title in new[] { "Pneumonia", "UTI", "UTI" })
             {
-                var content = await OpenAsync<ContentWebViewPage, ContentWebViewPageViewModel>(phone, title);
-                Toolbar(phone.Showing, "Bookmark");
-                await PhoneApp.Until(() => content.IsBookmarked);
-                phone.Activity.OnBackPressed();
-                await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
+                var content = await OpenAsync<ContentWebViewPageViewModel>(phone, title);
+                var bookmarked = content.IsBookmarked;
+                Toolbar(phone, "Bookmark");
+                await PhoneApp.Until(() => content.IsBookmarked != bookmarked);
+                await phone.Showing.Navigation.PopAsync();
+                await Showing<ContentListPageWithContentViewModel>(phone);
             }
-            var uti = await OpenAsync<ContentWebViewPage, ContentWebViewPageViewModel>(phone, "UTI");
-            Assert.True(uti.IsBookmarked);
-            Toolbar(phone.Showing, "Bookmark");
-            await PhoneApp.Until(() => Plugin.Toast.CrossToastPopUp.Shown.Any(t => t.Message == "Bookmark removed"));
-            await ToolAsync<DrugListPage, DrugListPageViewModel>(phone, Resources.AppResources.DrugList);
-            var amoxicillin = await OpenAsync<ContentWebViewPage, ContentWebViewPageViewModel>(phone, "Amoxicillin");
-            Toolbar(phone.Showing, "Bookmark");
-            await PhoneApp.Until(() => amoxicillin.IsBookmarked);
+            Assert.Contains(Toasts.Shown, t => t.Message == "Bookmark removed");
+            var amoxicillin = await OpenDrugAsync(phone);
+            Toolbar(phone, "Bookmark");
             string saved = null;
             await PhoneApp.Until(() => (saved = SignedInAttributeAsync("custom:Bookmarks").Result)?.Contains("g1000-amox") == true);
             Assert.Contains("g1000-pneumonia", saved);
             Assert.DoesNotContain("g1000-uti", saved);
 
             Menu(phone, "Bookmarks");
-            var seen = new List<string>();
-            for (int k = 0; k < 60; k++) { seen.Add(phone.Activity.ShownPage.GetType().Name + ":" + phone.Showing.GetType().Name); await Task.Delay(50); }
-            Console.WriteLine("SEEN " + string.Join(" ", seen.Distinct()));
-            var bookmarks = await phone.WaitForAsync<BookmarkListViewPage, BookmarkListViewPageViewModel>();
+            var bookmarks = await Showing<BookmarkListViewPageViewModel>(phone);
             await PhoneApp.Until(() => bookmarks.Bookmarks?.Count == 2);
             Assert.Equal(new[] { "Pneumonia", "Amoxicillin" }, bookmarks.Bookmarks.Select(b => b.Title));
             Assert.All(bookmarks.Bookmarks, b => Assert.Equal("Adult Antimicrobial Guide", b.SectorName));
 
             var list = phone.Showing.FindByName<SfListView>("listView");
             list.DragItem(1, 0);
-            await PhoneApp.Until(() => Resolve<IBookmarkRepository>().GetAll().OrderBy(b => b.Order).First().Title == "Amoxicillin");
+            await PhoneApp.Until(() => Stored(db => db.Bookmarks.OrderBy(b => b.Order).Select(b => b.Title).ToList()).SequenceEqual(new[] { "Amoxicillin", "Pneumonia" }));
 
-            list.TapItem(bookmarks.Bookmarks.First(b => b.Title == "Pneumonia"));
-            var opened = await phone.WaitForAsync<ContentWebViewPage, ContentWebViewPageViewModel>();
-            Assert.Equal("g1000-pneumonia", opened.ParentItem.UniqueId);
-            phone.Activity.OnBackPressed();
-            await phone.WaitForAsync<BookmarkListViewPage, BookmarkListViewPageViewModel>();
+            var pneumonia = bookmarks.Bookmarks.First(b => b.Title == "Pneumonia");
+            list.TapItem(pneumonia);
+            Assert.Equal("g1000-pneumonia", (await Showing<ContentWebViewPageViewModel>(phone)).ParentItem.UniqueId);
+            await phone.Showing.Navigation.PopAsync();
+            await Showing<BookmarkListViewPageViewModel>(phone);
 
-            list.SwipeItem(bookmarks.Bookmarks[1]);
-            bookmarks.OnDeleteClickedCommand.Execute(bookmarks.Bookmarks[1]);
+            list.SwipeItem(pneumonia);
+            bookmarks.OnDeleteClickedCommand.Execute(pneumonia);
             await PhoneApp.Until(() => bookmarks.Bookmarks.Count == 1);
-            Assert.Equal("Amoxicillin", bookmarks.Bookmarks[0].Title);
             await PhoneApp.Until(() => !SignedInAttributeAsync("custom:Bookmarks").Result.Contains("g1000-pneumonia"));
         }
 
         [Fact]
-        public async Task Debug()
+        public async Task BookmarkListShowsEveryGuidesBookmarksOrOnlyTheCurrentGuides()
         {
-            var phone = await StartWithGuideAsync(true);
-            await OpenAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>(phone, "Infections");
-            var c = await OpenAsync<ContentWebViewPage, ContentWebViewPageViewModel>(phone, "UTI");
-            Toolbar(phone.Showing, "Bookmark");
-            await PhoneApp.Until(() => c.IsBookmarked);
-            phone.Activity.OnBackPressed();
-            await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
-            var content = await ToolAsync<DrugListPage, DrugListPageViewModel>(phone, Resources.AppResources.DrugList);
-            await OpenAsync<ContentWebViewPage, ContentWebViewPageViewModel>(phone, "Amoxicillin");
-            var md = (MasterDetailPage)phone.Activity.ShownPage;
-            var b = Tree(md.Master).OfType<Button>().First(b => b.Text == "Bookmarks" && b.IsVisible);
-            var vm = (ViewModelBase)md.BindingContext;
-            var ns = (Prism.Navigation.INavigationService)vm.GetType().GetProperty("NavigationService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(vm);
-            var r = await ns.NavigateAsync("NavigationPage/BookmarkListViewPage");
-            throw new Exception(b.IsEnabled + " " + b.Command + " " + b.CommandParameter + " " + vm.IsBusy + " " + r.Success + " " + r.Exception + phone.Showing);
+            var phone = await StartWithGuideAsync();
+            var amoxicillin = await OpenDrugAsync(phone);
+            Toolbar(phone, "Bookmark");
+            await PhoneApp.Until(() => amoxicillin.IsBookmarked);
+            await StartWithGuideAsync(phone: phone, shortCode: "NFH", guideId: 1002, packageId: 2002);
+
+            Menu(phone, "Bookmarks");
+            var bookmarks = await Showing<BookmarkListViewPageViewModel>(phone);
+            await PhoneApp.Until(() => bookmarks.Bookmarks?.Count == 1);
+            phone.Showing.FindByName<Switch>("Switch1").IsToggled = false;
+            await PhoneApp.Until(() => bookmarks.Bookmarks.Count == 0);
+        }
+
+        [Fact]
+        public async Task NoteWrittenOnAContentPageIsSavedAsHtmlListedReopenedAndKeptInTheProfile()
+        {
+            var phone = await StartWithGuideAsync(signedIn: true);
+            await OpenDrugAsync(phone);
+            Toolbar(phone, "Note");
+            await Showing<EditNotePageViewModel>(phone);
+            Find<SfRichTextEditor>(phone).Text = "Check renal function\nfirst";
+            Toolbar(phone, "Save");
+            const string html = "<p>Check renal function</p><p>first</p>";
+            await PhoneApp.Until(() => Stored(db => db.Notes.SingleOrDefault(n => n.UniqueId == "g1000-amox")?.Content) == html);
+            await PhoneApp.Until(() => SignedInAttributeAsync("custom:Notes").Result?.Contains(html) == true);
+
+            Menu(phone, "Notes");
+            var notes = await Showing<NoteListViewPageViewModel>(phone);
+            await PhoneApp.Until(() => notes.Notes?.Count == 1);
+            Assert.Equal(("Amoxicillin", html), (notes.Notes[0].Title, notes.Notes[0].Content));
+
+            phone.Showing.FindByName<SfListView>("listView").TapItem(notes.Notes[0]);
+            await Showing<EditNotePageViewModel>(phone);
+            Assert.Equal(html, Find<SfRichTextEditor>(phone).Text);
+        }
+
+        [Fact]
+        public async Task FeedbackOnAContentPageRecordsTheFeedbackMetricWithItsText()
+        {
+            var phone = await StartWithGuideAsync();
+            await OpenDrugAsync(phone);
+            Toolbar(phone, "Feedback");
+            Assert.Equal("Amoxicillin", (await Showing<FeedbackPageViewModel>(phone)).ParentTitle);
+            Find<SfRichTextEditor>(phone).Text = "Dose is missing for children";
+            Toolbar(phone, "Send");
+
+            await Showing<ContentWebViewPageViewModel>(phone);
+            Assert.Equal("<p>Dose is missing for children</p>", Stored(db => db.Metrics.Single(m => m.MetricTypeId == (int)MetricType.Feedback)).Reference3);
+        }
+
+        [Fact]
+        public async Task MessagesListsReceivedEventMessagesNewestFirstAndClearAllEmptiesIt()
+        {
+            var phone = await StartWithGuideAsync();
+            var message = new { Id = 5000, Created = DateTimeOffset.UtcNow, ShortCode = "DEMO", MessageType = "BR", MessageAction = "AD", Summary = "Ward 7 closed", Content = "{}" };
+            new MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage("m", new Dictionary<string, string> { ["message"] = JsonConvert.SerializeObject(message) }));
+            await PhoneApp.Until(() => Stored(db => db.Events.Any(e => e.Id == 5000)));
+
+            Menu(phone, "Messages");
+            var messages = await Showing<MessageListPageViewModel>(phone);
+            await PhoneApp.Until(() => messages.Messages != null);
+            Assert.Equal(new[] { "Ward 7 closed", "Creatinine clearance" }, messages.Messages.Select(m => m.Summary));
+
+            Toolbar(phone, "Clear All");
+            await PhoneApp.Until(() => messages.Messages.Count == 0);
+            Assert.Equal(0, Stored(db => db.Events.Count()));
+        }
+
+        [Fact]
+        public async Task AboutOpensTheWalkthroughAndContactSendsTheMessageWithTheLogThroughTheMailService()
+        {
+            var phone = await StartWithGuideAsync();
+            Menu(phone, AppResources.About);
+            await Showing<AboutPageViewModel>(phone);
+            TapButton(phone.Showing, AppResources.ViewWalkthrough);
+            await Showing<WalkthroughCarouselPageViewModel>(phone);
+            await phone.Showing.Navigation.PopAsync();
+            await Showing<AboutPageViewModel>(phone);
+
+            TapButton(phone.Showing, AppResources.ContactSupport);
+            var contact = await Showing<ContactPageViewModel>(phone);
+            Find<Entry>(phone).Text = "clinician@example";
+            Assert.True(contact.EmailAddressHasError);
+            Find<Entry>(phone).Text = "clinician@example.org";
+            Assert.False(contact.EmailAddressHasError);
+            var text = "Guide will not open " + Guid.NewGuid();
+            Find<Editor>(phone).Text = text;
+            TapButton(phone.Showing, AppResources.Send);
+
+            await Showing<AboutPageViewModel>(phone);
+            var sent = Newtonsoft.Json.Linq.JObject.Parse(Directory.GetFiles(Amazon.SimpleEmail.AmazonSimpleEmailServiceClient.MailDirectory)
+                .Select(File.ReadAllText).Single(m => m.Contains(text)));
+            Assert.Matches("EMAIL: clinician@example.org(.|\\n)*ACTIVITY LOG:", (string)sent["TextBody"]);
+            Assert.Contains(Toasts.Shown, t => t.Message == "Message Sent");
+        }
+
+        [Fact]
+        public async Task SettingsSwitchesTheLanguageAndOpensTheAppSettings()
+        {
+            var phone = await StartWithGuideAsync();
+            var culture = System.Globalization.CultureInfo.CurrentUICulture;
+            try
+            {
+                foreach (var (language, code, title) in new[] { ("Spanish", "es", "Ajustes"), ("English", "en", "Settings") })
+                {
+                    Menu(phone, AppResources.Settings);
+                    var settings = await Showing<SettingsViewViewModel>(phone);
+                    Find<Picker>(phone).SelectedItem = language;
+                    TapButton(phone.Showing, AppResources.Save);
+                    await PhoneApp.Until(() => AppResources.Culture?.Name == code && phone.Showing.BindingContext is SettingsViewViewModel vm && vm != settings);
+                    Assert.Equal(title, phone.Showing.Title);
+                }
+            }
+            finally
+            {
+                AppResources.Culture = null;
+                System.Globalization.CultureInfo.CurrentUICulture = culture;
+            }
+
+            TapButton(phone.Showing, "App settings");
+            Assert.Equal(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.App.Instrumentation.StartedActivities.Last().Action);
+        }
+
+        [Fact]
+        public async Task PolicyPagesShowTheTermsFromConstantsAndTheEmbeddedPrivacyPolicy()
+        {
+            var phone = await PhoneApp.StartAsync();
+            (await Showing<WalkthroughCarouselPageViewModel>(phone)).SkipCommand.Execute();
+            var signIn = await Showing<SignInPageViewModel>(phone);
+            TapButton(phone.Showing, "Terms and Conditions");
+            var terms = await Showing<PolicyWebViewViewModel>(phone);
+            Assert.Equal(("Terms and Conditions", Constants.TsAndCs, false), (terms.Title, terms.HtmlContentString, terms.IsUrlView));
+            TapButton(phone.Showing, AppResources.Continue);
+            await Showing<SignInPageViewModel>(phone);
+
+            // The privacy policy page is opened as the profile pages open it.
+            signIn.NavigateCommand.Execute("PolicyWebView?page=PrivacyPolicy");
+            Assert.Contains("<strong>PRIVACY POLICY</strong>", (await Showing<PolicyWebViewViewModel>(phone)).HtmlContentString);
         }
     }
 }

@@ -359,9 +359,10 @@ namespace CombinedApp.DAL
             try
             {
               // Attaches the entities and what they reference: rows already stored are marked
-              // modified, the others added.
+              // modified, the others added. Packages already stored keep their local state.
               foreach (var entity in entities)
-                  _db.ChangeTracker.TrackGraph(entity, n => n.Entry.State = n.Entry.GetDatabaseValues() == null ? EntityState.Added : EntityState.Modified);
+                  _db.ChangeTracker.TrackGraph(entity, n => n.Entry.State = n.Entry.GetDatabaseValues() == null ? EntityState.Added
+                      : n.Entry.Entity is ApiClient.PackageModel ? EntityState.Unchanged : EntityState.Modified);
               _db.SaveChanges();
               Logger.Info("UpdateRange " + typeof(T).Name);
               return true;

@@ -28,8 +28,8 @@ namespace CombinedApp.Services
                 if (App.UserProfile.MedicalDevicePins.Any(p => p.ShortCode == shortCode))
                 {
                     // Only the first entry for the short code counts. It passes for 30 days, e.g.
-                    // entered on the 1st at 09:00, valid until the 31st at 09:00 local time.
-                    if (App.UserProfile.MedicalDevicePins.First(p => p.ShortCode == shortCode).DateEntered.AddDays(30) > DateTime.Now)
+                    // entered on the 1st at 09:00, valid until the 31st at 09:00 (UTC, as stored).
+                    if (App.UserProfile.MedicalDevicePins.First(p => p.ShortCode == shortCode).DateEntered.AddDays(30) > DateTime.UtcNow)
                     {
                         return true;
                     }
