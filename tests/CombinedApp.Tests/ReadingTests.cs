@@ -213,8 +213,7 @@ namespace CombinedApp.Tests
             PlatformDialogs.AlertAnswers.Enqueue(true);
 
             var page = await OpenInfectionAsync(phone, "Pneumonia", "g1000-pneumonia");
-            await PhoneApp.Until(() => PlatformDialogs.Alerts.LastOrDefault()?.Title == "Missing images found" && File.Exists(chart) && !page.IsBusy);
-            Assert.True(new FileInfo(chart).Length > 0);
+            await PhoneApp.Until(() => PlatformDialogs.Alerts.LastOrDefault()?.Title == "Missing images found" && File.Exists(chart) && new FileInfo(chart).Length > 0 && !page.IsBusy);
             Assert.Contains("UserImages/DEMO", page.HtmlSource.Html);
         }
 
