@@ -112,7 +112,7 @@ namespace CombinedApp.Tests
             Assert.True(File.Exists(Path.Combine(FileSystem.AppDataDirectory, "UserImages", "DEMO", "chart.png")));
             Assert.Contains("'gl://'+$(this).attr('data-objid')", html.Html);
             Assert.Contains("'dl://'+$(this).attr('data-drug-href')", html.Html);
-            Assert.Equal(1, MetricCount(MetricType.RenderPage));
+            await PhoneApp.Until(() => MetricCount(MetricType.RenderPage) == 1);
         }
 
         [Fact]
@@ -125,7 +125,7 @@ namespace CombinedApp.Tests
             await ContentAsync(phone, "g1000-uti");
             Assert.True(Follow(phone, "dl://g1000-amox.html"));
             await ContentAsync(phone, "g1000-amox");
-            Assert.Equal(1, MetricCount(MetricType.RenderPageDrug));
+            await PhoneApp.Until(() => MetricCount(MetricType.RenderPageDrug) == 1);
 
             Follow(phone, "mailto:pharmacy@example.org?subject=Amoxicillin&body=Stock");
             var mail = Email.Composed.Last();
@@ -172,7 +172,7 @@ namespace CombinedApp.Tests
             Type(phone, "fever");
             await PhoneApp.Until(() => Results(phone)[1].Any());
             Assert.Equal(("g1002-fever", 0), (Results(phone)[1].Single().UniqueId, Results(phone)[0].Count));
-            Assert.Equal(2, MetricCount(MetricType.Search));
+            await PhoneApp.Until(() => MetricCount(MetricType.Search) == 2);
 
             Type(phone, "uti");
             await PhoneApp.Until(() => Results(phone)[0].Any());
@@ -253,7 +253,7 @@ namespace CombinedApp.Tests
             Assert.Equal($"{Constants.EnvironmentViewerUrl}1000#content,g1000-uti", Share.Requests.Last().Uri);
             ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Like")).Activate();
             await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Liked");
-            Assert.Equal((1, 1), (MetricCount(MetricType.ShareGuidance), MetricCount(MetricType.LikeGuidance)));
+            await PhoneApp.Until(() => (MetricCount(MetricType.ShareGuidance), MetricCount(MetricType.LikeGuidance)) == (1, 1));
         }
 
         [Fact]
