@@ -56,9 +56,12 @@ namespace CombinedApp.Tests
         public static async Task<PhoneApp> StartAsync(string appData = null, Action<string> prepare = null, Intent launchIntent = null)
         {
             _ = LocalServer.Url;
-            // Downloads the previous app started would otherwise land in this app's folder.
+            // Work the previous app still has going (downloads, async handlers) would otherwise land in this app's folder.
             if (Prism.Ioc.ContainerLocator.Container?.Resolve<CombinedApp.Interfaces.IDownloadTaskManager>() is CombinedApp.Droid.Services.AndroidDownloadTaskManager downloads)
+            {
                 await Task.WhenAny(downloads.WhenIdle(), Task.Delay(TimeSpan.FromSeconds(20)));
+                await Task.Delay(1000);
+            }
             var app = new PhoneApp { AppData = appData ?? Path.Combine(Path.GetTempPath(), "combinedapp-app-" + Guid.NewGuid().ToString("N")) };
             Directory.CreateDirectory(app.AppData);
             Environment.SetEnvironmentVariable("COMBINEDAPP_APPDATA", app.AppData);
