@@ -63,6 +63,15 @@ namespace CombinedApp.Tests
         }
 
         /// <summary>The search results the page's result list shows.</summary>
+        /// <summary>Taps the first result once the list has built its rows (the search sets them from another thread).</summary>
+        static async Task TapFirstResultAsync(PhoneApp phone)
+        {
+            var list = phone.Showing.FindByName<ListView>("SearchListView");
+            var rows = (ITemplatedItemsList<Cell>)list.TemplatedItems;
+            await PhoneApp.Until(() => rows.Count > 0 && rows.GetGroup(0).Count > 0);
+            list.NotifyRowTapped(0, 0, null);
+        }
+
         static List<PackageRowList> Results(PhoneApp phone) => phone.Showing.FindByName<ListView>("SearchListView").ItemsSource as List<PackageRowList>;
 
         static async Task<ContentWebViewPageViewModel> ContentAsync(PhoneApp phone, string uniqueId)
@@ -176,7 +185,7 @@ namespace CombinedApp.Tests
 
             Type(phone, "uti");
             await PhoneApp.Until(() => Results(phone)[0].Any());
-            phone.Showing.FindByName<ListView>("SearchListView").NotifyRowTapped(0, 0, null);
+            await TapFirstResultAsync(phone);
             var content = await ContentAsync(phone, "g1000-uti");
             Assert.Contains("var searchTerm =\"uti\";", content.HtmlSource.Html);
 
@@ -197,7 +206,7 @@ namespace CombinedApp.Tests
 
             Type(phone, "uti");
             await PhoneApp.Until(() => Results(phone) != null);
-            phone.Showing.FindByName<ListView>("SearchListView").NotifyRowTapped(0, 0, null);
+            await TapFirstResultAsync(phone);
 
             var content = await ContentAsync(phone, "g1000-uti");
             Assert.Contains("var searchTerm =\"uti\";", content.HtmlSource.Html);
