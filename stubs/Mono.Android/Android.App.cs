@@ -115,7 +115,7 @@ namespace Android.App
 
     /// <summary>
     /// Drives activities the way the phone does: creates one for an intent, attaches its base context and calls
-    /// its lifecycle. An exception escaping a callback goes to AndroidEnvironment.UnhandledExceptionRaiser first.
+    /// its lifecycle on the main thread. An exception escaping a callback goes to AndroidEnvironment.UnhandledExceptionRaiser first.
     /// </summary>
     public class Instrumentation : Java.Lang.Object
     {
@@ -148,7 +148,11 @@ namespace Android.App
         public void CallActivityOnActivityResult(Activity activity, int requestCode, Result resultCode, Intent data)
             => Run(() => activity.PerformActivityResult(requestCode, resultCode, data));
 
-        static void Run(Action callback)
+        /// <summary>Runs the action on the main thread and waits for it.</summary>
+        public void RunOnMainSync(Action runner) => Looper.MainLooper.Send(runner);
+
+        /// <summary>A lifecycle callback runs on the main thread.</summary>
+        static void Run(Action callback) => Looper.MainLooper.Send(() =>
         {
             try
             {
@@ -157,7 +161,7 @@ namespace Android.App
             catch (Exception e) when (Android.Runtime.AndroidEnvironment.Raise(e))
             {
             }
-        }
+        });
     }
 
     public class Service : ContextWrapper

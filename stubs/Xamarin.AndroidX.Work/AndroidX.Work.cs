@@ -1,10 +1,13 @@
-// Stand-in for AndroidX WorkManager (Xamarin.AndroidX.Work): WorkManager keeps the unique periodic work
-// enqueued; RunAll() runs each due job once the way the phone would, creating its Worker with (Context,
-// WorkerParameters) and calling DoWork.
+// Stand-in for AndroidX WorkManager (Xamarin.AndroidX.Work): WorkManager runs each unique periodic work when its
+// period comes round and its network constraint holds, creating its Worker with (Context, WorkerParameters) and
+// calling DoWork on a background thread; Retry runs it again after WorkManager's backoff.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.Content;
+using Xamarin.Essentials;
 
 namespace AndroidX.Work
 {
@@ -138,9 +141,12 @@ namespace AndroidX.Work
 
     public sealed class WorkManager
     {
+        /// <summary>WorkManager's default backoff: exponential from 30 s, at most 5 hours.</summary>
+        static readonly TimeSpan BackoffDelay = TimeSpan.FromSeconds(30);
+        static readonly TimeSpan MaxBackoff = TimeSpan.FromHours(5);
         static WorkManager _instance;
         readonly Context _context;
-        readonly Dictionary<string, PeriodicWorkRequest> _uniqueWork = new Dictionary<string, PeriodicWorkRequest>();
+        readonly Dictionary<string, Schedule> _uniqueWork = new Dictionary<string, Schedule>();
 
         WorkManager(Context context)
         {
@@ -159,30 +165,82 @@ namespace AndroidX.Work
             get
             {
                 lock (_uniqueWork)
-                    return new Dictionary<string, PeriodicWorkRequest>(_uniqueWork);
+                    return _uniqueWork.ToDictionary(w => w.Key, w => w.Value.Request);
             }
         }
 
+        /// <summary>Schedules the work: it runs each time its period comes round, once its constraints hold.</summary>
         public void EnqueueUniquePeriodicWork(string uniqueWorkName, ExistingPeriodicWorkPolicy existingPeriodicWorkPolicy, PeriodicWorkRequest periodicWork)
         {
             lock (_uniqueWork)
             {
-                if (existingPeriodicWorkPolicy == ExistingPeriodicWorkPolicy.Keep && _uniqueWork.ContainsKey(uniqueWorkName))
-                    return;
-                _uniqueWork[uniqueWorkName] = periodicWork;
+                if (_uniqueWork.TryGetValue(uniqueWorkName, out var existing))
+                {
+                    if (existingPeriodicWorkPolicy == ExistingPeriodicWorkPolicy.Keep)
+                        return;
+                    existing.Cancel();
+                }
+                _uniqueWork[uniqueWorkName] = new Schedule(_context, periodicWork);
             }
         }
 
-        /// <summary>Runs every enqueued periodic work once (as when its period comes round) and gives each result.</summary>
-        public IList<KeyValuePair<string, ListenableWorker.Result>> RunAll()
+        /// <summary>As WorkManager's test driver: the work's period has come round now.</summary>
+        public void SetPeriodDelayMet(Guid workId)
         {
-            var results = new List<KeyValuePair<string, ListenableWorker.Result>>();
-            foreach (var work in UniqueWork.ToList())
+            lock (_uniqueWork)
+                _uniqueWork.Values.FirstOrDefault(w => w.Request.Id == workId)?.PeriodMet();
+        }
+
+        sealed class Schedule
+        {
+            readonly CancellationTokenSource _cancel = new CancellationTokenSource();
+            TaskCompletionSource _periodMet = new TaskCompletionSource();
+
+            public Schedule(Context context, PeriodicWorkRequest request)
             {
-                var worker = (Worker)Activator.CreateInstance(work.Value.WorkerClass, _context, new WorkerParameters(work.Value.Id));
-                results.Add(new KeyValuePair<string, ListenableWorker.Result>(work.Key, worker.DoWork()));
+                Request = request;
+                _ = RunAsync(context, _cancel.Token);
             }
-            return results;
+
+            public PeriodicWorkRequest Request { get; }
+
+            public void Cancel() => _cancel.Cancel();
+
+            public void PeriodMet() => _periodMet.TrySetResult();
+
+            bool ConstraintsMet => Request.Constraints.RequiredNetworkType == NetworkType.NotRequired
+                || Connectivity.NetworkAccess == NetworkAccess.Internet;
+
+            /// <summary>Runs the worker on a background thread after each period; a retry comes after the backoff instead.</summary>
+            async Task RunAsync(Context context, CancellationToken token)
+            {
+                var delay = Request.RepeatInterval;
+                var retries = 0;
+                while (true)
+                {
+                    await Task.WhenAny(Task.Delay(delay, token), _periodMet.Task);
+                    _periodMet = new TaskCompletionSource();
+                    while (!token.IsCancellationRequested && !ConstraintsMet)
+                        await Task.WhenAny(Task.Delay(500, token));
+                    if (token.IsCancellationRequested)
+                        return;
+                    var result = await Task.Run(() =>
+                    {
+                        try
+                        {
+                            var worker = (Worker)Activator.CreateInstance(Request.WorkerClass, context, new WorkerParameters(Request.Id));
+                            return worker.DoWork();
+                        }
+                        catch (Exception)
+                        {
+                            return ListenableWorker.Result.Failure();
+                        }
+                    });
+                    retries = result.ToString() == "Retry" ? retries + 1 : 0;
+                    delay = retries == 0 ? Request.RepeatInterval
+                        : TimeSpan.FromTicks(Math.Min(BackoffDelay.Ticks << Math.Min(retries - 1, 20), MaxBackoff.Ticks));
+                }
+            }
         }
     }
 }

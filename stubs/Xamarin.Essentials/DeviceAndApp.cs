@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials AppInfo, VersionTracking, DeviceInfo, DeviceDisplay and MainThread (Xamarin.Essentials): values of the running program and host; the one UI thread is the caller's.
+// Stand-in for Xamarin.Essentials AppInfo, VersionTracking, DeviceInfo, DeviceDisplay and MainThread (Xamarin.Essentials): values of the running program and host; MainThread is the phone's main thread (Looper.MainLooper).
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -89,7 +89,13 @@ namespace Xamarin.Essentials
 
     public static class MainThread
     {
-        /// <summary>Runs the action at once on the calling thread.</summary>
-        public static void BeginInvokeOnMainThread(Action action) => action();
+        /// <summary>Runs the action at once on the phone's main thread, else posts it there.</summary>
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (Android.OS.Looper.MainLooper.IsCurrentThread)
+                action();
+            else
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
+        }
     }
 }

@@ -1,9 +1,10 @@
-// Stand-in for Xamarin.Essentials Connectivity, Geolocation and Permissions (Xamarin.Essentials): network access from COMBINEDAPP_NETWORK (default Internet) with the host's active interfaces as profiles, the location from COMBINEDAPP_LOCATION, permissions granted.
+// Stand-in for Xamarin.Essentials Connectivity, Geolocation and Permissions (Xamarin.Essentials): network access from COMBINEDAPP_NETWORK (default Internet) with the host's active interfaces as profiles, ConnectivityChanged when that setting changes, the location from COMBINEDAPP_LOCATION, permissions granted.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -12,8 +13,68 @@ namespace Xamarin.Essentials
 
     public enum ConnectionProfile { Unknown, Bluetooth, Cellular, Ethernet, WiFi }
 
+    public class ConnectivityChangedEventArgs : EventArgs
+    {
+        public ConnectivityChangedEventArgs(NetworkAccess access, IEnumerable<ConnectionProfile> connectionProfiles)
+        {
+            NetworkAccess = access;
+            ConnectionProfiles = connectionProfiles;
+        }
+
+        public NetworkAccess NetworkAccess { get; }
+        public IEnumerable<ConnectionProfile> ConnectionProfiles { get; }
+    }
+
     public static class Connectivity
     {
+        static readonly object Gate = new object();
+        static EventHandler<ConnectivityChangedEventArgs> changed;
+        static Timer watch;
+        static NetworkAccess watched;
+
+        /// <summary>Raised on the main thread when the network setting changes; the setting is watched while a handler listens.</summary>
+        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged
+        {
+            add
+            {
+                lock (Gate)
+                {
+                    if (changed == null)
+                    {
+                        watched = NetworkAccess;
+                        watch = new Timer(_ => Check(), null, 200, 200);
+                    }
+                    changed += value;
+                }
+            }
+            remove
+            {
+                lock (Gate)
+                {
+                    changed -= value;
+                    if (changed == null)
+                    {
+                        watch?.Dispose();
+                        watch = null;
+                    }
+                }
+            }
+        }
+
+        static void Check()
+        {
+            var access = NetworkAccess;
+            EventHandler<ConnectivityChangedEventArgs> handlers;
+            lock (Gate)
+            {
+                if (access == watched)
+                    return;
+                watched = access;
+                handlers = changed;
+            }
+            MainThread.BeginInvokeOnMainThread(() => handlers?.Invoke(null, new ConnectivityChangedEventArgs(access, ConnectionProfiles)));
+        }
+
         public static NetworkAccess NetworkAccess =>
             Enum.TryParse<NetworkAccess>(Environment.GetEnvironmentVariable("COMBINEDAPP_NETWORK"), true, out var access) ? access : NetworkAccess.Internet;
 

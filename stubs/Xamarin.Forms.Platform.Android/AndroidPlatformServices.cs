@@ -1,5 +1,5 @@
-// Stand-in for the Xamarin.Forms Android platform services (Xamarin.Forms.Platform.Android): main-thread work runs
-// inline, timers and the animation ticker run on System.Threading timers, URIs the app asks to open are recorded,
+// Stand-in for the Xamarin.Forms Android platform services (Xamarin.Forms.Platform.Android): main-thread work, timers
+// and the animation ticker run on the phone's main thread (Looper.MainLooper), URIs the app asks to open are recorded,
 // streams come from files or HTTP, and the device reports a phone screen.
 using System;
 using System.Collections.Generic;
@@ -17,7 +17,6 @@ namespace Xamarin.Forms.Platform.Android
     public sealed class AndroidPlatformServices : IPlatformServices
     {
         static readonly HttpClient Http = new HttpClient();
-        static readonly HashSet<Timer> Timers = new HashSet<Timer>();
         readonly global::Android.Content.Context _context;
 
         /// <summary>Every URI the app asked the phone to open (Device.OpenUri), in order.</summary>
@@ -28,13 +27,15 @@ namespace Xamarin.Forms.Platform.Android
             _context = context;
         }
 
-        public bool IsInvokeRequired => false;
+        static readonly global::Android.OS.Handler MainThread = new global::Android.OS.Handler(global::Android.OS.Looper.MainLooper);
+
+        public bool IsInvokeRequired => !global::Android.OS.Looper.MainLooper.IsCurrentThread;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action) => MainThread.Post(action);
 
         public Ticker CreateTicker() => new TimerTicker();
 
@@ -72,21 +73,15 @@ namespace Xamarin.Forms.Platform.Android
                 OpenedUris.Add(uri);
         }
 
+        /// <summary>The callback runs on the main thread each interval after its last run, until it returns false.</summary>
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
-            Timer timer = null;
-            timer = new Timer(_ => BeginInvokeOnMainThread(() =>
+            void Tick()
             {
-                if (!callback())
-                {
-                    lock (Timers)
-                        Timers.Remove(timer);
-                    timer.Dispose();
-                }
-            }));
-            lock (Timers)
-                Timers.Add(timer);
-            timer.Change(interval, interval);
+                if (callback())
+                    MainThread.PostDelayed(Tick, (long)interval.TotalMilliseconds);
+            }
+            MainThread.PostDelayed(Tick, (long)interval.TotalMilliseconds);
         }
 
         public void QuitApplication() => (_context as global::Android.App.Activity)?.Finish();
@@ -94,17 +89,25 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>No native view measures anything here, so a view's own size request is empty.</summary>
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(Size.Zero);
 
+        /// <summary>Signals animations on the main thread every 16 ms while enabled.</summary>
         sealed class TimerTicker : Ticker
         {
-            Timer _timer;
+            int _run;
 
-            protected override void EnableTimer() => _timer = new Timer(_ => SendSignals(-1), null, 0, 16);
-
-            protected override void DisableTimer()
+            protected override void EnableTimer()
             {
-                _timer?.Dispose();
-                _timer = null;
+                var run = Interlocked.Increment(ref _run);
+                void Tick()
+                {
+                    if (run != Volatile.Read(ref _run))
+                        return;
+                    SendSignals(-1);
+                    MainThread.PostDelayed(Tick, 16);
+                }
+                MainThread.Post(Tick);
             }
+
+            protected override void DisableTimer() => Interlocked.Increment(ref _run);
         }
 
         /// <summary>The app's private storage: a folder in the app data folder (COMBINEDAPP_APPDATA).</summary>

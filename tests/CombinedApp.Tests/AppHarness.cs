@@ -67,7 +67,7 @@ namespace CombinedApp.Tests
             Environment.SetEnvironmentVariable("COMBINEDAPP_APPDATA", app.AppData);
             prepare?.Invoke(app.AppData);
             // Subscriptions of an earlier run's app and view models would otherwise hear this run's messages.
-            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static)?.Invoke(null, null);
+            app.Instrumentation.RunOnMainSync(() => typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static)?.Invoke(null, null));
             var launch = launchIntent ?? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
             app.Activity = (MainActivity)app.Instrumentation.NewActivity(typeof(MainActivity), launch);
             app.Instrumentation.CallActivityOnCreate(app.Activity, new Bundle());

@@ -17,6 +17,7 @@ using Firebase.Messaging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Ioc;
+using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -38,16 +39,18 @@ namespace CombinedApp.Tests
             if (phone == null)
             {
                 phone = await PhoneApp.StartAsync();
-                (await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>()).SkipCommand.Execute();
+                var walkthrough = await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>();
+                await Device.InvokeOnMainThreadAsync(() => walkthrough.SkipCommand.Execute());
                 PlatformDialogs.AlertAnswers.Enqueue(true);
-                (await phone.WaitForAsync<SignInPage, SignInPageViewModel>()).SkipAuthCommand.Execute();
+                var signIn = await phone.WaitForAsync<SignInPage, SignInPageViewModel>();
+                await Device.InvokeOnMainThreadAsync(() => signIn.SkipAuthCommand.Execute());
                 await PhoneApp.Until(() => App.UserProfile.VisitorId.HasValue);
                 await phone.SettledAsync();
             }
             var updates = await Resolve<IHttpService>().UpdateCheckWrapper(null, guideId, 0);
             var guides = Resolve<IGuideUpdateService>();
             await guides.ProcessGuideUpdateResponse(updates);
-            await guides.LoadPackage(guideId, packageId);
+            await Device.InvokeOnMainThreadAsync(() => guides.LoadPackage(guideId, packageId));
             await PhoneApp.Until(() => phone.Showing is ContentListPage && App.UserProfile.CurrentPackageId == packageId);
             await ((AndroidDownloadTaskManager)Resolve<IDownloadTaskManager>()).WhenIdle();
             return phone;
@@ -195,11 +198,11 @@ namespace CombinedApp.Tests
             using (var db = new DataContext())
                 Assert.NotEmpty(db.Metrics);
 
-            var results = WorkManager.GetInstance(Xamarin.Essentials.Platform.AppContext).RunAll();
+            // The period of the work MainActivity scheduled comes round: WorkManager runs it by itself.
+            var workManager = WorkManager.GetInstance(Xamarin.Essentials.Platform.AppContext);
+            workManager.SetPeriodDelayMet(workManager.UniqueWork["Metrics"].Id);
 
-            Assert.Equal("Success", results.Single(r => r.Key == "Metrics").Value.ToString());
-            using (var db = new DataContext())
-                Assert.Empty(db.Metrics);
+            await PhoneApp.Until(() => { using var db = new DataContext(); return !db.Metrics.Any(); });
             var batch = JArray.Parse(await LocalServer.GetAsync("api/Metrics/Recorded")).Last();
             Assert.Equal("DEMO", (string)batch["Shortcode"]);
             Assert.Contains(batch["Metrics"], m => (string)m["AttributeValues"]["VisitorId"] == App.UserProfile.VisitorId.ToString());
@@ -233,7 +236,7 @@ namespace CombinedApp.Tests
             var root = (Xamarin.Forms.MasterDetailPage)phone.Activity.ShownPage;
             Assert.False(root.IsPresented);
 
-            phone.Activity.OnBackPressed();
+            phone.Instrumentation.RunOnMainSync(phone.Activity.OnBackPressed);
 
             Assert.True(root.IsPresented);
             Assert.False(phone.Activity.IsFinishing);

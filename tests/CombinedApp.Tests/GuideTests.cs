@@ -43,7 +43,7 @@ namespace CombinedApp.Tests
             var phone = await StartInOrganisationAsync("MK-DEMO");
             var list = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
             await PhoneApp.Until(() => list.Guides?.Count == 2);
-            list.DownloadCommand.Execute("all");
+            await Device.InvokeOnMainThreadAsync(() => list.DownloadCommand.Execute("all"));
             var myGuides = await phone.WaitForAsync<SelectPackagePage, SelectPackagePageViewModel>(60);
             await PhoneApp.Until(() => myGuides.Packages != null);
             return (phone, myGuides);
@@ -80,15 +80,15 @@ namespace CombinedApp.Tests
             var page = phone.Showing;
             var first = myGuides.Packages[0];
 
-            ListOf(page).DragItem(0, 1);
+            await Device.InvokeOnMainThreadAsync(() => ListOf(page).DragItem(0, 1));
             Assert.Same(first, myGuides.Packages[1]);
 
             var secure = myGuides.Packages.Single(p => p.GuideId == 1001);
-            myGuides.OnDeleteClickedCommand.Execute(secure);
+            await Device.InvokeOnMainThreadAsync(() => myGuides.OnDeleteClickedCommand.Execute(secure));
             await PhoneApp.Until(() => !myGuides.Packages.Contains(secure));
             Assert.False(SavedProfile.DownloadedGuideIds[1001]);
 
-            ListOf(page).TapItem(myGuides.Packages.Single());
+            await Device.InvokeOnMainThreadAsync(() => ListOf(page).TapItem(myGuides.Packages.Single()));
             var content = await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
             await PhoneApp.Until(() => content.Items != null);
             Assert.Equal(new[] { "Infections", "Infusion pump settings" }, content.Items.Select(r => r.Title));
@@ -97,7 +97,7 @@ namespace CombinedApp.Tests
 
             // The menu's "Add guides" lists the organisation's guides again: the removed one is
             // still downloaded, no longer active.
-            ((MainMasterDetailPageViewModel)phone.Activity.ShownPage.BindingContext).AddGuidesCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => ((MainMasterDetailPageViewModel)phone.Activity.ShownPage.BindingContext).AddGuidesCommand.Execute());
             var list = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
             await PhoneApp.Until(() => list.Guides != null);
             Assert.Equal(new[] { (1000, true, true), (1001, true, false) },
@@ -109,18 +109,18 @@ namespace CombinedApp.Tests
         {
             var (phone, myGuides) = await DownloadDemoGuidesAsync();
 
-            ListOf(phone.Showing).TapItem(myGuides.Packages.Single(p => p.GuideId == 1001));
+            await Device.InvokeOnMainThreadAsync(() => ListOf(phone.Showing).TapItem(myGuides.Packages.Single(p => p.GuideId == 1001)));
             var pin = await phone.WaitForAsync<SecureGuidePage, SecureGuidePageViewModel>();
             Assert.NotEqual(1001, SavedProfile.CurrentGuideId);
 
-            pin.PinCode = "0000";
-            pin.SubmitCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "0000");
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
             await PhoneApp.Until(() => PlatformDialogs.Alerts.Any(a => a.Title == "Incorrect Pin" && a.Message.Contains("secure")));
             Assert.IsType<SecureGuidePage>(await phone.SettledAsync());
             Assert.NotEqual(1001, SavedProfile.CurrentGuideId);
 
-            pin.PinCode = "1234";
-            pin.SubmitCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "1234");
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
             await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
             var profile = SavedProfile;
             Assert.Equal((1001, 2001, "1234"), (profile.CurrentGuideId, profile.CurrentPackageId, profile.SecureGuidePins[1001]));
@@ -139,13 +139,9 @@ namespace CombinedApp.Tests
             Assert.Contains(PlatformDialogs.Alerts, a => a.Title == "No guides for selected Organisation");
             await PhoneApp.Until(() => others.ActiveSites?.Count == 2);
 
-            // The search bar raises the command on the phone's UI thread, which has a synchronization context.
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            others.SearchCommand.Execute("north");
-            SynchronizationContext.SetSynchronizationContext(previous);
+            await Device.InvokeOnMainThreadAsync(() => others.SearchCommand.Execute("north"));
             await PhoneApp.Until(() => others.ActiveSites.Count == 1);
-            ListOf(phone.Showing).TapItem(others.ActiveSites.Single());
+            await Device.InvokeOnMainThreadAsync(() => ListOf(phone.Showing).TapItem(others.ActiveSites.Single()));
 
             var nfh = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
             await PhoneApp.Until(() => nfh.Guides != null);
@@ -153,13 +149,13 @@ namespace CombinedApp.Tests
 
             // Downloading with nothing selected is the code's failed download.
             Plugin.Toast.CrossToastPopUp.Shown.Clear();
-            nfh.DownloadCommand.Execute("selection");
+            await Device.InvokeOnMainThreadAsync(() => nfh.DownloadCommand.Execute("selection"));
             await PhoneApp.Until(() => Plugin.Toast.CrossToastPopUp.Shown.Any(t => t.Message.StartsWith("Guide download failed")));
 
             // One guide selected is opened straight away.
-            ListOf(phone.Showing).TapItem(nfh.Guides.Single());
+            await Device.InvokeOnMainThreadAsync(() => ListOf(phone.Showing).TapItem(nfh.Guides.Single()));
             Assert.True(nfh.IsItemSelected);
-            nfh.DownloadCommand.Execute("selection");
+            await Device.InvokeOnMainThreadAsync(() => nfh.DownloadCommand.Execute("selection"));
             await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
             Assert.Equal((1002, "NFH"), (SavedProfile.CurrentGuideId, SavedProfile.CurrentShortCode));
         }

@@ -42,7 +42,8 @@ namespace CombinedApp.Tests
 
         static async Task<SignInPageViewModel> ToSignInAsync(PhoneApp phone)
         {
-            (await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>()).SkipCommand.Execute();
+            var walkthrough = await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>();
+            await Device.InvokeOnMainThreadAsync(() => walkthrough.SkipCommand.Execute());
             return await phone.WaitForAsync<SignInPage, SignInPageViewModel>();
         }
 
@@ -63,7 +64,8 @@ namespace CombinedApp.Tests
             if (serverProfile != null) attributes["custom:UserProfile"] = serverProfile;
             Store.SeedUser(user, "Secret1!", attributes);
             var opened = Browser.Opened.Count;
-            (await ToSignInAsync(phone)).LoginCommand.Execute();
+            var signIn = await ToSignInAsync(phone);
+            await Device.InvokeOnMainThreadAsync(() => signIn.LoginCommand.Execute());
             await PhoneApp.Until(() => Browser.Opened.Count > opened);
             using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
             var login = await http.GetAsync($"{Browser.Opened.Last()}&username={Uri.EscapeDataString(user)}&password=Secret1!");
@@ -75,7 +77,7 @@ namespace CombinedApp.Tests
         {
             var (phone, registration, user) = await SignInAsync();
             Assert.Equal(("Dr Test", Sub(user)), (App.UserProfile.Name, App.UserProfile.UserGuid));
-            registration.NavigateCommand.Execute("EditUserProfilePage");
+            await Device.InvokeOnMainThreadAsync(() => registration.NavigateCommand.Execute("EditUserProfilePage"));
             var edit = await phone.WaitForAsync<EditUserProfilePage, EditUserProfilePageViewModel>();
             await PhoneApp.Until(() => edit.IsEnabled);
             return (phone, edit, user);
@@ -90,10 +92,10 @@ namespace CombinedApp.Tests
             var walkthrough = await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>();
             var page = phone.Showing;
 
-            for (var i = 1; i < walkthrough.Items.Count; i++) walkthrough.ContinueCommand.Execute();
+            for (var i = 1; i < walkthrough.Items.Count; i++) await Device.InvokeOnMainThreadAsync(() => walkthrough.ContinueCommand.Execute());
             Assert.True(walkthrough.CurrentItem.IsLastScreen);
             Assert.False(page.ToolbarItems[0].IsEnabled);
-            walkthrough.ContinueCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => walkthrough.ContinueCommand.Execute());
 
             await phone.WaitForAsync<SignInPage, SignInPageViewModel>();
             Assert.Equal((0, 1), (Preferences.Get("currentStage", -1), Preferences.Get("currentPage", -1)));
@@ -103,10 +105,13 @@ namespace CombinedApp.Tests
         public async Task WalkthroughReopenedFromAboutGoesBackWithoutTouchingTheStage()
         {
             var phone = await PhoneApp.StartAsync();
-            (await ToSignInAsync(phone)).NavigateCommand.Execute("AboutPage");
-            (await phone.WaitForAsync<AboutPage, AboutPageViewModel>()).WalkthroughCommand.Execute();
+            var signIn = await ToSignInAsync(phone);
+            await Device.InvokeOnMainThreadAsync(() => signIn.NavigateCommand.Execute("AboutPage"));
+            var about = await phone.WaitForAsync<AboutPage, AboutPageViewModel>();
+            await Device.InvokeOnMainThreadAsync(() => about.WalkthroughCommand.Execute());
 
-            (await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>()).SkipCommand.Execute();
+            var walkthrough = await phone.WaitForAsync<WalkthroughCarouselPage, WalkthroughCarouselPageViewModel>();
+            await Device.InvokeOnMainThreadAsync(() => walkthrough.SkipCommand.Execute());
 
             await phone.WaitForAsync<AboutPage, AboutPageViewModel>();
             Assert.Equal((0, 1), (App.CurrentStage, App.CurrentPage));
@@ -143,13 +148,13 @@ namespace CombinedApp.Tests
             var phone = await PhoneApp.StartAsync();
             var signIn = await ToSignInAsync(phone);
             Answer(false);
-            signIn.SkipAuthCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => signIn.SkipAuthCommand.Execute());
             await PhoneApp.Until(() => PlatformDialogs.AlertAnswers.IsEmpty);
             Assert.IsType<SignInPage>(await phone.SettledAsync());
             Assert.Null(await SecureStorage.GetAsync("identity_id"));
 
             Answer(true);
-            signIn.SkipAuthCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => signIn.SkipAuthCommand.Execute());
 
             await phone.WaitForAsync<RegistrationPage, RegistrationPageViewModel>(30);
             Assert.Equal(UserState.Anonymous, SavedProfile.UserState);
@@ -164,8 +169,8 @@ namespace CombinedApp.Tests
             var oldToken = await SecureStorage.GetAsync("access_token");
             Preferences.Set("accessTokenCreated", JsonConvert.SerializeObject(DateTime.UtcNow.AddHours(-2)));
 
-            edit.UserName = "Dr Refreshed";
-            edit.SaveCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => edit.UserName = "Dr Refreshed");
+            await Device.InvokeOnMainThreadAsync(() => edit.SaveCommand.Execute());
 
             await PhoneApp.Until(() => Store.Update(d => d.Users.First(u => u.Username == user).Attributes["name"]) == "Dr Refreshed");
             Assert.NotEqual(oldToken, await SecureStorage.GetAsync("access_token"));
@@ -179,8 +184,8 @@ namespace CombinedApp.Tests
             var (access, refresh) = (await SecureStorage.GetAsync("access_token"), await SecureStorage.GetAsync("refresh_token"));
             Store.Update(d => d.AccessTokens.Remove(access) & d.RefreshTokens.Remove(refresh)); // revoked
 
-            edit.UserName = "Dr Expired";
-            edit.SaveCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => edit.UserName = "Dr Expired");
+            await Device.InvokeOnMainThreadAsync(() => edit.SaveCommand.Execute());
 
             await phone.WaitForAsync<SignInPage, SignInPageViewModel>();
             Assert.Equal(UserState.LoginExpired, App.UserProfile.UserState);
@@ -199,14 +204,15 @@ namespace CombinedApp.Tests
             Push(503, "PA", "{\"Id\":9,\"Title\":\"Microbiology\"}");
             await PhoneApp.Until(() => { using var db = new DataContext(); return db.PracticeAreas.Any() && db.Grades.Any() && db.Professions.Any(); });
             Answer(true);
-            (await ToSignInAsync(phone)).SkipAuthCommand.Execute();
+            var signIn = await ToSignInAsync(phone);
+            await Device.InvokeOnMainThreadAsync(() => signIn.SkipAuthCommand.Execute());
             var registration = await phone.WaitForAsync<RegistrationPage, RegistrationPageViewModel>(30);
             await PhoneApp.Until(() => registration.PracticeAreas.Count == 1);
 
             foreach (var (name, item) in new (string, object)[] { ("grades", registration.Grades[0]), ("professions", registration.Professions[0]), ("area", registration.PracticeAreas[0]) })
-                phone.Showing.FindByName<SfComboBox>(name).SelectedItem = item;
+                await Device.InvokeOnMainThreadAsync(() => phone.Showing.FindByName<SfComboBox>(name).SelectedItem = item);
             Assert.True(registration.ContinueEnabled);
-            registration.ContinueCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => registration.ContinueCommand.Execute());
 
             await phone.WaitForAsync<MoDescriptionPage, MoDescriptionPageViewModel>();
             Assert.Equal(("Consultant", 8, 9), (SavedProfile.Grade.Title, SavedProfile.ProfessionId, SavedProfile.PracticeAreaId));
@@ -219,18 +225,19 @@ namespace CombinedApp.Tests
             // No route of this (MG) app reaches them: opened directly, on what the MX steps before store.
             var phone = await PhoneApp.StartAsync(prepare: _ => Preferences.Set("UserProfile",
                 "{\"Institution\":{\"Id\":3,\"MasterKey\":\"ORG-DEMO\"},\"Region\":{\"Id\":1},\"LevelOfCare\":{\"Id\":2}}"));
-            (await ToSignInAsync(phone)).NavigateCommand.Execute("MexAboutYouPage");
+            var signIn = await ToSignInAsync(phone);
+            await Device.InvokeOnMainThreadAsync(() => signIn.NavigateCommand.Execute("MexAboutYouPage"));
             var about = await phone.WaitForAsync<MexAboutYouPage, MexAboutYouPageViewModel>();
-            about.EmailEntryText = "not an email@";
+            await Device.InvokeOnMainThreadAsync(() => about.EmailEntryText = "not an email@");
             Assert.True(about.EmailAddressHasError);
-            about.EmailEntryText = "sam@example.org";
+            await Device.InvokeOnMainThreadAsync(() => about.EmailEntryText = "sam@example.org");
             Assert.False(about.EmailAddressHasError);
 
-            about.NavigateCommand.Execute("MexMedicalUnitPage");
+            await Device.InvokeOnMainThreadAsync(() => about.NavigateCommand.Execute("MexMedicalUnitPage"));
             var units = await phone.WaitForAsync<MexMedicalUnitPage, MexMedicalUnitPageViewModel>();
             await PhoneApp.Until(() => units.MedicalUnits != null);
             Assert.Equal(new[] { "Demo Hospital" }, units.MedicalUnits.Select(u => u.SiteName));
-            units.SelectedMedicalUnit = units.MedicalUnits[0];
+            await Device.InvokeOnMainThreadAsync(() => units.SelectedMedicalUnit = units.MedicalUnits[0]);
             Assert.True(units.IsEnabled);
             Assert.Equal(10, SavedProfile.MedicalUnitId);
         }
@@ -249,20 +256,13 @@ namespace CombinedApp.Tests
             return (phone, select);
         }
 
-        /// <summary>Typing, on a UI thread with its synchronization context.</summary>
-        static void Type(Page page, string text)
-        {
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            try { page.FindByName<SearchBar>("MoSearchBar").Text = text; }
-            finally { SynchronizationContext.SetSynchronizationContext(previous); }
-        }
+        static Task Type(Page page, string text) => Device.InvokeOnMainThreadAsync(() => page.FindByName<SearchBar>("MoSearchBar").Text = text);
 
         static async Task ConfirmAsync(SelectMoPageViewModel select, string siteName)
         {
-            select.ItemTappedCommand.Execute(select.SearchResults.First(s => s.Name == siteName));
+            await Device.InvokeOnMainThreadAsync(() => select.ItemTappedCommand.Execute(select.SearchResults.First(s => s.Name == siteName)));
             await PhoneApp.Until(() => SfPopupLayout.Current?.IsOpen == true);
-            SfPopupLayout.Current.Accept();
+            await Device.InvokeOnMainThreadAsync(() => SfPopupLayout.Current.Accept());
         }
 
         [Fact]
@@ -271,14 +271,14 @@ namespace CombinedApp.Tests
             var (phone, select) = await StartOnSelectMoAsync();
             Assert.Equal(new[] { "Demo Hospital", "Demo Community Hospital" }, select.SearchResults.Take(2).Select(s => s.Name));
             Assert.Equal(select.SearchResults.Select(s => s.Name), select.MapMarkers.Select(m => m.Label));
-            ((ImageryLayer)phone.Showing.FindByName<SfMaps>("sfmap").Layers[0]).SelectMarker(select.MapMarkers[1]);
+            await Device.InvokeOnMainThreadAsync(() => ((ImageryLayer)phone.Showing.FindByName<SfMaps>("sfmap").Layers[0]).SelectMarker(select.MapMarkers[1]));
             Assert.Equal("Demo Community Hospital", select.SelectedListItem.Name);
 
             var nearSites = select.SearchResults;
-            Type(phone.Showing, "No");
+            await Type(phone.Showing, "No");
             await Task.Delay(1000);
             Assert.Same(nearSites, select.SearchResults);
-            Type(phone.Showing, "Northfield");
+            await Type(phone.Showing, "Northfield");
             await PhoneApp.Until(() => select.SearchResults != nearSites);
             Assert.All(select.SearchResults, s => Assert.StartsWith("Northfield", s.Name));
 

@@ -61,9 +61,9 @@ namespace CombinedApp.Tests
             }
             var guides = await phone.WaitForAsync<SelectPackagePage, SelectPackagePageViewModel>(60);
             await PhoneApp.Until(() => guides.Packages?.Count > 0);
-            guides.ListItemTappedCommand.Execute(new ItemTappedEventArgs { ItemData = guides.Packages[0] });
+            await Device.InvokeOnMainThreadAsync(() => guides.ListItemTappedCommand.Execute(new ItemTappedEventArgs { ItemData = guides.Packages[0] }));
             await PhoneApp.Until(() => Application.Current.MainPage is MainMasterDetailPage);
-            ((MainMasterDetailPageViewModel)Application.Current.MainPage.BindingContext).NavigateCommand.Execute(menuRoute);
+            await Device.InvokeOnMainThreadAsync(() => ((MainMasterDetailPageViewModel)Application.Current.MainPage.BindingContext).NavigateCommand.Execute(menuRoute));
             return (phone, user, Attributes(user)["sub"]);
         }
 
@@ -89,24 +89,21 @@ namespace CombinedApp.Tests
             var page = phone.Showing;
             await Device.InvokeOnMainThreadAsync(() => page.FindByName<SfComboBox>("grades").SelectedItem = edit.Grades[1]);
             await PhoneApp.Until(() => Attributes(user)["custom:UserProfile"].Contains("\"GradeId\":8"));
-            edit.UserName = "Dr Pat Edited";
-            edit.SaveCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => edit.UserName = "Dr Pat Edited");
+            await Device.InvokeOnMainThreadAsync(() => edit.SaveCommand.Execute());
 
             await PhoneApp.Until(() => Attributes(user)["name"] == "Dr Pat Edited");
             var server = await ServerProfileAsync(sub);
             Assert.Equal(("Dr Pat Edited", 8), ((string)server["Name"], (int)server["GradeId"]));
             Assert.Equal(("Dr Pat Edited", 8), (SavedProfile.Name, SavedProfile.GradeId));
 
-            edit.SelectMoCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => edit.SelectMoCommand.Execute());
             var select = await phone.WaitForAsync<SelectMoPage, SelectMoPageViewModel>();
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            try { select.SearchCommand.Execute("Northfield"); }
-            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+            await Device.InvokeOnMainThreadAsync(() => select.SearchCommand.Execute("Northfield"));
             await PhoneApp.Until(() => select.SearchResults?.Any(s => s.MasterKey == "MK-NFH-GEN") == true);
-            select.ItemTappedCommand.Execute(select.SearchResults.First(s => s.MasterKey == "MK-NFH-GEN"));
+            await Device.InvokeOnMainThreadAsync(() => select.ItemTappedCommand.Execute(select.SearchResults.First(s => s.MasterKey == "MK-NFH-GEN")));
             await PhoneApp.Until(() => SfPopupLayout.Current?.IsOpen == true);
-            SfPopupLayout.Current.Accept();
+            await Device.InvokeOnMainThreadAsync(() => SfPopupLayout.Current.Accept());
 
             Assert.Same(edit, await phone.WaitForAsync<EditUserProfilePage, EditUserProfilePageViewModel>());
             await PhoneApp.Until(() => edit.CurrentMoName == "Northfield Health");
@@ -121,9 +118,9 @@ namespace CombinedApp.Tests
             var edit = await phone.WaitForAsync<MexEditProfilePage, MexEditProfilePageViewModel>();
             await PhoneApp.Until(() => edit.IsEnabled);
 
-            edit.FirstNameText = "Pat";
-            edit.LastNameText = "Mex";
-            edit.SaveCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => edit.FirstNameText = "Pat");
+            await Device.InvokeOnMainThreadAsync(() => edit.LastNameText = "Mex");
+            await Device.InvokeOnMainThreadAsync(() => edit.SaveCommand.Execute());
 
             await PhoneApp.Until(() => Attributes(user)["custom:UserProfile"].Contains("\"LastName\":\"Mex\""));
             var server = await ServerProfileAsync(sub);
@@ -138,7 +135,7 @@ namespace CombinedApp.Tests
             var edit = await phone.WaitForAsync<EditUserProfilePage, EditUserProfilePageViewModel>();
             await PhoneApp.Until(() => edit.IsEnabled);
 
-            edit.LogoutCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => edit.LogoutCommand.Execute());
 
             await AssertSignedOutAsync(phone);
             Assert.Equal((UserState.LoggedOut, null), (SavedProfile.UserState, SavedProfile.UserGuid));
@@ -151,14 +148,14 @@ namespace CombinedApp.Tests
             var (phone, user, sub) = await SignInAndOpenAsync("NavigationPage/EditUserProfilePage");
             var edit = await phone.WaitForAsync<EditUserProfilePage, EditUserProfilePageViewModel>();
             await PhoneApp.Until(() => edit.IsEnabled);
-            edit.DeleteProfileCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => edit.DeleteProfileCommand.Execute());
             var delete = await phone.WaitForAsync<DeleteUserProfilePage, DeleteUserProfilePageViewModel>();
 
             var alerts = PlatformDialogs.Alerts.Count;
             Environment.SetEnvironmentVariable("COMBINEDAPP_NETWORK", "None");
             try
             {
-                delete.ConfirmCommand.Execute();
+                await Device.InvokeOnMainThreadAsync(() => delete.ConfirmCommand.Execute());
                 await PhoneApp.Until(() => PlatformDialogs.Alerts.Count > alerts);
             }
             finally
@@ -169,7 +166,7 @@ namespace CombinedApp.Tests
             Assert.IsType<DeleteUserProfilePage>(await phone.SettledAsync());
             Assert.NotNull(Attributes(user));
 
-            delete.ConfirmCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => delete.ConfirmCommand.Execute());
 
             var confirm = await phone.WaitForAsync<ConfirmDeleteUserProfilePage, ConfirmDeleteUserProfilePageViewModel>();
             Assert.Null(Attributes(user));
@@ -177,7 +174,7 @@ namespace CombinedApp.Tests
             Assert.Equal((null, null), ((string)server["Name"], (string)server["Email"]));
             Assert.Equal("MK-DEMO", (string)server["CurrentMoMasterKey"]);
             Assert.Null(SavedProfile.UserGuid);
-            confirm.ConfirmCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => confirm.ConfirmCommand.Execute());
             await AssertSignedOutAsync(phone);
         }
     }

@@ -3,6 +3,7 @@ using CombinedApp.Droid.Services;
 using CombinedApp.Helpers;
 using CombinedApp.Interfaces;
 using CombinedApp.Models;
+using CombinedApp.Resources;
 using CombinedApp.Services;
 using CombinedApp.ViewModels;
 using CombinedApp.Views.Content;
@@ -30,7 +31,7 @@ namespace CombinedApp.Tests
             var guides = container.Resolve<IGuideUpdateService>();
             await guides.ProcessGuideUpdateResponse(await container.Resolve<IHttpService>().UpdateCheckWrapper("DEMO", 1000, 0), false, new List<int> { 1000 });
             await ((AndroidDownloadTaskManager)container.Resolve<IDownloadTaskManager>()).WhenIdle();
-            await guides.LoadPackage(1000, 2000);
+            await Device.InvokeOnMainThreadAsync(() => guides.LoadPackage(1000, 2000));
             var list = await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
             await PhoneApp.Until(() => list.Items != null);
             return (phone, list);
@@ -39,37 +40,31 @@ namespace CombinedApp.Tests
         static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
 
         /// <summary>The user taps a row of a content list (the list's SelectedItem, as the view binds it).</summary>
-        static void Tap(PhoneApp phone, string title)
+        static Task Tap(PhoneApp phone, string title) => Device.InvokeOnMainThreadAsync(() =>
         {
             var row = ((ContentListPageViewModel)phone.Showing.BindingContext).Items.First(i => i.Title == title);
             if (phone.Showing.FindByName("NavItemsCollection") is ListView list) list.SelectedItem = row;
             else phone.Showing.FindByName<CollectionView>("NavItemsCollection").SelectedItem = row;
-        }
+        });
 
-        /// <summary>The user types into the page's search bar (on the UI thread, whose looper the search's debounce posts back to).</summary>
-        static void Type(PhoneApp phone, string text)
-        {
-            if (SynchronizationContext.Current == null)
-                SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            All(phone.Showing).OfType<SearchBar>().First().Text = text;
-        }
+        /// <summary>The user types into the page's search bar.</summary>
+        static Task Type(PhoneApp phone, string text) => Device.InvokeOnMainThreadAsync(() => All(phone.Showing).OfType<SearchBar>().First().Text = text);
 
         /// <summary>The user follows a link in the page's web view; returns whether the web view was told not to load it.</summary>
-        static bool Follow(PhoneApp phone, string url)
+        static Task<bool> Follow(PhoneApp phone, string url) => Device.InvokeOnMainThreadAsync(() =>
         {
             var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
             ((IWebViewController)All(phone.Showing).OfType<WebView>().First()).SendNavigating(args);
             return args.Cancel;
-        }
+        });
 
-        /// <summary>The search results the page's result list shows.</summary>
-        /// <summary>Taps the first result once the list has built its rows (the search sets them from another thread).</summary>
+        /// <summary>Taps the first result once the list has built its rows.</summary>
         static async Task TapFirstResultAsync(PhoneApp phone)
         {
             var list = phone.Showing.FindByName<ListView>("SearchListView");
             var rows = (ITemplatedItemsList<Cell>)list.TemplatedItems;
-            await PhoneApp.Until(() => rows.Count > 0 && rows.GetGroup(0).Count > 0);
-            list.NotifyRowTapped(0, 0, null);
+            await PhoneApp.Until(() => Device.InvokeOnMainThreadAsync(() => rows.Count > 0 && rows.GetGroup(0).Count > 0).Result);
+            await Device.InvokeOnMainThreadAsync(() => list.NotifyRowTapped(0, 0, null));
         }
 
         static List<PackageRowList> Results(PhoneApp phone) => phone.Showing.FindByName<ListView>("SearchListView").ItemsSource as List<PackageRowList>;
@@ -83,9 +78,9 @@ namespace CombinedApp.Tests
         /// <summary>From the guide's list: Infections (an intro page), then one of its rows.</summary>
         static async Task<ContentWebViewPageViewModel> OpenInfectionAsync(PhoneApp phone, string title, string uniqueId)
         {
-            Tap(phone, "Infections");
+            await Tap(phone, "Infections");
             await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
-            Tap(phone, title);
+            await Tap(phone, title);
             return await ContentAsync(phone, uniqueId);
         }
 
@@ -104,16 +99,16 @@ namespace CombinedApp.Tests
             Assert.Equal("Adult Antimicrobial Guide", list.Title);
             Assert.Equal(new[] { "Infections", "Infusion pump settings" }, list.Items.Select(i => i.Title));
 
-            Tap(phone, "Infections");
+            await Tap(phone, "Infections");
             var intro = await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
             await PhoneApp.Until(() => intro.Items != null);
             Assert.Contains("Choose an infection.", intro.HtmlSource.Html);
             Assert.Equal($"file://{FileSystem.AppDataDirectory}/", intro.HtmlSource.BaseUrl);
             Assert.Equal(new[] { "Pneumonia", "UTI" }, intro.Items.Select(i => i.Title));
-            All(phone.Showing).OfType<CollectionView>().First().SendScrolled(new ItemsViewScrolledEventArgs { VerticalDelta = 30 });
+            await Device.InvokeOnMainThreadAsync(() => All(phone.Showing).OfType<CollectionView>().First().SendScrolled(new ItemsViewScrolledEventArgs { VerticalDelta = 30 }));
             Assert.False(intro.IsSearchBarVisible);
 
-            Tap(phone, "Pneumonia");
+            await Tap(phone, "Pneumonia");
             var html = (await ContentAsync(phone, "g1000-pneumonia")).HtmlSource;
             Assert.Equal($"file://{FileSystem.AppDataDirectory}/", html.BaseUrl);
             Assert.Matches("Assess severity.*Give amoxicillin 500 mg", html.Html);
@@ -130,22 +125,22 @@ namespace CombinedApp.Tests
             var (phone, _) = await OpenGuideAsync();
             await OpenInfectionAsync(phone, "Pneumonia", "g1000-pneumonia");
 
-            Assert.True(Follow(phone, "gl://g1000-uti.html"));
+            Assert.True(await Follow(phone, "gl://g1000-uti.html"));
             await ContentAsync(phone, "g1000-uti");
-            Assert.True(Follow(phone, "dl://g1000-amox.html"));
+            Assert.True(await Follow(phone, "dl://g1000-amox.html"));
             await ContentAsync(phone, "g1000-amox");
             await PhoneApp.Until(() => MetricCount(MetricType.RenderPageDrug) == 1);
 
-            Follow(phone, "mailto:pharmacy@example.org?subject=Amoxicillin&body=Stock");
+            await Follow(phone, "mailto:pharmacy@example.org?subject=Amoxicillin&body=Stock");
             var mail = Email.Composed.Last();
             Assert.Equal(("pharmacy@example.org", "Amoxicillin", "Stock"), (mail.To.Single(), mail.Subject, mail.Body));
-            Assert.True(Follow(phone, "https://www.example.org/cap"));
+            Assert.True(await Follow(phone, "https://www.example.org/cap"));
             Assert.Equal(new Uri("https://www.example.org/cap"), Browser.Opened.Last());
-            Follow(phone, "https://www.example.org/cap.pdf");
+            await Follow(phone, "https://www.example.org/cap.pdf");
             Assert.EndsWith("gview?embedded=true&url=https://www.example.org/cap.pdf", Launcher.Opened.Last().OriginalString);
-            Assert.True(Follow(phone, "gl://no-such-row.html"));
+            Assert.True(await Follow(phone, "gl://no-such-row.html"));
             await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Content Unavailable, please notify guide author.");
-            Assert.True(Follow(phone, "tel:0123"));
+            Assert.True(await Follow(phone, "tel:0123"));
             await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Link cannot be opened");
             Assert.Equal("g1000-amox", ((ContentWebViewPageViewModel)phone.Showing.BindingContext).ParentItem.UniqueId);
         }
@@ -156,10 +151,10 @@ namespace CombinedApp.Tests
             var (phone, _) = await OpenGuideAsync();
             await OpenInfectionAsync(phone, "UTI", "g1000-uti");
 
-            Follow(phone, "gl://g1001-preop.html");
+            await Follow(phone, "gl://g1001-preop.html");
             var pin = await phone.WaitForAsync<SecureGuidePage, SecureGuidePageViewModel>();
-            pin.PinCode = "1234";
-            pin.SubmitCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "1234");
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
 
             var content = await ContentAsync(phone, "g1001-preop");
             Assert.Contains("Cefuroxime 1.5 g IV", content.HtmlSource.Html);
@@ -173,17 +168,17 @@ namespace CombinedApp.Tests
             await container.Resolve<IGuideUpdateService>().ProcessGuideUpdateResponse(await container.Resolve<IHttpService>().UpdateCheckWrapper("NFH", 1002, 0), false, new List<int> { 1002 });
 
             // "uti" is the UTI row's title but only in the content of Pneumonia: the title match ranks first.
-            Type(phone, "uti");
+            await Type(phone, "uti");
             await PhoneApp.Until(() => Results(phone) != null);
             Assert.Equal(new[] { "Demo Trust", "Other Organisations" }, Results(phone).Select(g => g.Heading));
             Assert.Equal(new[] { "g1000-uti", "g1000-pneumonia" }, Results(phone)[0].Select(r => r.UniqueId));
             Assert.Empty(Results(phone)[1]);
-            Type(phone, "fever");
+            await Type(phone, "fever");
             await PhoneApp.Until(() => Results(phone)[1].Any());
             Assert.Equal(("g1002-fever", 0), (Results(phone)[1].Single().UniqueId, Results(phone)[0].Count));
             await PhoneApp.Until(() => MetricCount(MetricType.Search) == 2);
 
-            Type(phone, "uti");
+            await Type(phone, "uti");
             await PhoneApp.Until(() => Results(phone)[0].Any());
             await TapFirstResultAsync(phone);
             var content = await ContentAsync(phone, "g1000-uti");
@@ -192,9 +187,9 @@ namespace CombinedApp.Tests
             await PhoneApp.Until(() => App.SearchList?.FirstOrDefault()?.Any() == true);
             Assert.Equal("Recent Searches", App.SearchList[0].Heading);
             Assert.Equal("uti, UTI", App.SearchList[0].Single().Title);
-            phone.Activity.OnBackPressed();
-            Type(phone, "");
-            list.SearchFocusedCommand.Execute();
+            phone.Instrumentation.RunOnMainSync(phone.Activity.OnBackPressed);
+            await Type(phone, "");
+            await Device.InvokeOnMainThreadAsync(() => list.SearchFocusedCommand.Execute());
             Assert.Same(App.SearchList, Results(phone));
         }
 
@@ -204,7 +199,7 @@ namespace CombinedApp.Tests
             var (phone, _) = await OpenGuideAsync();
             await OpenInfectionAsync(phone, "Pneumonia", "g1000-pneumonia");
 
-            Type(phone, "uti");
+            await Type(phone, "uti");
             await PhoneApp.Until(() => Results(phone) != null);
             await TapFirstResultAsync(phone);
 
@@ -227,28 +222,49 @@ namespace CombinedApp.Tests
         }
 
         [Fact]
+        public async Task AMissingImageQueuedOfflineIsFetchedOnceThePhoneIsOnlineAgain()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            var chart = Path.Combine(FileSystem.AppDataDirectory, "UserImages", "DEMO", "chart.png");
+            File.Delete(chart);
+            Environment.SetEnvironmentVariable("COMBINEDAPP_NETWORK", "None");
+            try
+            {
+                await OpenInfectionAsync(phone, "Pneumonia", "g1000-pneumonia");
+                await PhoneApp.Until(() => PlatformDialogs.Alerts.LastOrDefault()?.Message == AppResources.MissingImagesMessage);
+                await Task.Delay(1000);
+                Assert.False(File.Exists(chart));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COMBINEDAPP_NETWORK", null);
+            }
+            await PhoneApp.Until(() => File.Exists(chart));
+        }
+
+        [Fact]
         public async Task MedicalDeviceRowAsksForThePinRefusesAWrongOneAndKeepsTheRightOne()
         {
             var (phone, _) = await OpenGuideAsync();
-            Tap(phone, "Infusion pump settings");
+            await Tap(phone, "Infusion pump settings");
             var pin = await phone.WaitForAsync<MedicalDevicePinPage, MedicalDevicePinPageViewModel>();
 
-            pin.PinCode = "1111";
-            pin.SubmitCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "1111");
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
             await PhoneApp.Until(() => PlatformDialogs.Alerts.LastOrDefault()?.Title == "Incorrect Pin");
             Assert.IsType<MedicalDevicePinPage>(phone.Showing);
 
-            pin.PinCode = "2468";
-            pin.SubmitCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "2468");
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
             Assert.Contains("Vancomycin: 10 ml/h.", (await ContentAsync(phone, "g1000-pump")).HtmlSource.Html);
             Assert.Equal("DEMO", App.UserProfile.MedicalDevicePins.Single().ShortCode);
 
             // Kept: the link in the Infections intro opens the device page without asking again.
-            phone.Activity.OnBackPressed();
+            phone.Instrumentation.RunOnMainSync(phone.Activity.OnBackPressed);
             await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
-            Tap(phone, "Infections");
+            await Tap(phone, "Infections");
             await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
-            Assert.True(Follow(phone, "gl://g1000-pump.html"));
+            Assert.True(await Follow(phone, "gl://g1000-pump.html"));
             await ContentAsync(phone, "g1000-pump");
         }
 
@@ -258,9 +274,9 @@ namespace CombinedApp.Tests
             var (phone, _) = await OpenGuideAsync();
             await OpenInfectionAsync(phone, "UTI", "g1000-uti");
 
-            ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Share")).Activate();
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Share")).Activate());
             Assert.Equal($"{Constants.EnvironmentViewerUrl}1000#content,g1000-uti", Share.Requests.Last().Uri);
-            ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Like")).Activate();
+            await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Like")).Activate());
             await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Liked");
             await PhoneApp.Until(() => (MetricCount(MetricType.ShareGuidance), MetricCount(MetricType.LikeGuidance)) == (1, 1));
         }
@@ -273,7 +289,7 @@ namespace CombinedApp.Tests
             {
                 var (_, list) = await OpenGuideAsync();
                 await PhoneApp.Until(() => list.IsRedirectBannerVisible && list.BravivexInstalled);
-                list.RedirectCommand.Execute();
+                await Device.InvokeOnMainThreadAsync(() => list.RedirectCommand.Execute());
                 await PhoneApp.Until(() => Browser.Opened.LastOrDefault()?.OriginalString == "https://partner.example/open/DEMO");
             }
             finally
@@ -287,18 +303,18 @@ namespace CombinedApp.Tests
         {
             var (phone, _) = await OpenGuideAsync();
             var tabs = (TabbedPage)((NavigationPage)phone.Showing.Parent).Parent;
-            tabs.CurrentPage = tabs.Children[1];
+            await Device.InvokeOnMainThreadAsync(() => tabs.CurrentPage = tabs.Children[1]);
             await phone.WaitForAsync<ToolsPage, ToolsPageViewModel>();
             var buttons = All(phone.Showing).OfType<Button>().ToList();
             Assert.All(buttons, b => Assert.True(b.IsVisible));
 
-            ((IButtonController)buttons[0]).SendClicked();
+            await Device.InvokeOnMainThreadAsync(() => ((IButtonController)buttons[0]).SendClicked());
             var drugs = await phone.WaitForAsync<DrugListPage, DrugListPageViewModel>();
             await PhoneApp.Until(() => drugs.DrugItems != null);
             Assert.Equal("Amoxicillin", drugs.DrugItems.Single().Title);
-            phone.Activity.OnBackPressed();
+            phone.Instrumentation.RunOnMainSync(phone.Activity.OnBackPressed);
             await phone.WaitForAsync<ToolsPage, ToolsPageViewModel>();
-            ((IButtonController)buttons[1]).SendClicked();
+            await Device.InvokeOnMainThreadAsync(() => ((IButtonController)buttons[1]).SendClicked());
             var calculators = await phone.WaitForAsync<CalculatorListPage, CalculatorListPageViewModel>();
             await PhoneApp.Until(() => calculators.Calculators?.Any() == true);
             Assert.Equal("crcl", calculators.Calculators.Single().Key);

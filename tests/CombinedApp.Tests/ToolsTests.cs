@@ -47,7 +47,7 @@ namespace CombinedApp.Tests
             var guides = Resolve<IGuideUpdateService>();
             Assert.True(await guides.ProcessGuideUpdateResponse(updates, false, new List<int> { guideId }));
             await ((AndroidDownloadTaskManager)Resolve<IDownloadTaskManager>()).WhenIdle();
-            await guides.LoadPackage(guideId, packageId);
+            await Device.InvokeOnMainThreadAsync(() => guides.LoadPackage(guideId, packageId));
             await PhoneApp.Until(() => phone.Showing is ContentListPage && App.UserProfile.CurrentGuideId == guideId);
             return phone;
         }
@@ -64,18 +64,18 @@ namespace CombinedApp.Tests
 
         static T Find<T>(PhoneApp phone) => Tree(phone.Showing).OfType<T>().Single();
 
-        static void TapButton(Element root, string text) => ((IButtonController)Tree(root).OfType<Button>().First(b => b.Text == text && b.IsVisible)).SendClicked();
+        static Task TapButton(Element root, string text) => Device.InvokeOnMainThreadAsync(() => ((IButtonController)Tree(root).OfType<Button>().First(b => b.Text == text && b.IsVisible)).SendClicked());
 
-        static void Menu(PhoneApp phone, string text) => TapButton(((MasterDetailPage)phone.Activity.ShownPage).Master, text);
+        static Task Menu(PhoneApp phone, string text) => TapButton(((MasterDetailPage)phone.Activity.ShownPage).Master, text);
 
-        static void Toolbar(PhoneApp phone, string text) => ((IMenuItemController)phone.Showing.ToolbarItems.First(t => t.Text == text)).Activate();
+        static Task Toolbar(PhoneApp phone, string text) => Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)phone.Showing.ToolbarItems.First(t => t.Text == text)).Activate());
 
         /// <summary>Taps the row with this title (the list's SelectedItem) and waits for the page it opens.</summary>
         static async Task<T> OpenAsync<T>(PhoneApp phone, string title, string list = "NavItemsCollection")
         {
             dynamic view = phone.Showing.FindByName<View>(list);
             await PhoneApp.Until(() => view.ItemsSource != null);
-            view.SelectedItem = ((IEnumerable<object>)view.ItemsSource).First(r => ((dynamic)r).Title == title);
+            await Device.InvokeOnMainThreadAsync(() => view.SelectedItem = ((IEnumerable<object>)view.ItemsSource).First(r => ((dynamic)r).Title == title));
             return await Showing<T>(phone);
         }
 
@@ -88,8 +88,8 @@ namespace CombinedApp.Tests
         static async Task<T> ToolAsync<T>(PhoneApp phone, string text)
         {
             var tabs = (TabbedPage)((MasterDetailPage)phone.Activity.ShownPage).Detail;
-            tabs.CurrentPage = tabs.Children[1];
-            TapButton(phone.Showing, text);
+            await Device.InvokeOnMainThreadAsync(() => tabs.CurrentPage = tabs.Children[1]);
+            await TapButton(phone.Showing, text);
             return await Showing<T>(phone);
         }
 
@@ -120,14 +120,14 @@ namespace CombinedApp.Tests
             Assert.Equal(new[] { "Creatinine clearance" }, calculators.Calculators.Select(c => c.Title));
 
             var pin = await OpenAsync<MedicalDevicePinPageViewModel>(phone, "Creatinine clearance", "CalculatorsCollection");
-            pin.PinCode = "2468";
-            pin.SubmitCommand.Execute();
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "2468");
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
             var calculator = await Showing<CalculatorWebViewPageViewModel>(phone);
             var file = Path.Combine(phone.AppData, "calc", "crcl.html");
             Assert.Equal("file://" + file, calculator.HtmlSource.Url);
             Assert.True(File.Exists(file));
 
-            await phone.Showing.Navigation.PopAsync();
+            await Device.InvokeOnMainThreadAsync(() => phone.Showing.Navigation.PopAsync());
             await Showing<CalculatorListPageViewModel>(phone);
             await OpenAsync<CalculatorWebViewPageViewModel>(phone, "Creatinine clearance", "CalculatorsCollection");
         }
@@ -140,38 +140,39 @@ namespace CombinedApp.Tests
             foreach (var title in new[] { "Pneumonia", "UTI", "UTI" })
             {
                 var content = await OpenAsync<ContentWebViewPageViewModel>(phone, title);
+                await PhoneApp.Until(() => content.HtmlSource != null);
                 var bookmarked = content.IsBookmarked;
-                Toolbar(phone, "Bookmark");
+                await Toolbar(phone, "Bookmark");
                 await PhoneApp.Until(() => content.IsBookmarked != bookmarked);
-                await phone.Showing.Navigation.PopAsync();
+                await Device.InvokeOnMainThreadAsync(() => phone.Showing.Navigation.PopAsync());
                 await Showing<ContentListPageWithContentViewModel>(phone);
             }
             Assert.Contains(Toasts.Shown, t => t.Message == "Bookmark removed");
             var amoxicillin = await OpenDrugAsync(phone);
-            Toolbar(phone, "Bookmark");
+            await Toolbar(phone, "Bookmark");
             string saved = null;
             await PhoneApp.Until(() => (saved = SignedInAttributeAsync("custom:Bookmarks").Result)?.Contains("g1000-amox") == true);
             Assert.Contains("g1000-pneumonia", saved);
             Assert.DoesNotContain("g1000-uti", saved);
 
-            Menu(phone, "Bookmarks");
+            await Menu(phone, "Bookmarks");
             var bookmarks = await Showing<BookmarkListViewPageViewModel>(phone);
             await PhoneApp.Until(() => bookmarks.Bookmarks?.Count == 2);
             Assert.Equal(new[] { "Pneumonia", "Amoxicillin" }, bookmarks.Bookmarks.Select(b => b.Title));
             Assert.All(bookmarks.Bookmarks, b => Assert.Equal("Adult Antimicrobial Guide", b.SectorName));
 
             var list = phone.Showing.FindByName<SfListView>("listView");
-            list.DragItem(1, 0);
+            await Device.InvokeOnMainThreadAsync(() => list.DragItem(1, 0));
             await PhoneApp.Until(() => Stored(db => db.Bookmarks.OrderBy(b => b.Order).Select(b => b.Title).ToList()).SequenceEqual(new[] { "Amoxicillin", "Pneumonia" }));
 
             var pneumonia = bookmarks.Bookmarks.First(b => b.Title == "Pneumonia");
-            list.TapItem(pneumonia);
+            await Device.InvokeOnMainThreadAsync(() => list.TapItem(pneumonia));
             Assert.Equal("g1000-pneumonia", (await Showing<ContentWebViewPageViewModel>(phone)).ParentItem.UniqueId);
-            await phone.Showing.Navigation.PopAsync();
+            await Device.InvokeOnMainThreadAsync(() => phone.Showing.Navigation.PopAsync());
             await Showing<BookmarkListViewPageViewModel>(phone);
 
-            list.SwipeItem(pneumonia);
-            bookmarks.OnDeleteClickedCommand.Execute(pneumonia);
+            await Device.InvokeOnMainThreadAsync(() => list.SwipeItem(pneumonia));
+            await Device.InvokeOnMainThreadAsync(() => bookmarks.OnDeleteClickedCommand.Execute(pneumonia));
             await PhoneApp.Until(() => bookmarks.Bookmarks.Count == 1);
             await PhoneApp.Until(() => !SignedInAttributeAsync("custom:Bookmarks").Result.Contains("g1000-pneumonia"));
         }
@@ -181,14 +182,14 @@ namespace CombinedApp.Tests
         {
             var phone = await StartWithGuideAsync();
             var amoxicillin = await OpenDrugAsync(phone);
-            Toolbar(phone, "Bookmark");
+            await Toolbar(phone, "Bookmark");
             await PhoneApp.Until(() => amoxicillin.IsBookmarked);
             await StartWithGuideAsync(phone: phone, shortCode: "NFH", guideId: 1002, packageId: 2002);
 
-            Menu(phone, "Bookmarks");
+            await Menu(phone, "Bookmarks");
             var bookmarks = await Showing<BookmarkListViewPageViewModel>(phone);
             await PhoneApp.Until(() => bookmarks.Bookmarks?.Count == 1);
-            phone.Showing.FindByName<Switch>("Switch1").IsToggled = false;
+            await Device.InvokeOnMainThreadAsync(() => phone.Showing.FindByName<Switch>("Switch1").IsToggled = false);
             await PhoneApp.Until(() => bookmarks.Bookmarks.Count == 0);
         }
 
@@ -197,20 +198,20 @@ namespace CombinedApp.Tests
         {
             var phone = await StartWithGuideAsync(signedIn: true);
             await OpenDrugAsync(phone);
-            Toolbar(phone, "Note");
+            await Toolbar(phone, "Note");
             await Showing<EditNotePageViewModel>(phone);
-            Find<SfRichTextEditor>(phone).Text = "Check renal function\nfirst";
-            Toolbar(phone, "Save");
+            await Device.InvokeOnMainThreadAsync(() => Find<SfRichTextEditor>(phone).Text = "Check renal function\nfirst");
+            await Toolbar(phone, "Save");
             const string html = "<p>Check renal function</p><p>first</p>";
             await PhoneApp.Until(() => Stored(db => db.Notes.SingleOrDefault(n => n.UniqueId == "g1000-amox")?.Content) == html);
             await PhoneApp.Until(() => SignedInAttributeAsync("custom:Notes").Result?.Contains(html) == true);
 
-            Menu(phone, "Notes");
+            await Menu(phone, "Notes");
             var notes = await Showing<NoteListViewPageViewModel>(phone);
             await PhoneApp.Until(() => notes.Notes?.Count == 1);
             Assert.Equal(("Amoxicillin", html), (notes.Notes[0].Title, notes.Notes[0].Content));
 
-            phone.Showing.FindByName<SfListView>("listView").TapItem(notes.Notes[0]);
+            await Device.InvokeOnMainThreadAsync(() => phone.Showing.FindByName<SfListView>("listView").TapItem(notes.Notes[0]));
             await Showing<EditNotePageViewModel>(phone);
             Assert.Equal(html, Find<SfRichTextEditor>(phone).Text);
         }
@@ -220,10 +221,10 @@ namespace CombinedApp.Tests
         {
             var phone = await StartWithGuideAsync();
             await OpenDrugAsync(phone);
-            Toolbar(phone, "Feedback");
+            await Toolbar(phone, "Feedback");
             Assert.Equal("Amoxicillin", (await Showing<FeedbackPageViewModel>(phone)).ParentTitle);
-            Find<SfRichTextEditor>(phone).Text = "Dose is missing for children";
-            Toolbar(phone, "Send");
+            await Device.InvokeOnMainThreadAsync(() => Find<SfRichTextEditor>(phone).Text = "Dose is missing for children");
+            await Toolbar(phone, "Send");
 
             await Showing<ContentWebViewPageViewModel>(phone);
             Assert.Equal("<p>Dose is missing for children</p>", Stored(db => db.Metrics.Single(m => m.MetricTypeId == (int)MetricType.Feedback)).Reference3);
@@ -237,12 +238,12 @@ namespace CombinedApp.Tests
             new MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage("m", new Dictionary<string, string> { ["message"] = JsonConvert.SerializeObject(message) }));
             await PhoneApp.Until(() => Stored(db => db.Events.Any(e => e.Id == 5000)));
 
-            Menu(phone, "Messages");
+            await Menu(phone, "Messages");
             var messages = await Showing<MessageListPageViewModel>(phone);
             await PhoneApp.Until(() => messages.Messages != null);
             Assert.Equal(new[] { "Ward 7 closed", "Creatinine clearance" }, messages.Messages.Select(m => m.Summary));
 
-            Toolbar(phone, "Clear All");
+            await Toolbar(phone, "Clear All");
             await PhoneApp.Until(() => messages.Messages.Count == 0);
             Assert.Equal(0, Stored(db => db.Events.Count()));
         }
@@ -251,22 +252,22 @@ namespace CombinedApp.Tests
         public async Task AboutOpensTheWalkthroughAndContactSendsTheMessageWithTheLogThroughTheMailService()
         {
             var phone = await StartWithGuideAsync();
-            Menu(phone, AppResources.About);
+            await Menu(phone, AppResources.About);
             await Showing<AboutPageViewModel>(phone);
-            TapButton(phone.Showing, AppResources.ViewWalkthrough);
+            await TapButton(phone.Showing, AppResources.ViewWalkthrough);
             await Showing<WalkthroughCarouselPageViewModel>(phone);
-            await phone.Showing.Navigation.PopAsync();
+            await Device.InvokeOnMainThreadAsync(() => phone.Showing.Navigation.PopAsync());
             await Showing<AboutPageViewModel>(phone);
 
-            TapButton(phone.Showing, AppResources.ContactSupport);
+            await TapButton(phone.Showing, AppResources.ContactSupport);
             var contact = await Showing<ContactPageViewModel>(phone);
-            Find<Entry>(phone).Text = "clinician@example";
+            await Device.InvokeOnMainThreadAsync(() => Find<Entry>(phone).Text = "clinician@example");
             Assert.True(contact.EmailAddressHasError);
-            Find<Entry>(phone).Text = "clinician@example.org";
+            await Device.InvokeOnMainThreadAsync(() => Find<Entry>(phone).Text = "clinician@example.org");
             Assert.False(contact.EmailAddressHasError);
             var text = "Guide will not open " + Guid.NewGuid();
-            Find<Editor>(phone).Text = text;
-            TapButton(phone.Showing, AppResources.Send);
+            await Device.InvokeOnMainThreadAsync(() => Find<Editor>(phone).Text = text);
+            await TapButton(phone.Showing, AppResources.Send);
 
             await Showing<AboutPageViewModel>(phone);
             var sent = Newtonsoft.Json.Linq.JObject.Parse(Directory.GetFiles(Amazon.SimpleEmail.AmazonSimpleEmailServiceClient.MailDirectory)
@@ -284,10 +285,10 @@ namespace CombinedApp.Tests
             {
                 foreach (var (language, code, title) in new[] { ("Spanish", "es", "Ajustes"), ("English", "en", "Settings") })
                 {
-                    Menu(phone, AppResources.Settings);
+                    await Menu(phone, AppResources.Settings);
                     var settings = await Showing<SettingsViewViewModel>(phone);
-                    Find<Picker>(phone).SelectedItem = language;
-                    TapButton(phone.Showing, AppResources.Save);
+                    await Device.InvokeOnMainThreadAsync(() => Find<Picker>(phone).SelectedItem = language);
+                    await TapButton(phone.Showing, AppResources.Save);
                     await PhoneApp.Until(() => AppResources.Culture?.Name == code && phone.Showing.BindingContext is SettingsViewViewModel vm && vm != settings);
                     Assert.Equal(title, phone.Showing.Title);
                 }
@@ -298,7 +299,7 @@ namespace CombinedApp.Tests
                 System.Globalization.CultureInfo.CurrentUICulture = culture;
             }
 
-            TapButton(phone.Showing, "App settings");
+            await TapButton(phone.Showing, "App settings");
             Assert.Equal(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.App.Instrumentation.StartedActivities.Last().Action);
         }
 
@@ -306,16 +307,17 @@ namespace CombinedApp.Tests
         public async Task PolicyPagesShowTheTermsFromConstantsAndTheEmbeddedPrivacyPolicy()
         {
             var phone = await PhoneApp.StartAsync();
-            (await Showing<WalkthroughCarouselPageViewModel>(phone)).SkipCommand.Execute();
+            var walkthrough = await Showing<WalkthroughCarouselPageViewModel>(phone);
+            await Device.InvokeOnMainThreadAsync(() => walkthrough.SkipCommand.Execute());
             var signIn = await Showing<SignInPageViewModel>(phone);
-            TapButton(phone.Showing, "Terms and Conditions");
+            await TapButton(phone.Showing, "Terms and Conditions");
             var terms = await Showing<PolicyWebViewViewModel>(phone);
             Assert.Equal(("Terms and Conditions", Constants.TsAndCs, false), (terms.Title, terms.HtmlContentString, terms.IsUrlView));
-            TapButton(phone.Showing, AppResources.Continue);
+            await TapButton(phone.Showing, AppResources.Continue);
             await Showing<SignInPageViewModel>(phone);
 
             // The privacy policy page is opened as the profile pages open it.
-            signIn.NavigateCommand.Execute("PolicyWebView?page=PrivacyPolicy");
+            await Device.InvokeOnMainThreadAsync(() => signIn.NavigateCommand.Execute("PolicyWebView?page=PrivacyPolicy"));
             Assert.Contains("<strong>PRIVACY POLICY</strong>", (await Showing<PolicyWebViewViewModel>(phone)).HtmlContentString);
         }
     }

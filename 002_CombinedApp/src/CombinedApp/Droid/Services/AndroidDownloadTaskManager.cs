@@ -35,9 +35,18 @@ namespace CombinedApp.Droid.Services
         private CancellationTokenSource _cts = new CancellationTokenSource();
         private Task _running = Task.CompletedTask;
 
+        public AndroidDownloadTaskManager()
+        {
+            Connectivity.ConnectivityChanged += (sender, e) =>
+            {
+                if (e.NetworkAccess == NetworkAccess.Internet)
+                    StartPending();
+            };
+        }
+
         /// <summary>
         /// Records not saved yet are added to the FileDownloads table first. Immediate downloads start
-        /// now; the others start once the device is online, or with the next scheduling that is.
+        /// now; the others start once the device is online, now or when it comes back online.
         /// </summary>
         public async Task ScheduleDownloads(IList<FileDownload> files, bool immediate = false)
         {
@@ -56,10 +65,16 @@ namespace CombinedApp.Droid.Services
             {
                 _pending.AddRange(files.Where(f => f != null && _pending.All(p => p.Id != f.Id)));
                 if (immediate || Connectivity.NetworkAccess == NetworkAccess.Internet)
-                {
-                    var token = _cts.Token;
-                    _running = _running.ContinueWith(_ => RunPendingAsync(token), TaskScheduler.Default).Unwrap();
-                }
+                    StartPending();
+            }
+        }
+
+        private void StartPending()
+        {
+            lock (_pending)
+            {
+                var token = _cts.Token;
+                _running = _running.ContinueWith(_ => RunPendingAsync(token), TaskScheduler.Default).Unwrap();
             }
         }
 
