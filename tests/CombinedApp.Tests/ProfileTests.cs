@@ -39,7 +39,7 @@ namespace CombinedApp.Tests
             new Dictionary<string, string> { ["message"] = JsonConvert.SerializeObject(new { Id = id, Created = DateTimeOffset.UtcNow, ShortCode = "_", MessageType = type, MessageAction = "AD", Summary = title, Content = JsonConvert.SerializeObject(new { Id = lookupId, Title = title }) }) }));
 
         /// <summary>
-        /// A returning user of the sign-in service (a profile with Demo Hospital's guide 1000 and grade 7) signs in on a fresh phone
+        /// A returning user of the sign-in service (a profile with Demo Hospital's guide 1000, grade 7, profession 9 and area 10) signs in on a fresh phone
         /// that has the grade, profession and practice area lookups; the guide is restored and opened, and the menu item opens the page.
         /// </summary>
         static async Task<(PhoneApp Phone, string User, string Sub)> SignInAndOpenAsync(string menuRoute)
@@ -52,7 +52,7 @@ namespace CombinedApp.Tests
             await PhoneApp.Until(() => { using var db = new DataContext(); return db.Grades.Count() == 2 && db.Professions.Any() && db.PracticeAreas.Any(); });
             var user = $"p{Guid.NewGuid():N}@example.org";
             Store.SeedUser(user, "Secret1!", new Dictionary<string, string> { ["email"] = user, ["name"] = "Pat Profile",
-                ["custom:UserProfile"] = "{\"CurrentMoMasterKey\":\"MK-DEMO\",\"CurrentShortCode\":\"DEMO\",\"CurrentGuideId\":1000,\"DownloadedGuideIds\":{\"1000\":true},\"GradeId\":7}" });
+                ["custom:UserProfile"] = "{\"CurrentMoMasterKey\":\"MK-DEMO\",\"CurrentShortCode\":\"DEMO\",\"CurrentGuideId\":1000,\"DownloadedGuideIds\":{\"1000\":true},\"GradeId\":7,\"ProfessionId\":9,\"PracticeAreaId\":10}" });
             using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
             {
                 var login = await http.GetAsync($"{LocalServer.Url}login?client_id={Constants.CognitoClientId}&redirect_uri={Constants.CognitoCallbackUrlEscaped}&username={Uri.EscapeDataString(user)}&password=Secret1!");
@@ -112,6 +112,16 @@ namespace CombinedApp.Tests
             await PhoneApp.Until(() => edit.CurrentMoName == "Northfield Health");
             await PhoneApp.Until(() => Attributes(user)["custom:UserProfile"].Contains("MK-NFH-GEN"));
             Assert.Equal("MK-NFH-GEN", (string)(await ServerProfileAsync(sub))["CurrentMoMasterKey"]);
+        }
+
+        [Fact]
+        public async Task OpeningEditProfileShowsAndKeepsTheSavedProfessionAndArea()
+        {
+            var (phone, _, _) = await SignInAndOpenAsync("NavigationPage/EditUserProfilePage");
+            var edit = await phone.WaitForAsync<EditUserProfilePage, EditUserProfilePageViewModel>();
+            await PhoneApp.Until(() => edit.IsEnabled);
+            Assert.Equal((7, 9, 10), (edit.SelectedGrade.Id, edit.SelectedProfession?.Id, edit.SelectedPracticeArea?.Id));
+            Assert.Equal((9, 10), (SavedProfile.ProfessionId, SavedProfile.PracticeAreaId));
         }
 
         [Fact]

@@ -253,6 +253,20 @@ namespace CombinedApp.Tests
         }
 
         [Fact]
+        public async Task ListingAndDeviceRowsOpenAgainAfterComingBack()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            foreach (var (row, page) in new[] { ("Infections", typeof(ContentListPageWithContent)), ("Infections", typeof(ContentListPageWithContent)),
+                ("Infusion pump settings", typeof(MedicalDevicePinPage)), ("Infusion pump settings", typeof(MedicalDevicePinPage)) })
+            {
+                await Device.InvokeOnMainThreadAsync(() => Tap(phone, row));
+                await PhoneApp.Until(() => phone.Showing.GetType() == page);
+                await Device.InvokeOnMainThreadAsync(phone.Activity.OnBackPressed);
+                await PhoneApp.Until(() => phone.Showing.GetType() == typeof(ContentListPage));
+            }
+        }
+
+        [Fact]
         public async Task ShareAndLikeFromTheToolbarRecordTheirMetrics()
         {
             var (phone, _) = await OpenGuideAsync();

@@ -35,6 +35,7 @@ namespace CombinedApp.ViewModels
         private int _searchBarHeight;
         private bool _searchBarToggle;
         private PackageRow _selectedItem;
+        private PackageRow _pinItem;
         private bool _isSearchListVisible;
         private List<PackageRowList> _prList;
         private PackageRow _searchSelectedItem;
@@ -440,7 +441,7 @@ namespace CombinedApp.ViewModels
             async Task NavigateToContentWebViewAsync()
             {
                 var ParentNav = new NavigationParameters();
-                ParentNav.Add("parentItem", SelectedItem);
+                ParentNav.Add("parentItem", _pinItem);
 
                 var result = await NavigationService.NavigateAsync("ContentWebViewPage", ParentNav);
                 Logger.Debug($"Result : {result}");
@@ -558,6 +559,7 @@ namespace CombinedApp.ViewModels
             }
             else if (SelectedItem.IsMedicalDevice && !_pinService.CheckMedicalDevicePin(SelectedItem.OrganisationShortCode))
             {
+                _pinItem = SelectedItem;
                 await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     var parameters = new NavigationParameters
@@ -575,11 +577,11 @@ namespace CombinedApp.ViewModels
                     var result = await NavigationService.NavigateAsync("ContentWebViewPage", navigationParams);
                     Logger.Debug($"Result : {result}");
                 });
-
-                // Clearing the selection lets the same row be tapped again after returning. The
-                // listing and PIN branches leave it set.
-                SelectedItem = null;
             }
+
+            // Clearing the selection lets the same row be tapped again after returning. The PIN
+            // branch keeps the row for the content page it opens once the PIN is accepted.
+            SelectedItem = null;
         }
 
         private async Task ExecuteSearchItemTappedCommand()

@@ -210,7 +210,8 @@ namespace CombinedApp.ViewModels
 
         private async void ExecuteSelectionChangedCommand()
         {
-            if (!isDisposed && !isLoggedOut)
+            // Selections set while the page fills itself in (IsEnabled still off) are not saved.
+            if (IsEnabled && !isDisposed && !isLoggedOut)
             {
                 // Ids are compared instead of objects because the selected items come from freshly
                 // loaded lists.
