@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion SfListView (Syncfusion.SfListView.XForms): a plain Xamarin.Forms view that keeps the list's items, selection, swipe and drag state and raises its events and commands.
+// Stand-in for Syncfusion SfListView (Syncfusion.SfListView.XForms): a plain Xamarin.Forms view that keeps the list's items, selection, swipe and drag state, raises its events and commands, and realises an item's row or swipe view from its templates.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -143,10 +143,22 @@ namespace Syncfusion.ListView.XForms
             ItemDragging?.Invoke(this, new ItemDraggingEventArgs { Action = DragAction.Drop, ItemData = item, OldIndex = oldIndex, NewIndex = newIndex });
         }
 
-        /// <summary>A swipe on an item: opens its swipe view when swiping is allowed.</summary>
-        public void SwipeItem(object item)
+        /// <summary>A swipe on an item: opens its swipe view (RightSwipeTemplate bound to the item) when swiping is allowed.</summary>
+        public View SwipeItem(object item)
         {
-            if (IsEnabled && AllowSwiping) SwipedItem = item;
+            if (!IsEnabled || !AllowSwiping) return null;
+            SwipedItem = item;
+            return Realise(RightSwipeTemplate, item);
+        }
+
+        /// <summary>The row the list realises for an item: ItemTemplate (or a selector's choice), SelectedItemTemplate once selected.</summary>
+        public View ItemView(object item) => Realise(SelectedItems.Contains(item) && SelectedItemTemplate != null ? SelectedItemTemplate : ItemTemplate, item);
+
+        View Realise(DataTemplate template, object item)
+        {
+            var content = (BindableObject)(template is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : template).CreateContent();
+            content.BindingContext = item;
+            return content as View ?? ((ViewCell)content).View;
         }
     }
 }

@@ -105,6 +105,26 @@ namespace CombinedApp.Tests
         }
 
         [Fact]
+        public async Task GuideRowsReadTheGuideNamesAndASwipedMyGuidesRowDeletesItsGuide()
+        {
+            var (phone, myGuides) = await DownloadDemoGuidesAsync();
+            var secure = myGuides.Packages.Single(p => p.GuideId == 1001);
+            var (row, swipe) = await Device.InvokeOnMainThreadAsync(() => (ListOf(phone.Showing).ItemView(secure), ListOf(phone.Showing).SwipeItem(secure)));
+            Assert.Contains("Theatres Guide", ToolsTests.Tree(row).OfType<Label>().Select(l => l.Text));
+
+            var delete = ToolsTests.Tree(swipe).OfType<View>().Single(v => v.GestureRecognizers.Any());
+            await Device.InvokeOnMainThreadAsync(() => ((TapGestureRecognizer)delete.GestureRecognizers[0]).SendTapped(delete));
+            await PhoneApp.Until(() => !myGuides.Packages.Contains(secure));
+
+            // The menu's "Add guides": the downloaded guide's row and the removed one's (not downloaded) read their names.
+            await Device.InvokeOnMainThreadAsync(() => ((MainMasterDetailPageViewModel)phone.Activity.ShownPage.BindingContext).AddGuidesCommand.Execute());
+            var list = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
+            await PhoneApp.Until(() => list.Guides != null);
+            var names = await Device.InvokeOnMainThreadAsync(() => list.Guides.OrderBy(g => g.GuideId).Select(g => ToolsTests.Tree(ListOf(phone.Showing).ItemView(g)).OfType<Label>().First().Text).ToList());
+            Assert.Equal(new[] { "Adult Antimicrobial Guide", "Theatres Guide" }, names);
+        }
+
+        [Fact]
         public async Task SecureGuideOpensOnlyAfterTheServerAcceptsItsPin()
         {
             var (phone, myGuides) = await DownloadDemoGuidesAsync();

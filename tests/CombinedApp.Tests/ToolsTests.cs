@@ -60,7 +60,7 @@ namespace CombinedApp.Tests
             return read(db);
         }
 
-        static IEnumerable<Element> Tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
+        internal static IEnumerable<Element> Tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
 
         static T Find<T>(PhoneApp phone) => Tree(phone.Showing).OfType<T>().Single();
 

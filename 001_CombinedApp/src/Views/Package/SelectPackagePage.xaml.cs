@@ -16,6 +16,8 @@ namespace CombinedApp.Views.Package
         {
             // Must run first; the named listView is only assigned here.
             InitializeComponent();
+            listView.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            listView.RightSwipeTemplate = new DataTemplate(new DeleteItemTemplate { root = this }.LoadDataTemplate);
         }
 
         internal object LoadDataTemplate()
