@@ -178,8 +178,9 @@ namespace CombinedApp
             });
 
             // Pushes are applied by the master-detail page (MasterDetailViewModelBase); before the
-            // user reaches it, the lookup data the onboarding pages pick from is applied here.
-            MessagingCenter.Subscribe<PrismApplicationBase, EventMessage>(this, "pushNotification", async (sender, message) =>
+            // user reaches it, the lookup data the onboarding pages pick from is applied here. The
+            // container subscribes, as that page removes the application's handlers for this message.
+            MessagingCenter.Subscribe<PrismApplicationBase, EventMessage>(Container, "pushNotification", async (sender, message) =>
             {
                 if (!(MainPage is MasterDetailPage))
                     await Container.Resolve<IEventProcessor>().ProcessEventMessage(message);

@@ -129,6 +129,52 @@ namespace CombinedApp.Tests
         }
 
         [Fact]
+        public async Task PushesAreStoredAfterTheGuideReloads()
+        {
+            var phone = await OpenGuideAsync();
+            await OpenGuideAsync(phone);
+
+            Push(Event("GR", "AD", new { Id = 78, Name = "Consultant" }));
+            await PhoneApp.Until(() => new DataContext().Grades.Find(78) != null);
+        }
+
+        [Fact]
+        public async Task GuideUpdateEventForAGuideOnlyListedIsIgnored()
+        {
+            // As on a fresh start, LoginSuccessPage lists the guides (an earlier app in this process left its list).
+            App.ActiveGuides = new ActiveGuidesResponse { PublisherSites = new List<ActiveSiteModel>() };
+            await OpenGuideAsync();
+            Assert.False(new DataContext().Packages.Find(2002).IsDownloaded);
+
+            var update = Event("GU", "PB", new { GuideId = 1002, PackageId = 2002 }, "NFH");
+            Push(update);
+
+            await PhoneApp.Until(() => App.MaxEvents.GetValueOrDefault("NFH")?.GetValueOrDefault("GU") == update.Id);
+            Assert.False(new DataContext().Packages.Find(2002).IsDownloaded);
+        }
+
+        [Fact]
+        public async Task GuideUpdateEventKeepsAnInactiveGuideInactive()
+        {
+            await OpenGuideAsync();
+            using (var db = new DataContext())
+            {
+                var package = db.Packages.Find(2001);
+                package.IsActive = false;
+                package.Version = "0";
+                db.SaveChanges();
+            }
+
+            var update = Event("GU", "PB", new { GuideId = 1001, PackageId = 2001 });
+            Push(update);
+
+            await PhoneApp.Until(() => App.MaxEvents["DEMO"].GetValueOrDefault("GU") == update.Id);
+            var updated = new DataContext().Packages.Find(2001);
+            Assert.Equal("1", updated.Version);
+            Assert.False(updated.IsActive);
+        }
+
+        [Fact]
         public async Task NotificationsShowAsDialogInForegroundAndAsNotificationInBackground()
         {
             var phone = await OpenGuideAsync();

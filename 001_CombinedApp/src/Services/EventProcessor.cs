@@ -96,10 +96,10 @@ namespace CombinedApp.Services
                         if (message.Content.TryParseJsonToType<GuideUpdateEventModel>(out var guModel))
                         {
                            var pkgModel =
-                               await pkRepo.FindAsync(p => p.GuideId == guModel.GuideId);
+                               await pkRepo.FindAsync(p => p.GuideId == guModel.GuideId && p.IsDownloaded);
 
-                            // A guide with no local package is not installed on this device, so
-                            // the update is ignored.
+                            // A guide with no downloaded package (one only listed) is not installed
+                            // on this device, so the update is ignored.
                             if (pkgModel == null)
                                 break;
 

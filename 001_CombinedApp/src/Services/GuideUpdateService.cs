@@ -36,7 +36,7 @@ namespace CombinedApp.Services
 
         /// <summary>
         /// Stores each package with its site and rows, replacing any older package of the same
-        /// guide, and marks it downloaded; it is active when activeGuideIds is null or lists its
+        /// guide, and marks it downloaded; it keeps its active state, made active if activeGuideIds lists its
         /// guide. The package's file events go to FileDownloadService, its other events to the
         /// event processor. Outside the login sync, a new package of the current guide becomes
         /// current (the download manager's update check then announces it with "guideUpdated").
@@ -85,7 +85,7 @@ namespace CombinedApp.Services
                     package.HasCalculators = guide.HasCalculators;
                     package.AppSite = site;
                     package.IsDownloaded = true;
-                    package.IsActive = package.IsActive || previous?.IsActive == true || activeGuideIds == null || activeGuideIds.Contains(guide.GuideId);
+                    package.IsActive = package.IsActive || previous?.IsActive == true || activeGuideIds?.Contains(guide.GuideId) == true;
                     if (oldPackages.Contains(package))
                         await packageRepository.SaveAsync();
                     else

@@ -125,6 +125,12 @@ namespace CombinedApp.ViewModels
             });
         }
 
+        /// <summary>
+        /// A new master-detail page is navigated to after the one it replaces is destroyed, whose
+        /// Destroy removes the same subscriber's handlers, so they are added again here.
+        /// </summary>
+        public override void OnNavigatedTo(INavigationParameters parameters) => ManageSubscriptions();
+
         public override void Destroy()
         {
             base.Destroy();
