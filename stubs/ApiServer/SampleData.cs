@@ -39,6 +39,7 @@ namespace ApiServer
         public List<string> Calculators { get; set; } = new List<string>();
         public bool HasDrugList { get; set; }
         public string LegacyGuideCode { get; set; }
+        public string Disclaimer { get; set; }
     }
 
     public class EventData
@@ -104,6 +105,7 @@ namespace ApiServer
             guide.Calculators,
             guide.HasDrugList,
             HasCalculators = guide.Calculators.Count > 0,
+            guide.Disclaimer,
             AppSite = SiteModel(Site(guide))
         };
 
@@ -146,6 +148,7 @@ namespace ApiServer
                 guide.Calculators,
                 guide.HasDrugList,
                 HasCalculators = guide.Calculators.Count > 0,
+                guide.Disclaimer,
                 AppSite = SiteModel(Site(guide))
             };
         }

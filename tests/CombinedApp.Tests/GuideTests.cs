@@ -6,6 +6,7 @@ using CombinedApp.ViewModels;
 using CombinedApp.Views.Content;
 using CombinedApp.Views.MO;
 using CombinedApp.Views.Package;
+using CombinedApp.Views.Register;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Ioc;
@@ -22,15 +23,16 @@ namespace CombinedApp.Tests
         /// <summary>
         /// Starts the app as it restarts after the user chose the organisation with this site
         /// (SelectMoPage saves the profile's CurrentMO, the onboarding its stage and page): the
-        /// organisation's guide list opens.
+        /// organisation's guide list opens. A pin is one the profile remembers for the secure guide 1001.
         /// </summary>
-        static async Task<PhoneApp> StartInOrganisationAsync(string masterKey)
+        static async Task<PhoneApp> StartInOrganisationAsync(string masterKey, string pin = null)
         {
             var site = JObject.Parse(await LocalServer.GetAsync("api/App/GetGuidesBySiteMasterKey?masterkey=" + masterKey))["SelectedSite"];
             App.HasNoGuidesAlertBeenDisplayed = false;
             var phone = await PhoneApp.StartAsync(prepare: _ =>
             {
-                Preferences.Set("UserProfile", new JObject { ["CurrentMO"] = site, ["CurrentMoMasterKey"] = masterKey }.ToString());
+                Preferences.Set("UserProfile", new JObject { ["CurrentMO"] = site, ["CurrentMoMasterKey"] = masterKey,
+                    ["SecureGuidePins"] = pin == null ? new JObject() : new JObject { ["1001"] = pin } }.ToString());
                 Preferences.Set("currentStage", 2);
                 Preferences.Set("currentPage", 2);
             });
@@ -38,9 +40,9 @@ namespace CombinedApp.Tests
         }
 
         /// <summary>Downloads all of Demo Hospital's guides (1000 and the secure 1001) from its guide list.</summary>
-        static async Task<(PhoneApp Phone, SelectPackagePageViewModel MyGuides)> DownloadDemoGuidesAsync()
+        static async Task<(PhoneApp Phone, SelectPackagePageViewModel MyGuides)> DownloadDemoGuidesAsync(string pin = null)
         {
-            var phone = await StartInOrganisationAsync("MK-DEMO");
+            var phone = await StartInOrganisationAsync("MK-DEMO", pin);
             var list = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
             await PhoneApp.Until(() => list.Guides?.Count == 2);
             list.DownloadCommand.Execute("all");
@@ -129,6 +131,44 @@ namespace CombinedApp.Tests
         }
 
         [Fact]
+        public async Task RememberedSecureGuidePinThatTheServerRefusesAsksForThePin()
+        {
+            var (phone, myGuides) = await DownloadDemoGuidesAsync("0000");
+
+            await Device.InvokeOnMainThreadAsync(() => ListOf(phone.Showing).TapItem(myGuides.Packages.Single(p => p.GuideId == 1001)));
+            await phone.WaitForAsync<SecureGuidePage, SecureGuidePageViewModel>();
+            Assert.NotEqual(1001, SavedProfile.CurrentGuideId);
+        }
+
+        [Fact]
+        public async Task GuideDisclaimerIsShownAndTheGuideOpensOnlyOnceItIsAccepted()
+        {
+            var phone = await StartInOrganisationAsync("MK-NFH-GEN");
+            var list = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
+            await PhoneApp.Until(() => list.Guides?.Count == 1);
+
+            await Device.InvokeOnMainThreadAsync(() => list.DownloadCommand.Execute("all"));
+            var disclaimer = await phone.WaitForAsync<PolicyWebView, PolicyWebViewViewModel>(60);
+            Assert.Contains("<body><p>This guide is for Northfield Health staff.", disclaimer.HtmlContentString);
+            await Device.InvokeOnMainThreadAsync(() => disclaimer.DeclineCommand.Execute());
+            Assert.IsType<MoGuideListPage>(await phone.SettledAsync());
+            Assert.NotEqual(1002, SavedProfile.CurrentGuideId);
+
+            await Device.InvokeOnMainThreadAsync(() => list.DownloadCommand.Execute("all"));
+            disclaimer = await phone.WaitForAsync<PolicyWebView, PolicyWebViewViewModel>(60);
+            await Device.InvokeOnMainThreadAsync(() => disclaimer.ContinueCommand.Execute());
+            await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
+            Assert.Equal(1002, SavedProfile.CurrentGuideId);
+
+            // Downloaded and opened again from the guide list, it is not asked again.
+            await Device.InvokeOnMainThreadAsync(() => ((MainMasterDetailPageViewModel)phone.Activity.ShownPage.BindingContext).AddGuidesCommand.Execute());
+            list = await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
+            await PhoneApp.Until(() => list.Guides?.Count == 1);
+            await Device.InvokeOnMainThreadAsync(() => list.DownloadCommand.Execute("all"));
+            await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>(60);
+        }
+
+        [Fact]
         public async Task OrganisationWithoutGuidesLeadsToAnotherOrganisationsGuideWhichOpensOnDownload()
         {
             PlatformDialogs.Alerts.Clear();
@@ -160,6 +200,7 @@ namespace CombinedApp.Tests
             ListOf(phone.Showing).TapItem(nfh.Guides.Single());
             Assert.True(nfh.IsItemSelected);
             nfh.DownloadCommand.Execute("selection");
+            await Device.InvokeOnMainThreadAsync((await phone.WaitForAsync<PolicyWebView, PolicyWebViewViewModel>(60)).ContinueCommand.Execute);
             await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
             Assert.Equal((1002, "NFH"), (SavedProfile.CurrentGuideId, SavedProfile.CurrentShortCode));
         }

@@ -55,6 +55,12 @@ namespace CombinedApp.ApiClient
         [JsonProperty("HasCalculators", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
         public bool HasCalculators { get; set; }
         
+        /// <summary>
+        /// HTML the user accepts before the guide first opens; none when the guide has no disclaimer.
+        /// </summary>
+        [JsonProperty("Disclaimer", NullValueHandling = NullValueHandling.Ignore)]
+        public string Disclaimer { get; set; }
+        
         [JsonProperty("AppSite", NullValueHandling = NullValueHandling.Ignore)]
         public AppSiteModel AppSite { get; set; }
         

@@ -54,6 +54,9 @@ namespace CombinedApp.ApiClient
         [JsonProperty("HasCalculators", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
         public bool HasCalculators { get; set; }
         
+        [JsonProperty("Disclaimer", NullValueHandling = NullValueHandling.Ignore)]
+        public string Disclaimer { get; set; }
+        
         [JsonProperty("AppSite", NullValueHandling = NullValueHandling.Ignore)]
         public AppSiteModel AppSite { get; set; }
     }

@@ -76,6 +76,7 @@ namespace CombinedApp.Services
                     package.GuideId = guide.GuideId;
                     package.OrganisationShortCode = guide.ShortCode;
                     package.SectorName = guide.SectorName;
+                    package.Disclaimer = guide.Disclaimer;
                     package.Version = guide.Version;
                     package.LastPublished = guide.LastPublished;
                     package.IsSecureGuide = guide.IsSecureGuide;
@@ -115,8 +116,9 @@ namespace CombinedApp.Services
 
         /// <summary>
         /// A secure guide is unlocked by a PIN the profile already holds for it (one entered on
-        /// another device); otherwise SecureGuidePage asks for the PIN and the guide is not opened
-        /// here (false). The packages carry no disclaimer text, so opening one accepts it.
+        /// another device) once the server accepts it; otherwise SecureGuidePage asks for the PIN
+        /// and the guide is not opened here (false). A disclaimer not yet accepted is shown
+        /// (PolicyWebView); the guide opens (true) only when the user accepts it.
         /// </summary>
         public async Task<bool> CheckGuideForSecurePinAndDisclaimer(int packageId)
         {
@@ -127,15 +129,24 @@ namespace CombinedApp.Services
                 if (package == null)
                     return false;
 
-                if (package.IsSecureGuide && App.UserProfile.SecureGuidePins.ContainsKey(package.GuideId))
-                    package.IsUnlocked = true;
+                if (package.IsSecureGuide && !package.IsUnlocked && App.UserProfile.SecureGuidePins.TryGetValue(package.GuideId, out var pin))
+                    package.IsUnlocked = await sc.Resolve<IHttpService>().CheckPinAsync(new CheckSecureGuideModel { PackageId = package.PackageId, SiteId = package.AppSite?.Id ?? 0, PinCode = pin });
                 if (package.IsSecureGuide && !package.IsUnlocked)
                 {
                     await Device.InvokeOnMainThreadAsync(() => _navigationService.NavigateAsync("SecureGuidePage",
                         new NavigationParameters { { "packageId", package.PackageId }, { "siteId", package.AppSite?.Id ?? 0 } }));
                     return false;
                 }
-                package.IsDisclaimerAccepted = true;
+                if (!package.IsDisclaimerAccepted && !string.IsNullOrEmpty(package.Disclaimer))
+                {
+                    // The page answers when it closes: accepted, or declined (also by going back).
+                    var answer = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                    await Device.InvokeOnMainThreadAsync(() => _navigationService.NavigateAsync("PolicyWebView",
+                        new NavigationParameters { { "title", package.SectorName }, { "disclaimer", package.Disclaimer }, { "answer", answer } }));
+                    if (!await answer.Task)
+                        return false;
+                    package.IsDisclaimerAccepted = true;
+                }
                 await packageRepository.SaveAsync();
                 return true;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Prism.Commands;
 using Prism.Navigation;
@@ -9,13 +10,16 @@ namespace CombinedApp.ViewModels
 {
     /// <summary>
     /// Shows a policy page either from a web URL or from stored HTML, depending on the navigation
-    /// parameters.
+    /// parameters. A guide's disclaimer ("disclaimer" HTML) also offers Cancel; when the page
+    /// closes, "answer" is told whether Continue accepted it.
     /// </summary>
     public class PolicyWebViewViewModel : ViewModelBase
     {
         private string _urlToLoad;
         private bool _isUrlView;
         private string _htmlContentString;
+        private TaskCompletionSource<bool> _answer;
+        private bool _isAccepted;
 
         public string UrlToLoad
         {
@@ -34,8 +38,13 @@ namespace CombinedApp.ViewModels
             set => SetProperty(ref _htmlContentString, value);
         }
 
+        public bool IsDisclaimer => _answer != null;
+
         public DelegateCommand ContinueCommand =>
             new(ExecuteContinueCommand);
+
+        public DelegateCommand DeclineCommand =>
+            new(async () => await NavigationService.GoBackAsync());
 
         public PolicyWebViewViewModel(INavigationService navigationService)
             : base(navigationService)
@@ -52,12 +61,20 @@ namespace CombinedApp.ViewModels
             string url = (string)parameters["url"];
             string title = (string)parameters["title"];
             string page = (string)parameters["page"];
-            // When "url" is present, the URL view is used and "page" is ignored. Otherwise the
-            // stored HTML is looked up by "page".
+            string disclaimer = (string)parameters["disclaimer"];
+            // When "url" is present, the URL view is used and "page" is ignored; next comes a
+            // "disclaimer". Otherwise the stored HTML is looked up by "page".
             if (url != null)
             {
                 UrlToLoad = url;
                 IsUrlView = true;
+            }
+            else if (disclaimer != null)
+            {
+                var content = ContentHelper.GetContentForDisclaimer(disclaimer);
+                HtmlContentString = content.HeaderContent + content.GuidelineContent + content.FooterContent;
+                _answer = (TaskCompletionSource<bool>)parameters["answer"];
+                RaisePropertyChanged(nameof(IsDisclaimer));
             }
             else
             {
@@ -75,7 +92,14 @@ namespace CombinedApp.ViewModels
 
         private async void ExecuteContinueCommand()
         {
+            _isAccepted = true;
             await NavigationService.GoBackAsync();
+        }
+
+        public override void Destroy()
+        {
+            base.Destroy();
+            _answer?.TrySetResult(_isAccepted);
         }
     }
 }

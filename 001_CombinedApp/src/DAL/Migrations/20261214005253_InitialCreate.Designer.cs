@@ -323,6 +323,9 @@ namespace CombinedApp.DAL.Migrations
                     b.PrimitiveCollection<string>("Calculators")
                         .HasColumnType("TEXT");
 
+                    b.Property<string>("Disclaimer")
+                        .HasColumnType("TEXT");
+
                     b.Property<string>("GuideCode")
                         .HasColumnType("TEXT");
 

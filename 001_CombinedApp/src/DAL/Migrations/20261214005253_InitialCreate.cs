@@ -358,6 +358,7 @@ namespace CombinedApp.DAL.Migrations
                     Calculators = table.Column<string>(type: "TEXT", nullable: true),
                     HasDrugList = table.Column<bool>(type: "INTEGER", nullable: false),
                     HasCalculators = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Disclaimer = table.Column<string>(type: "TEXT", nullable: true),
                     AppSiteId = table.Column<int>(type: "INTEGER", nullable: true),
                     IsActive = table.Column<bool>(type: "INTEGER", nullable: false),
                     IsDownloaded = table.Column<bool>(type: "INTEGER", nullable: false),
