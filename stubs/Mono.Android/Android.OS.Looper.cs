@@ -23,8 +23,6 @@ namespace Android.OS
 
         public static Looper MainLooper => Main.Value;
 
-        public static Looper MyLooper() => Main.IsValueCreated && Main.Value.IsCurrentThread ? Main.Value : null;
-
         public bool IsCurrentThread => Thread.CurrentThread == _thread;
 
         internal void Enqueue(Action action) => _queue.Add(action);

@@ -275,9 +275,9 @@ namespace CombinedApp.Tests
             foreach (var (row, page) in new[] { ("Infections", typeof(ContentListPageWithContent)), ("Infections", typeof(ContentListPageWithContent)),
                 ("Infusion pump settings", typeof(MedicalDevicePinPage)), ("Infusion pump settings", typeof(MedicalDevicePinPage)) })
             {
-                await Device.InvokeOnMainThreadAsync(() => Tap(phone, row));
+                await Tap(phone, row);
                 await PhoneApp.Until(() => phone.Showing.GetType() == page);
-                await Device.InvokeOnMainThreadAsync(phone.Activity.OnBackPressed);
+                phone.Instrumentation.RunOnMainSync(phone.Activity.OnBackPressed);
                 await PhoneApp.Until(() => phone.Showing.GetType() == typeof(ContentListPage));
             }
         }
