@@ -141,13 +141,18 @@ namespace CombinedApp.Tests
             Assert.IsType<SecureGuidePage>(await phone.SettledAsync());
             Assert.NotEqual(1001, SavedProfile.CurrentGuideId);
 
+            // The right PIN shows the guide's disclaimer; the guide opens on Continue.
             await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "1234");
             await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+            var disclaimer = await phone.WaitForAsync<PolicyWebView, PolicyWebViewViewModel>();
+            Assert.Contains("Theatres staff only.", disclaimer.HtmlContentString);
+            Assert.NotEqual(1001, SavedProfile.CurrentGuideId);
+            await Device.InvokeOnMainThreadAsync(() => disclaimer.ContinueCommand.Execute());
             await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
             var profile = SavedProfile;
             Assert.Equal((1001, 2001, "1234"), (profile.CurrentGuideId, profile.CurrentPackageId, profile.SecureGuidePins[1001]));
             using var db = new DataContext();
-            Assert.True(db.Packages.Single(p => p.PackageId == 2001).IsUnlocked);
+            Assert.True(db.Packages.Single(p => p.PackageId == 2001) is { IsUnlocked: true, IsDisclaimerAccepted: true, IsCurrentGuide: true });
         }
 
         [Fact]

@@ -72,11 +72,13 @@ namespace CombinedApp.ViewModels
                     Preferences.Set("UserProfile", JsonConvert.SerializeObject(App.UserProfile));
                     await sc.Resolve<IProfileService>().UpdateCognitoProfile();
 
-                    // Asked for when the guide itself was opened (no row): it opens now.
+                    // Asked for when the guide itself was opened (no row): it opens now, once its disclaimer is accepted.
                     if (_uniqueId == null)
                     {
                         IsBusy = false;
-                        await sc.Resolve<IGuideUpdateService>().LoadPackage(package.GuideId, _packageId);
+                        var guideUpdateService = sc.Resolve<IGuideUpdateService>();
+                        if (await guideUpdateService.CheckGuideForSecurePinAndDisclaimer(_packageId))
+                            await guideUpdateService.LoadPackage(package.GuideId, _packageId);
                         return;
                     }
 
