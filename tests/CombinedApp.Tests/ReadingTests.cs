@@ -139,9 +139,9 @@ namespace CombinedApp.Tests
             await Follow(phone, "https://www.example.org/cap.pdf");
             Assert.EndsWith("gview?embedded=true&url=https://www.example.org/cap.pdf", Launcher.Opened.Last().OriginalString);
             Assert.True(await Follow(phone, "gl://no-such-row.html"));
-            await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Content Unavailable, please notify guide author.");
+            await PhoneApp.Until(() => CrossToastPopUp.Shown.LastOrDefault().Message == "Content Unavailable, please notify guide author.");
             Assert.True(await Follow(phone, "tel:0123"));
-            await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Link cannot be opened");
+            await PhoneApp.Until(() => CrossToastPopUp.Shown.LastOrDefault().Message == "Link cannot be opened");
             Assert.Equal("g1000-amox", ((ContentWebViewPageViewModel)phone.Showing.BindingContext).ParentItem.UniqueId);
         }
 
@@ -291,7 +291,7 @@ namespace CombinedApp.Tests
             await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Share")).Activate());
             Assert.Equal($"{Constants.EnvironmentViewerUrl}1000#content,g1000-uti", Share.Requests.Last().Uri);
             await Device.InvokeOnMainThreadAsync(() => ((IMenuItemController)phone.Showing.ToolbarItems.Single(t => t.Text == "Like")).Activate());
-            await PhoneApp.Until(() => CrossToastPopUp.Shown.Last().Message == "Liked");
+            await PhoneApp.Until(() => CrossToastPopUp.Shown.LastOrDefault().Message == "Liked");
             await PhoneApp.Until(() => (MetricCount(MetricType.ShareGuidance), MetricCount(MetricType.LikeGuidance)) == (1, 1));
         }
 
