@@ -37,8 +37,6 @@ namespace CombinedApp.Tests
             return (phone, list);
         }
 
-        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
         /// <summary>The user taps a row of a content list (the list's SelectedItem, as the view binds it).</summary>
         static Task Tap(PhoneApp phone, string title) => Device.InvokeOnMainThreadAsync(() =>
         {
@@ -48,13 +46,13 @@ namespace CombinedApp.Tests
         });
 
         /// <summary>The user types into the page's search bar.</summary>
-        static Task Type(PhoneApp phone, string text) => Device.InvokeOnMainThreadAsync(() => All(phone.Showing).OfType<SearchBar>().First().Text = text);
+        static Task Type(PhoneApp phone, string text) => Device.InvokeOnMainThreadAsync(() => ToolsTests.Tree(phone.Showing).OfType<SearchBar>().First().Text = text);
 
         /// <summary>The user follows a link in the page's web view; returns whether the web view was told not to load it.</summary>
         static Task<bool> Follow(PhoneApp phone, string url) => Device.InvokeOnMainThreadAsync(() =>
         {
             var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
-            ((IWebViewController)All(phone.Showing).OfType<WebView>().First()).SendNavigating(args);
+            ((IWebViewController)ToolsTests.Tree(phone.Showing).OfType<WebView>().First()).SendNavigating(args);
             return args.Cancel;
         });
 
@@ -105,7 +103,7 @@ namespace CombinedApp.Tests
             Assert.Contains("Choose an infection.", intro.HtmlSource.Html);
             Assert.Equal($"file://{FileSystem.AppDataDirectory}/", intro.HtmlSource.BaseUrl);
             Assert.Equal(new[] { "Pneumonia", "UTI" }, intro.Items.Select(i => i.Title));
-            await Device.InvokeOnMainThreadAsync(() => All(phone.Showing).OfType<CollectionView>().First().SendScrolled(new ItemsViewScrolledEventArgs { VerticalDelta = 30 }));
+            await Device.InvokeOnMainThreadAsync(() => ToolsTests.Tree(phone.Showing).OfType<CollectionView>().First().SendScrolled(new ItemsViewScrolledEventArgs { VerticalDelta = 30 }));
             Assert.False(intro.IsSearchBarVisible);
 
             await Tap(phone, "Pneumonia");
@@ -319,7 +317,7 @@ namespace CombinedApp.Tests
             var tabs = (TabbedPage)((NavigationPage)phone.Showing.Parent).Parent;
             await Device.InvokeOnMainThreadAsync(() => tabs.CurrentPage = tabs.Children[1]);
             await phone.WaitForAsync<ToolsPage, ToolsPageViewModel>();
-            var buttons = All(phone.Showing).OfType<Button>().ToList();
+            var buttons = ToolsTests.Tree(phone.Showing).OfType<Button>().ToList();
             Assert.All(buttons, b => Assert.True(b.IsVisible));
 
             await Device.InvokeOnMainThreadAsync(() => ((IButtonController)buttons[0]).SendClicked());

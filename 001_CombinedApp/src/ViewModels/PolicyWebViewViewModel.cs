@@ -62,8 +62,8 @@ namespace CombinedApp.ViewModels
             string title = (string)parameters["title"];
             string page = (string)parameters["page"];
             string disclaimer = (string)parameters["disclaimer"];
-            // When "url" is present, the URL view is used and "page" is ignored; next comes a
-            // "disclaimer". Otherwise the stored HTML is looked up by "page".
+            // When "url" is present, the URL view is used and "page" is ignored; else a "disclaimer"
+            // is shown. Otherwise the stored HTML is looked up by "page".
             if (url != null)
             {
                 UrlToLoad = url;
