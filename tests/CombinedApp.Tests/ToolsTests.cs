@@ -141,7 +141,8 @@ namespace CombinedApp.Tests
             {
                 var content = await OpenAsync<ContentWebViewPageViewModel>(phone, title);
                 await PhoneApp.Until(() => content.HtmlSource != null);
-                var bookmarked = content.IsBookmarked;
+                // Read on the main thread, after the flag the page posted there while loading.
+                var bookmarked = await Device.InvokeOnMainThreadAsync(() => content.IsBookmarked);
                 await Toolbar(phone, "Bookmark");
                 await PhoneApp.Until(() => content.IsBookmarked != bookmarked);
                 await Device.InvokeOnMainThreadAsync(() => phone.Showing.Navigation.PopAsync());
