@@ -16,7 +16,8 @@ namespace CombinedApp.Extensions
             double radtheta = Math.PI * theta / 180;
             double dist =
                 Math.Sin(radlat1) * Math.Sin(radlat2) + Math.Cos(radlat1) * Math.Cos(radlat2) * Math.Cos(radtheta);
-            dist = Math.Acos(dist);
+            // Rounding can take the sum of nearly equal points just above 1, which Acos rejects.
+            dist = Math.Acos(Math.Min(dist, 1));
             dist = dist * 180 / Math.PI;
             // Degrees of arc times 60 gives nautical miles, and times 1.1515 gives statute miles.
             // One degree is about 69.09 miles, or 111.2 km after the conversion below.

@@ -47,8 +47,8 @@ namespace CombinedApp.Helpers
         public static WebContent GetContentForApp(List<PackageRow> contentItems, PackageRow parentItem, AppName appName, string shortCode, string searchTerm = "")
         {
             // JavaScriptStringEncode escapes quotes and backslashes, so the term stays inside the
-            // JS string literal. The footer then uses the term as a case-insensitive regular
-            // expression pattern, not as literal text.
+            // JS string literal. The footer escapes the term's regular expression characters, so
+            // it is matched as literal text, case-insensitively.
             var obj = new WebContent();
 
             // Put the content together from the various sources
@@ -57,10 +57,10 @@ namespace CombinedApp.Helpers
             obj.FooterContent = @"<script>
                                                        
                             jQuery.fn.highlight = function (str, className) {
-		                        var regex = new RegExp(str, ""gi"");
+		                        var regex = new RegExp(str.replace(/[.*+?^${}()|[\]\\]/g, ""\\$&""), ""gi"");
 		                        return this.each(function () {
 		                            $(this).contents().filter(function() {
-		                                return this.nodeType == 3 && regex.test(this.nodeValue);
+		                                return this.nodeType == 3 && this.nodeValue.search(regex) >= 0;
 		                            }).replaceWith(function() {
 		                                return (this.nodeValue || """").replace(regex, function(match) {
 		                                    return ""<span class=\"""" + className + ""\"">"" + match + ""</span>"";
@@ -107,7 +107,7 @@ namespace CombinedApp.Helpers
                                     $("" * "").highlight(searchTerm, 'searchHighlight');
 
                                     var $scrollTo = $('.searchHighlight');
-                                    window.scroll({
+                                    if ($scrollTo.length) window.scroll({
                                     top: $scrollTo.offset().top,
                                         left: 0,
                                         behavior: 'smooth'

@@ -14,8 +14,8 @@ using Xamarin.Essentials;
 namespace CombinedApp.Helpers
 {
     /// <summary>
-    /// Uploads every locally queued metric in one request and clears the table only when the server
-    /// answers 200.
+    /// Uploads every locally queued metric in one request and deletes the sent ones only when the
+    /// server answers 200.
     /// </summary>
     public class MetricsHelper : IMetricsService
     {
@@ -61,9 +61,9 @@ namespace CombinedApp.Helpers
 
                     if (result.StatusCode == 200)
                     {
-                        // Deletes all rows, including any added after the SELECT above, so metrics
-                        // written during the upload are lost.
-                        await context.Database.ExecuteSqlRawAsync("DELETE FROM Metrics");
+                        // Deletes only the rows that were sent (ids grow, so those up to the last
+                        // sent); metrics written during the upload stay for the next one.
+                        await context.Database.ExecuteSqlRawAsync("DELETE FROM Metrics WHERE Id <= {0}", metrics.Max(m => m.Id));
                     }
                     else
                     {
@@ -74,13 +74,14 @@ namespace CombinedApp.Helpers
                 }
                 catch (ApiException e)
                 {
-                    // Exceptions are reported but leave complete true. A thrown upload returns
-                    // true even though nothing was deleted.
+                    // Exceptions are reported and return false, as nothing was deleted.
                     Crashes.TrackError(e, new Dictionary<string, string> { { "API EXCEPTION", "Connection: " + Connectivity.NetworkAccess.ToString() } });
+                    complete = false;
                 }
                 catch (System.Exception e)
                 {
                     Crashes.TrackError(e,new Dictionary<string, string> { { "NONAPI EXCEPTION", "Connection: " + Connectivity.NetworkAccess.ToString() } });
+                    complete = false;
                 }
             }
             return complete;

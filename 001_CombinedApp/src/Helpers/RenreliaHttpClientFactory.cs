@@ -51,10 +51,10 @@ namespace CombinedApp.Helpers
             };
 
             // _handlerStartTime starts at MinValue, so the first call always passes this check.
-            // ForceHandlerReset on a null handler is harmless.
+            // The old handler is only let go, not disposed, as clients made earlier may still use it.
             if ((DateTime.UtcNow - _handlerStartTime) > TimeSpan.FromMinutes(HandlerTimeoutInMinutes))
             {
-                ForceHandlerReset();
+                _handler = null;
             }
             if (_handler is null)
             {
@@ -90,7 +90,7 @@ namespace CombinedApp.Helpers
         {
             SetClientHandler();
             // false keeps the shared handler alive when this client is disposed. Only
-            // ForceHandlerReset or the timeout disposes it.
+            // ForceHandlerReset disposes it; the timeout lets it go for a new one.
             var client = new HttpClient(_handler, false);
             client.DefaultRequestHeaders.AcceptLanguage.Add(new StringWithQualityHeaderValue(CultureInfo.CurrentCulture.TwoLetterISOLanguageName));
             client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
@@ -101,14 +101,14 @@ namespace CombinedApp.Helpers
         }
 
 
-        public AppClient CreateRenreliaAppClient()
+        public AppClient CreateRenreliaAppClient(bool readResponseAsString = false)
         {
             SetClientHandler();
             var client = new HttpClient(_handler, false);
             client.DefaultRequestHeaders.AcceptLanguage.Add(new StringWithQualityHeaderValue(CultureInfo.CurrentCulture.TwoLetterISOLanguageName));
             client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
             client.Timeout = TimeSpan.FromMilliseconds(-1);//We use polly for timeouts
-            var appClient = new AppClient(new ApiClientConfig(), client);
+            var appClient = new AppClient(new ApiClientConfig(), client) { ReadResponseAsString = readResponseAsString };
             return appClient;
         }
 

@@ -26,12 +26,14 @@ namespace CombinedApp.Models
             try
             {
                 int startIndex = 0;
-                if (!string.IsNullOrEmpty(searchTerm) && model.Title.Contains(searchTerm, StringComparison.OrdinalIgnoreCase))
+                // The title is decoded as in the plain label below, so entities show as characters.
+                var title = HttpUtility.HtmlDecode(model.Title);
+                if (!string.IsNullOrEmpty(searchTerm) && title.Contains(searchTerm, StringComparison.OrdinalIgnoreCase))
                 {
                     FormattedString fString = new FormattedString();
                     // Escaping makes the term match literally; n matches give n+1 pieces, some
                     // possibly empty.
-                    var splitArray = Regex.Split(model.Title, Regex.Escape(searchTerm), RegexOptions.IgnoreCase);
+                    var splitArray = Regex.Split(title, Regex.Escape(searchTerm), RegexOptions.IgnoreCase);
 
                     for (int i = 0; i < splitArray.Length; i++)
                     {
@@ -48,7 +50,7 @@ namespace CombinedApp.Models
                             fString.Spans.Add(
                                 new Span()
                                 {
-                                    Text = model.Title.Substring(startIndex, searchTerm.Length),
+                                    Text = title.Substring(startIndex, searchTerm.Length),
                                     FontSize = 18,
                                     ForegroundColor = Color.DarkRed,
                                     BackgroundColor = Color.Khaki,

@@ -9,6 +9,9 @@ using System.Net.Http.Headers;
 using Xamarin.Forms;
 using Prism.Services;
 using CombinedApp.Models;
+using CombinedApp.ApiClient;
+using CombinedApp.DAL;
+using Prism.Ioc;
 
 namespace CombinedApp.Services
 {
@@ -78,13 +81,16 @@ namespace CombinedApp.Services
 
             else if (node.IsMedicalDevice && !_pinService.CheckMedicalDevicePin(node.OrganisationShortCode))
             {
+                PackageModel nodeGuide;
+                using (var sc = ContainerLocator.Container.CreateScope())
+                    nodeGuide = await sc.Resolve<IPackageRepository>().FindAsync(p => p.PackageId == node.PackageId);
                 await Device.InvokeOnMainThreadAsync(async () =>
                 {
-                    // The PIN page gets the current guide's stored PIN and short code, not values
-                    // from the picked node.
+                    // The PIN page gets the PIN and short code of the picked node's own
+                    // organisation, which may not be the current guide's.
                     var navigationP = new NavigationParameters{
-                { "mdPin", App.UserProfile.CurrentGuide.AppSite.MedicalDevicePin },
-                { "shortCode", App.UserProfile.CurrentGuide.OrganisationShortCode }
+                { "mdPin", nodeGuide.AppSite.MedicalDevicePin },
+                { "shortCode", node.OrganisationShortCode }
             };
                     await _navigationService.NavigateAsync("MedicalDevicePinPage", navigationP);
                 });

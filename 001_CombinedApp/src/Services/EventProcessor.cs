@@ -213,9 +213,9 @@ namespace CombinedApp.Services
             {
                 App.MaxEvents[shortCode].Add(message.MessageType.ToUpperInvariant(), 0);
             }
-            // Overwrites the stored id with this message's id even when it is lower. Out-of-order
-            // delivery can therefore move the max backwards.
-            App.MaxEvents[shortCode][message.MessageType.ToUpperInvariant()] = message.Id;
+            // Keeps the higher of the stored id and this message's id, so out-of-order delivery
+            // cannot move the max backwards.
+            App.MaxEvents[shortCode][message.MessageType.ToUpperInvariant()] = Math.Max(App.MaxEvents[shortCode][message.MessageType.ToUpperInvariant()], message.Id);
             
             // The whole map is saved to Preferences on every message.
             Preferences.Set("maxEvents", Newtonsoft.Json.JsonConvert.SerializeObject(App.MaxEvents));

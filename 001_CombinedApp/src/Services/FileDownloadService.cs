@@ -134,14 +134,14 @@ namespace CombinedApp.Services
                         Logger.Debug("Process organisation file events list");
                         createdTasks.AddRange(await ProcessOrganisationFileEvents(moFileEvents, guide.ShortCode));
                     }
-                    // 3. Else if the zip file is complete and not failed
-                    //      i.e It was downloaded ok and extracted ok
-                    else if (moFileDownload.IsComplete && !moFileDownload.IsFailed)
+                    // 3. Else if the zip file is complete
+                    //      i.e It was downloaded, ok or failed
+                    else if (moFileDownload.IsComplete)
                     {
-                        // Only a completed, non-failed zip with a bump of at least 15 events is
-                        // redownloaded. Failed or incomplete zips fall to the branch below.
-                        if (moFileDownload.MaxEventId < moMaxEventId
-                            && moFileEvents.Count >= 15)
+                        // A failed zip is downloaded again, as is one left behind by a bump of at
+                        // least 15 events. Incomplete zips fall to the branch below.
+                        if (moFileDownload.IsFailed || (moFileDownload.MaxEventId < moMaxEventId
+                            && moFileEvents.Count >= 15))
                         {
                             Logger.Debug($"Resetting FileDownload {moFileDownload.Id} : {moFileDownload.SourceUrl}");
                             // Resetting the existing record reuses its id, so there is still one

@@ -49,17 +49,23 @@ namespace CombinedApp.Services
             {
                 if (subdir.Contains("info.json") && File.Exists(subdir))
                 {
-                    // A file that is not valid JSON, or that lacks a "trust" or "guide" object,
-                    // throws here and stops the whole scan.
-                    var info = JObject.Parse(File.ReadAllText(subdir));
-                    if ((string)info["trust"]["shortname"] != null && (string)info["guide"]["code"] != null)
+                    try
                     {
-
-                        guideinfo.Add(new CmsMigrationRequestModel()
+                        // A file that is not valid JSON, or that lacks a "trust" or "guide" object,
+                        // is skipped and the scan goes on.
+                        var info = JObject.Parse(File.ReadAllText(subdir));
+                        if ((string)info["trust"]["shortname"] != null && (string)info["guide"]["code"] != null)
                         {
-                            TrustShortCode = (string)info["trust"]["shortname"],
-                            GuideCode = (string)info["guide"]["code"]
-                        });
+
+                            guideinfo.Add(new CmsMigrationRequestModel()
+                            {
+                                TrustShortCode = (string)info["trust"]["shortname"],
+                                GuideCode = (string)info["guide"]["code"]
+                            });
+                        }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
             }

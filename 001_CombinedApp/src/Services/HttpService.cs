@@ -37,10 +37,9 @@ namespace CombinedApp.Services
         private static bool ConnectivityIsValid => Connectivity.NetworkAccess == NetworkAccess.Internet;
 
         /// <summary>
-        /// Forwards to the client made by the most recent call. Each call replaces _appClient, so a
-        /// value set here lasts only until the next call.
+        /// Given to the client that each call makes, so a value set here holds for every later call.
         /// </summary>
-        public bool ReadResponseAsString { get => _appClient.ReadResponseAsString; set => _appClient.ReadResponseAsString = value; }
+        public bool ReadResponseAsString { get; set; }
 
         public HttpService(INetworkService ns, RenreliaHttpClientFactory cf)
         {
@@ -60,7 +59,7 @@ namespace CombinedApp.Services
                     SyncId = null,
                     UniqueId = null
                 };
-                _appClient = _hspcf.CreateRenreliaAppClient();
+                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                 Logger.Debug("Sending:" + JsonConvert.SerializeObject( recModel));
                 // Retry count comes from _ns; the delay is a fixed 1 second whatever attempt index
                 // i is.
@@ -86,8 +85,9 @@ namespace CombinedApp.Services
                     updateResponses = await DownloadUpdateResponseFromUrl(appUpdateResponse.ResponseDownloadUrl);
                 }
             }
-            catch (HttpRequestException e)
+            catch (Exception e) when (e is HttpRequestException || e.InnerException is HttpRequestException)
             {
+                // Also a network failure while the update body downloads, which arrives wrapped.
                 Logger.Error(e, $"HttpRequestException, GuideId={guideId}, PackageId={oldPackageId ?? 0}, MaxEvents={App.MaxEvents}");
                 // Toasts touch UI, so they must run on the main thread.
                 await Device.InvokeOnMainThreadAsync(() =>
@@ -249,7 +249,7 @@ namespace CombinedApp.Services
         {
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient();
+                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _ns.WaitAndRetry(async () => await _appClient.ActiveGuidesAsync(),
                     i => TimeSpan.FromSeconds(1));
             }
@@ -267,7 +267,7 @@ namespace CombinedApp.Services
             Logger.Info($"CheckPinAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient();
+                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                 // No retry here, unlike update, active-guides and reset calls. Offline returns
                 // false, the same as a rejected PIN.
                 return await _appClient.CheckPinAsync(model);
@@ -281,7 +281,7 @@ namespace CombinedApp.Services
         {
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient();
+                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _appClient.CheckPinAsync(model, cancellationToken);
             }
             return false;
@@ -292,7 +292,7 @@ namespace CombinedApp.Services
             Logger.Info($"CmsMigrationAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient();
+                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                 // The sequence is enumerated only when online.
                 return await _appClient.CmsMigrationAsync(migrations.ToList());
             }
@@ -310,7 +310,7 @@ namespace CombinedApp.Services
             {
                 try
                 {
-                    _appClient = _hspcf.CreateRenreliaAppClient();
+                    _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                     return await _appClient.GetGuidesBySiteMasterKeyAsync(masterkey);
                 }
                 catch (ApiException e)
@@ -344,7 +344,7 @@ namespace CombinedApp.Services
             Logger.Info($"NearSitesAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient();
+                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _appClient.NearSitesAsync(request);
             }
             Logger.Info($"NearSitesAsync Failed or no connectivity");
@@ -360,7 +360,7 @@ namespace CombinedApp.Services
             Logger.Info($"ResetAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient();
+                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _ns.WaitAndRetry(async () => await _appClient.ResetAsync(),
                     i => TimeSpan.FromSeconds(1));
             }
@@ -376,7 +376,7 @@ namespace CombinedApp.Services
             {
                 if (ConnectivityIsValid)
                 {
-                    _appClient = _hspcf.CreateRenreliaAppClient();
+                    _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                     return await _appClient.SaveProfileAsync(model);
                 }
                 Logger.Info($"SaveProfileAsync Failed or no connectivity");
@@ -393,7 +393,7 @@ namespace CombinedApp.Services
             Logger.Info($"SearchSitesAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient();
+                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _appClient.SearchSitesAsync(query);
             }
             Logger.Info($"SearchSitesAsync Failed or no connectivity");
@@ -413,7 +413,7 @@ namespace CombinedApp.Services
             Logger.Info($"GetSitesByRegionAndLevelOfCareAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient();
+                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _appClient.GetSitesByRegionAndLevelOfCareAsync(masterKey, region, levelOfCare);
             }
             Logger.Info($"GetSitesByRegionAndLevelOfCareAsync Failed or no connectivity");

@@ -143,9 +143,8 @@ namespace CombinedApp.Services
                         { "token expires in", await SecureStorage.GetAsync("token_expires_in") },
                         { "accessTokenCreated", Preferences.Get("accessTokenCreated", "null") }
                     });
-                    // The forced refresh is the last chance to keep the session. It returns true
-                    // without retrying the update, so the attributes from this call are not saved
-                    // in that case.
+                    // The forced refresh is the last chance to keep the session. Once it succeeds
+                    // the update is sent once more with the new token.
                     if (!await AmazonCognitoHelper.RefreshAccessToken(true).ConfigureAwait(false))
                     {
                         // This is set before navigating so that leaving the app does not prompt a
@@ -159,6 +158,20 @@ namespace CombinedApp.Services
                         return false; ;
                     }
 
+                    try
+                    {
+                        updateUserRequest.AccessToken = await SecureStorage.GetAsync("access_token");
+                        var retryResult = await AmazonCognitoHelper.IdentityClientProvider.UpdateUserAttributesAsync(updateUserRequest).ConfigureAwait(false);
+                        if (retryResult.HttpStatusCode != System.Net.HttpStatusCode.OK)
+                            return false;
+                    }
+                    catch (Exception retryError)
+                    {
+                        Crashes.TrackError(retryError);
+                        return false;
+                    }
+                    await Device.InvokeOnMainThreadAsync(() =>
+                        ToastHelper.SendMessage(Resources.AppResources.ProfileUpdated));
                     return true;
 
                 }
@@ -296,8 +309,22 @@ namespace CombinedApp.Services
                         return false; ;
                     }
 
-                    // A successful forced refresh returns true even though the account was not
-                    // deleted by this call.
+                    // After a successful forced refresh the delete is sent once more with the new
+                    // token.
+                    try
+                    {
+                        updateUserRequest.AccessToken = await SecureStorage.GetAsync("access_token");
+                        var retryResult = await AmazonCognitoHelper.IdentityClientProvider.DeleteUserAsync(updateUserRequest).ConfigureAwait(false);
+                        if (retryResult.HttpStatusCode != System.Net.HttpStatusCode.OK)
+                            return false;
+                    }
+                    catch (Exception retryError)
+                    {
+                        Crashes.TrackError(retryError);
+                        return false;
+                    }
+                    await Device.InvokeOnMainThreadAsync(() =>
+                        ToastHelper.SendMessage(Resources.AppResources.ProfileUpdated));
                     return true;
 
                 }

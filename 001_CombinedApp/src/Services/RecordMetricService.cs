@@ -31,7 +31,7 @@ namespace CombinedApp.Services
                     Lat = App.CurrentLocation?.Latitude,
                     Lng = App.CurrentLocation?.Longitude,
                     MetricTypeId = (int) mtype,
-                    ModelType = (int) Constants.GetMetricModelTypeFromAppName(App.UserProfile.CurrentGuide.AppNameEnum),
+                    ModelType = modelType ?? (int) Constants.GetMetricModelTypeFromAppName(App.UserProfile.CurrentGuide.AppNameEnum),
                     Os = "mobile",
                     ObjectId = objectId,
                     Reference = ref1,

@@ -104,9 +104,9 @@ namespace CombinedApp.ViewModels
             DeviceToken = App.DeviceToken;
             Logger.Debug("DEVICE_TOKEN: " + DeviceToken);
             DeviceModel = DeviceInfo.Model;
-            // Overwrites the model read on the line above, so DeviceModel and the "Device Model"
-            // line of the e-mail hold the indented JSON of the SNS subscriptions.
-            DeviceModel = JsonConvert.SerializeObject(App.UserProfile.SnsSubscriptions, Formatting.Indented);
+            // The SNS subscriptions are kept apart, so the "Device Model" line of the e-mail shows
+            // the model.
+            AppDetails = JsonConvert.SerializeObject(App.UserProfile.SnsSubscriptions, Formatting.Indented);
             DeviceTypeName = DeviceInfo.DeviceType.ToString();
             // Serialised with the server profile settings, so the text follows the same JSON shape
             // those settings produce.

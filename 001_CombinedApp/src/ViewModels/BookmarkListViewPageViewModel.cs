@@ -185,8 +185,9 @@ namespace CombinedApp.ViewModels
 
             catch (Exception ex)
             {
+                // Logged rather than rethrown: the command runs as async void, so nothing would
+                // observe the exception and the app would crash.
                 Logger.Error(ex);
-                throw;
             }
         }
 

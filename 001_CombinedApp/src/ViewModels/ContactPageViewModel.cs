@@ -43,7 +43,7 @@ namespace CombinedApp.ViewModels
         {
             // Accepts a dotted local part, then either a domain ending in a 2 to 4 letter label or
             // a dotted four-part numeric address.
-            var patternEmail = "^[\\w!#$%&'*+\\-/=?\\^_`{|}~]+(\\.[\\w!#$%&'*+\\-/=?\\^_`{|}~]+)*@((([\\-\\w]+\\.)+[a-zA-Z]{2,4})|(([0-9]{1,3}\\.){3}[0-9]{1,3}))$";
+            var patternEmail = "^[\\w!#$%&'*+\\-/=?\\^_`{|}~]+(\\.[\\w!#$%&'*+\\-/=?\\^_`{|}~]+)*@((([\\-\\w]+\\.)+[a-zA-Z]{2,})|(([0-9]{1,3}\\.){3}[0-9]{1,3}))$";
 
 
             // An empty address is not flagged, so the error only shows once something has been

@@ -383,14 +383,14 @@ namespace CombinedApp.ViewModels
                         var searchTermSection = (searchTerm != null) ? $"<script> var searchTerm =\"{HttpUtility.JavaScriptStringEncode(searchTerm)}\";</script>" : "<script> var searchTerm = null;</script>";
 
                         // Braces are doubled because this is an interpolated string. The highlight
-                        // helper builds a RegExp from the term, so characters such as "." or "("
-                        // in the term act as regex syntax.
+                        // helper escapes characters such as "." or "(" before building its RegExp,
+                        // so the term is matched as literal text.
                         var imageSection = $@"<script>
                             jQuery.fn.highlight = function (str, className) {{
-		                        var regex = new RegExp(str, ""gi"");
+		                        var regex = new RegExp(str.replace(/[.*+?^${{}}()|[\]\\]/g, ""\\$&""), ""gi"");
 		                        return this.each(function () {{
 		                            $(this).contents().filter(function() {{
-		                                return this.nodeType == 3 && regex.test(this.nodeValue);
+		                                return this.nodeType == 3 && this.nodeValue.search(regex) >= 0;
 		                            }}).replaceWith(function() {{
 		                                return (this.nodeValue || """").replace(regex, function(match) {{
 		                                    return ""<span class=\"""" + className + ""\"">"" + match + ""</span>"";
@@ -413,7 +413,7 @@ namespace CombinedApp.ViewModels
                                     $("" * "").highlight(searchTerm, 'searchHighlight');
 
                                     var $scrollTo = $('.searchHighlight');
-                                    window.scroll({{
+                                    if ($scrollTo.length) window.scroll({{
                                     top: $scrollTo.offset().top,
                                         left: 0,
                                         behavior: 'smooth'
@@ -498,7 +498,7 @@ namespace CombinedApp.ViewModels
                             var recentResult = new PackageRow
                             {
                                 Id = result.TappedRowId,
-                                Title = HttpUtility.JavaScriptStringEncode((result.SearchTerm) + ", " + matchingGuide.Title),
+                                Title = (result.SearchTerm) + ", " + matchingGuide.Title,
                                 Summary = String.Format(NameProviders.RecentSearchProvider.TextFormat, result.SearchTerm,
                                     matchingGuide.Title),
                                 OrganisationShortCode = matchingGuide.OrganisationShortCode,
@@ -560,12 +560,17 @@ namespace CombinedApp.ViewModels
             else if (SelectedItem.IsMedicalDevice && !_pinService.CheckMedicalDevicePin(SelectedItem.OrganisationShortCode))
             {
                 _pinItem = SelectedItem;
+                // The PIN is that of the row's own organisation, which for a row reached from a
+                // search may not be the current guide's.
+                PackageModel rowGuide;
+                using (var sc = ContainerLocator.Container.CreateScope())
+                    rowGuide = await sc.Resolve<IPackageRepository>().FindAsync(p => p.PackageId == SelectedItem.PackageId);
                 await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     var parameters = new NavigationParameters
                     {
-                        { "mdPin", App.UserProfile.CurrentGuide.AppSite.MedicalDevicePin },
-                        { "shortCode", App.UserProfile.CurrentGuide.OrganisationShortCode }
+                        { "mdPin", rowGuide.AppSite.MedicalDevicePin },
+                        { "shortCode", SelectedItem.OrganisationShortCode }
                     };
                     await NavigationService.NavigateAsync("MedicalDevicePinPage", parameters);
                 });
@@ -725,7 +730,7 @@ namespace CombinedApp.ViewModels
 
                 // The term is lower-cased before the repository search, and at most 100 rows come
                 // back. ConfigureAwait(false) means the code after this point is not guaranteed to
-                // resume on the UI thread.
+                // resume on the UI thread, so the bound list is set on the main thread.
                 var data =
                     (await packageRowRepository
                         .SearchAsync(searchTerm.ToLowerInvariant(), App.UserProfile.CurrentPackageId, 100)
@@ -752,7 +757,7 @@ namespace CombinedApp.ViewModels
                     otherPRL.Heading = "Other Organisations";
 
                     var prList = new List<PackageRowList>() { currentPRL, otherPRL };
-                    PRList = prList;
+                    Device.BeginInvokeOnMainThread(() => PRList = prList);
                 }
 
                 // record search action

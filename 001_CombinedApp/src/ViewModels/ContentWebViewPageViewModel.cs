@@ -651,8 +651,8 @@ public class ContentWebViewPageViewModel : ViewModelBase
                 Subject = subject ?? "",
                 Body = body ?? "",
                 To = new List<string>() { mailTo },
-                Cc = new List<string>() { cc ?? "" },
-                Bcc = new List<string>() { bcc ?? "" },
+                Cc = cc == null ? new List<string>() : new List<string>() { cc },
+                Bcc = bcc == null ? new List<string>() : new List<string>() { bcc },
             };
             await Xamarin.Essentials.Email.ComposeAsync(message);
         }
@@ -772,8 +772,8 @@ public class ContentWebViewPageViewModel : ViewModelBase
         using (var scope = ContainerLocator.Container.CreateScope())
         {
             var _packageRowDb = scope.Resolve<IPackageRowRepository>();
-            // After ConfigureAwait(false) the rest of this method may run off the UI thread,
-            // including the SearchItems assignment below.
+            // After ConfigureAwait(false) the rest of this method may run off the UI thread, so
+            // the SearchItems assignment below is handed to the main thread.
             var res = (await _packageRowDb.SearchAsync(searchTerm.ToLower(), App.UserProfile.CurrentPackageId)
                 .ConfigureAwait(false)).ToList();
 
@@ -797,7 +797,7 @@ public class ContentWebViewPageViewModel : ViewModelBase
                 r1.Heading = "Other Organisations";
 
                 var searchResults = new List<PackageRowList> { r, r1 };
-                SearchItems = searchResults;
+                Device.BeginInvokeOnMainThread(() => SearchItems = searchResults);
             }
 
             Task.Run(async () => await _recorder.RecordMetric(MetricType.SearchTriggered, null, null, null, null, searchTerm)).GetAwaiter().GetResult();

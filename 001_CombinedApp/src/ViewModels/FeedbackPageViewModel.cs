@@ -57,9 +57,8 @@ namespace CombinedApp.ViewModels
             using (var sc = ContainerLocator.Container.CreateScope())
             {
                 var recorder = sc.Resolve<IRecordMetric>();
-                // This blocks until the metric is recorded, so the page closes only once the
-                // feedback has gone.
-                Task.Run(async () => await recorder.RecordMetric(Helpers.MetricType.Feedback,ref3: htmlText)).GetAwaiter().GetResult();
+                // Awaited, so the page closes only once the feedback has been recorded.
+                await recorder.RecordMetric(Helpers.MetricType.Feedback,ref3: htmlText);
 
                 // Going back happens before the toast, so the message shows on the page
                 // underneath.

@@ -83,7 +83,7 @@ namespace CombinedApp.ViewModels
             var site = tapped.ItemData as ActiveSiteModel;
             var navParams = new NavigationParameters();
             navParams.Add("site", site.ToAppSiteModel());
-            navParams.Add("guides", site.Guides.ToList());
+            navParams.Add("guides", site.Guides?.ToList() ?? new List<PackageModel>());
             navParams.Add("centreName", site.OrganisationName);
             await NavigationService.NavigateAsync("MoGuideListPage", navigationParameters: navParams);
         }
@@ -117,6 +117,8 @@ namespace CombinedApp.ViewModels
             // name instead of filtering.
             if (string.IsNullOrEmpty(searchTerm) || searchTerm.Length <= 2)
             {
+                // A search still pending from a longer term is dropped with it.
+                _throttleCts.Cancel();
                 ActiveSites = App.ActiveGuides.PublisherSites.OrderBy(g => g.Name).ToList();
                 return;
             }
@@ -139,8 +141,9 @@ namespace CombinedApp.ViewModels
         {
             try
             {
-                // Return Orgs whose name containts the search term
-                var activeMasterSites = ActiveSites.Where(s => ((s.OrganisationName != null && s.OrganisationName.Contains(searchTerm))
+                // Return Orgs whose name containts the search term, from all sites, not the
+                // results of an earlier term
+                var activeMasterSites = App.ActiveGuides.PublisherSites.OrderBy(g => g.Name).Where(s => ((s.OrganisationName != null && s.OrganisationName.ToLower().Contains(searchTerm.ToLower()))
                 || (s.Name != null && s.Name.ToLower().Contains(searchTerm.ToLower()))
                 || (s.Guides != null && s.Guides.Any(g => g.SectorName != null && g.SectorName.ToLower().Contains(searchTerm.ToLower()))))
                 ).ToList();

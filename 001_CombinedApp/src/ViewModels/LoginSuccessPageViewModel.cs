@@ -87,7 +87,20 @@ namespace CombinedApp.ViewModels
             {
                 AccessToken = await SecureStorage.GetAsync("access_token")
             };
-            GetUserResponse userResult = await AmazonCognitoHelper.IdentityClientProvider.GetUserAsync(request);
+            GetUserResponse userResult;
+            try
+            {
+                userResult = await AmazonCognitoHelper.IdentityClientProvider.GetUserAsync(request);
+            }
+            catch (Exception e)
+            {
+                // Without the user (no network, or a token the service refuses) the local profile
+                // is kept as it is.
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
+                IsBusy = false;
+                await NavigateAway();
+                return;
+            }
             // Get Cognito UserProfile custom attribute.
             var customAtt = userResult.UserAttributes.FirstOrDefault(a => a.Name == "custom:UserProfile")?.Value;
             // If custom UserProfile attribute is present, assign this to an anonymous user profile)

@@ -36,8 +36,8 @@ namespace CombinedApp.ViewModels
                                                                                     eventProcessor)
         {
             Logger.Info("MainMasterDetailPageViewModel constructor");
-            // This handler is attached here and is never detached in Destroy, so the display event
-            // keeps a reference to this instance.
+            // This handler is attached here and detached in Destroy, so a destroyed instance no
+            // longer handles rotations.
             DeviceDisplay.MainDisplayInfoChanged += DeviceDisplay_MainDisplayInfoChanged;
             // Called after the base constructor so the subscriptions capture this instance;
             // ManageSubscriptions removes any existing handlers first, so repeated construction
@@ -75,7 +75,7 @@ namespace CombinedApp.ViewModels
                             {"site", App.UserProfile.CurrentMO},
                             {
                                 "guides",
-                                App.ActiveGuides.PublisherSites.FirstOrDefault(ps => ps.MasterKey == App.UserProfile.CurrentMO.MasterKey)?.Guides.ToList()
+                                App.ActiveGuides.PublisherSites.FirstOrDefault(ps => ps.MasterKey == App.UserProfile.CurrentMO.MasterKey)?.Guides?.ToList()
                             },
                             {"centreName", App.UserProfile.CurrentMO.OrganisationName}
                         };
@@ -96,6 +96,7 @@ namespace CombinedApp.ViewModels
         public override void Destroy()
         {
             base.Destroy();
+            DeviceDisplay.MainDisplayInfoChanged -= DeviceDisplay_MainDisplayInfoChanged;
         }
     }
 }

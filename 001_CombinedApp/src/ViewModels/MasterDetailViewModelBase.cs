@@ -112,11 +112,10 @@ namespace CombinedApp.ViewModels
                 IsBannerVisibleStatic = isBannerVisible;
             });
             
-            MessagingCenter.Subscribe<PrismApplicationBase>(Application.Current, "LongClickBanner", delegate
+            MessagingCenter.Subscribe<PrismApplicationBase>(Application.Current, "LongClickBanner", async delegate
             {
-                // Blocks on the navigation task until it completes, on whatever thread the message
-                // came in on.
-                var nav = NavigationService.NavigateAsync("NavigationPage/SelectPackagePage").GetAwaiter().GetResult();
+                // Awaits the navigation, so the thread the message came in on is not blocked.
+                var nav = await NavigationService.NavigateAsync("NavigationPage/SelectPackagePage");
 
                 if (!nav.Success)
                 {

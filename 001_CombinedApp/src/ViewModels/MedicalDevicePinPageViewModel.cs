@@ -66,9 +66,8 @@ namespace CombinedApp.ViewModels
             IsBusy = true;
             BusyIndicatorText = "Checking pin...";
 
-            // The PIN list is replaced before the comparison, so any stored PINs are dropped even
-            // when the entry is wrong.
-            App.UserProfile.MedicalDevicePins = new List<MedicalDevicePinAndDate>();
+            // PINs saved for other organisations are kept; a wrong entry changes nothing.
+            App.UserProfile.MedicalDevicePins ??= new List<MedicalDevicePinAndDate>();
             
             // Compares ordinally. If neither mdPin nor a PIN was supplied, both sides are null and
             // count as a match.
@@ -77,6 +76,8 @@ namespace CombinedApp.ViewModels
                 var navigationParams = 
                     new NavigationParameters{{"PinResponse", true}};
                     
+                // Only the first entry for a short code is checked, so an older one is replaced.
+                App.UserProfile.MedicalDevicePins.RemoveAll(p => p.ShortCode == _shortCode);
                 App.UserProfile.MedicalDevicePins.Add(new MedicalDevicePinAndDate {
                     ShortCode = _shortCode,
                     DateEntered = DateTime.UtcNow,

@@ -171,7 +171,7 @@ namespace CombinedApp.ViewModels
         private void ExecuteTextChangedCommand()
         {
             var pattern = @"^[\w!#$%&'*+\-/=?\^_`{|}~]+(\.[\w!#$%&'*+\-/=?\^_`{|}~]+)*@" +
-                          @"((([\-\w]+\.)+[a-zA-Z]{2,4})|(([0-9]{1,3}\.){3}[0-9]{1,3}))$";
+                          @"((([\-\w]+\.)+[a-zA-Z]{2,})|(([0-9]{1,3}\.){3}[0-9]{1,3}))$";
 
             // An empty email is not flagged as an error here, but CheckFormComplete still treats
             // it as incomplete.
@@ -237,13 +237,14 @@ namespace CombinedApp.ViewModels
         }
 
         /// <summary>
-        /// Saves only when name, age range or gender differ from the stored profile. Email and
-        /// institution changes alone only show the toast.
+        /// Saves only when name, email, age range or gender differ from the stored profile. An
+        /// institution change alone only shows the toast.
         /// </summary>
         private async void ExecuteSaveCommand()
         {
             if (FirstNameText != App.UserProfile.FirstName ||
                 LastNameText != App.UserProfile.LastName ||
+                EmailEntryText != App.UserProfile.Email ||
                 SelectedAgeRange != App.UserProfile.AgeRange ||
                 SelectedGender != App.UserProfile.Gender)
             {

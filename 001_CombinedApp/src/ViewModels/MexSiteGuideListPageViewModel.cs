@@ -141,7 +141,8 @@ namespace CombinedApp.ViewModels
 			// be empty.
 			if (mode == "all")
 			{
-				foreach (var guide in Guides)
+				// An organisation without guides never set the list.
+				foreach (var guide in Guides ?? new List<PackageModel>())
 				{
 					selectedPackages.Add(guide);
 				}
@@ -215,6 +216,8 @@ namespace CombinedApp.ViewModels
 						await _guideUpdateService.LoadPackage(guideUpdate.GuideId, guideUpdate.PackageId);
 					}
 				}
+
+				IsBusy = false;
 			}
 			else
 			{

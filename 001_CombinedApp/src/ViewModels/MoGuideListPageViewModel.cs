@@ -337,12 +337,14 @@ namespace CombinedApp.ViewModels
                         return;
 
                     // The package is loaded only after its secure PIN and disclaimer prompts
-                    // succeed. If the user declines, nothing is loaded.
+                    // succeed. If the user declines, nothing is loaded and the list shows again.
                     if (await _guideUpdateService.CheckGuideForSecurePinAndDisclaimer(selectedPackages.First().PackageId))
                     {
                         BusyIndicatorText = AppResources.Loading + @" " + AppResources.Guide + @"...";
                         await _guideUpdateService.LoadPackage(selectedPackages.First().GuideId, selectedPackages.First().PackageId);
                     }
+
+                    IsBusy = false;
                 }
             }
             else

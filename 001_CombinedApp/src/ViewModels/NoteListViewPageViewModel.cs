@@ -213,9 +213,9 @@ namespace CombinedApp.ViewModels
             catch (Exception exception)
             {
                 Console.WriteLine(exception);
-                // The exception is rethrown after logging, so a failure reaches the command's
-                // caller.
-                throw;
+                // Reported rather than rethrown: the command runs as async void, so nothing would
+                // observe the exception and the app would crash.
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(exception);
             }
         }
         private async Task ExecuteItemDraggingCommand(object args)

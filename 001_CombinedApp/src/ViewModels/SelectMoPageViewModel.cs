@@ -183,8 +183,8 @@ namespace CombinedApp.ViewModels
             }
             else
             {
-                //check the current location has characteristics
-                if (App.CurrentLocation.Latitude != 0 && App.CurrentLocation.Longitude != 0)
+                //check the current location has characteristics (an earlier fetch may have had no fix)
+                if (App.CurrentLocation != null && App.CurrentLocation.Latitude != 0 && App.CurrentLocation.Longitude != 0)
                 {
                     GeoLocation = new Point(App.CurrentLocation.Latitude, App.CurrentLocation.Longitude);
                     ZoomLevel = 13;
@@ -428,16 +428,23 @@ namespace CombinedApp.ViewModels
                         }
                         else
                         {
-                            NavigateToNextScreen(false);
+                            await Device.InvokeOnMainThreadAsync(() => NavigateToNextScreen(false));
                         }
                         
+                    }
+                    else
+                    {
+                        // Nothing to restore: on as when there were no old guides.
+                        await Device.InvokeOnMainThreadAsync(NavigateOn);
                     }
                 }
                 catch (HttpServiceException serviceException)
                 {
-                    // Only HttpServiceException is caught here. Any other exception from migration
-                    // propagates out of the accept command.
+                    // Only HttpServiceException is caught here, and the user moves on without the
+                    // old guides. Any other exception from migration propagates out of the accept
+                    // command.
                     Crashes.TrackError(serviceException);
+                    await Device.InvokeOnMainThreadAsync(NavigateOn);
                 }
                 
             }
@@ -452,6 +459,18 @@ namespace CombinedApp.ViewModels
             // Sent after the navigation call in every branch, so subscribers learn of the change
             // even when this page has been left.
             MessagingCenter.Send(this, "MoUpdated");
+        }
+
+        /// <summary>
+        /// As a choice with no old guides to restore: back when the page was opened with
+        /// navigate=false, else on to the next screen.
+        /// </summary>
+        private async Task NavigateOn()
+        {
+            if (Navigate == "false")
+                await NavigationService.GoBackAsync();
+            else
+                NavigateToNextScreen(false);
         }
 
         private void ExecuteSearch (string searchTerm)
@@ -502,10 +521,10 @@ namespace CombinedApp.ViewModels
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             // The map centres on the first result. If its latitude or longitude is
-                            // zero, a fixed default is used for that coordinate.
+                            // zero or missing, a fixed default is used for that coordinate.
                             GeoLocation = new Point(
-                                SearchResults.First().Latitude == 0 ? 52.637494 : (double) SearchResults.First().Latitude,
-                                SearchResults.First().Longitude == 0 ? -1.125598 : (double) SearchResults.First().Longitude);
+                                SearchResults.First().Latitude.GetValueOrDefault() == 0 ? 52.637494 : (double) SearchResults.First().Latitude,
+                                SearchResults.First().Longitude.GetValueOrDefault() == 0 ? -1.125598 : (double) SearchResults.First().Longitude);
                             ZoomLevel = 13;
                         });
                     }

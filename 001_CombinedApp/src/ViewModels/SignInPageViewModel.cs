@@ -123,8 +123,7 @@ namespace CombinedApp.ViewModels
                     var cognitoResult = await _awsClient.GetIdAsync(new GetIdRequest() { IdentityPoolId = Constants.AwsIdentityPoolId }).ConfigureAwait(true);
 
                     // ConfigureAwait(false) means the steps below may continue off the UI thread,
-                    // which is why the welcome-page navigation is marshalled back with
-                    // BeginInvokeOnMainThread.
+                    // which is why both navigations below are marshalled back to the main thread.
                     await SecureStorage.SetAsync("identity_id", cognitoResult.IdentityId).ConfigureAwait(false);
                     App.UserProfile.UserGuid = cognitoResult.IdentityId;
                     App.UserProfile.UserState = UserState.Anonymous;
@@ -144,7 +143,7 @@ namespace CombinedApp.ViewModels
                     // goes straight to the content list instead of the welcome page.
                     if (App.UserProfile.CurrentPackageId != 0)
                     {
-                        await NavigationService.NavigateAsync($"/{AppConfig.GetMasterDetailPage}/MainTabbedPage?selectedTab=ContentListPage");
+                        await Device.InvokeOnMainThreadAsync(() => NavigationService.NavigateAsync($"/{AppConfig.GetMasterDetailPage}/MainTabbedPage?selectedTab=ContentListPage"));
                     }
                     else
                     {

@@ -33,12 +33,12 @@ namespace CombinedApp.Helpers.Triggers
         {
             Logger.Debug($"Showing isVisible={myElement.IsVisible}"); 
             var animation = new Animation();
-            // Show restores scale 1 and translates the element to its current X and Y.
+            // Show restores scale 1 and translates the element back to its own slot (no offset).
             animation.Add(0.0, 1.0, new Animation(async (v) =>
             {
                 await Task.WhenAll(
                     myElement.ScaleTo(1, 250),
-                    myElement.TranslateTo(myElement.X, myElement.Y, 250)
+                    myElement.TranslateTo(0, 0, 250)
                 );
             }, 0.0, 1.0));
 

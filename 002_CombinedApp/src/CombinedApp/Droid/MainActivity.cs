@@ -33,7 +33,6 @@ namespace CombinedApp.Droid
 {
     [Activity(Label = "MicroGuide", Icon = "@mipmap/ic_launcher", Theme = "@style/MainTheme",
         LaunchMode = LaunchMode.SingleTop, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
-    [Service(Exported = true)]
     public class MainActivity : FormsAppCompatActivity
     {
         static readonly string TAG = "CombinedApp";
@@ -136,9 +135,9 @@ namespace CombinedApp.Droid
             StartMetricsWorker();
 
 
-            // Subscribing again with the same target and message does not replace the earlier
-            // handler, so each recreated activity adds one more.
-            MessagingCenter.Subscribe<PrismApplicationBase>(PrismApplicationBase.Current, "OpenSettings",
+            // This activity subscribes, and unsubscribes in OnDestroy, so a recreated activity's
+            // handler replaces the old one.
+            MessagingCenter.Subscribe<PrismApplicationBase>(this, "OpenSettings",
                 async (sender) =>
                 {
                     Console.WriteLine("Android project app settings ");
@@ -166,6 +165,12 @@ namespace CombinedApp.Droid
             WorkManager
                 .GetInstance(Xamarin.Essentials.Platform.AppContext)
                 .EnqueueUniquePeriodicWork("Metrics", ExistingPeriodicWorkPolicy.Replace, simpleWork);
+        }
+
+        protected override void OnDestroy()
+        {
+            MessagingCenter.Unsubscribe<PrismApplicationBase>(this, "OpenSettings");
+            base.OnDestroy();
         }
 
         protected override void OnNewIntent(Intent intent)
@@ -263,8 +268,8 @@ namespace CombinedApp.Droid
             Android.Content.Res.Configuration configuration =
                 new Android.Content.Res.Configuration(@base.Resources.Configuration);
             configuration.FontScale = 1f;// IMPORTANT
-            // The configuration context is built from the application context, not from @base.
-            var c = Android.App.Application.Context.CreateConfigurationContext(configuration);
+            // The configuration context is built from @base, the activity's own context.
+            var c = @base.CreateConfigurationContext(configuration);
             base.AttachBaseContext(c);
         }
 
@@ -296,6 +301,10 @@ namespace CombinedApp.Droid
                         // Back is allowed when the tab has pages to pop, or when the drawer is
                         // open.
                         doBack = detail.Navigation.NavigationStack.Count > 1 || root.IsPresented;
+                    }
+                    else
+                    {
+                        return true;
                     }
 
 

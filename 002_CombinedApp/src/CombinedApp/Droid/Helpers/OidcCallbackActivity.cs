@@ -8,7 +8,6 @@ using Xamarin.Forms;
 
 namespace CombinedApp.Droid.Helpers
 {
-    [Service(Exported = true)]
     [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable },
         DataScheme = "com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID", DataPath = "/oauth2redirect")]
     [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable },

@@ -10,7 +10,8 @@ namespace CombinedApp.Droid.Helpers
     {
         public void DisplayPushNotification(string title, string body, object data = null)
         {
-            MyFirebaseMessagingService.SendNotification(body, new Dictionary<string, string>());
+            // The notification carries the app's own name as its title, and the data as extras.
+            MyFirebaseMessagingService.SendNotification(body, data as IDictionary<string, string> ?? new Dictionary<string, string>());
         }
 
         public bool IsRegistered()
