@@ -136,6 +136,16 @@ namespace CombinedApp.Tests
             var server = await ServerProfileAsync(sub);
             Assert.Equal(("Pat", "Mex", user), ((string)server["FirstName"], (string)server["LastName"], (string)server["Email"]));
             Assert.Equal(("Pat", "Mex"), (SavedProfile.FirstName, SavedProfile.LastName));
+
+            // Only the email changes, while the sign-in service refuses the session's access token:
+            // the token is refreshed and the change saved with the new one.
+            var access = await SecureStorage.GetAsync("access_token");
+            Store.Update(d => d.AccessTokens.Remove(access));
+            await Device.InvokeOnMainThreadAsync(() => edit.EmailEntryText = "pat.mex@example.health");
+            Assert.False(edit.EmailAddressHasError);
+            await Device.InvokeOnMainThreadAsync(() => edit.SaveCommand.Execute());
+            await PhoneApp.Until(() => Attributes(user)["custom:UserProfile"].Contains("pat.mex@example.health"));
+            Assert.Equal("pat.mex@example.health", SavedProfile.Email);
         }
 
         [Fact]
@@ -176,6 +186,9 @@ namespace CombinedApp.Tests
             Assert.IsType<DeleteUserProfilePage>(await phone.SettledAsync());
             Assert.NotNull(Attributes(user));
 
+            // The sign-in service has meanwhile refused the access token: it is refreshed and the delete sent again.
+            var access = await SecureStorage.GetAsync("access_token");
+            Store.Update(d => d.AccessTokens.Remove(access));
             await Device.InvokeOnMainThreadAsync(() => delete.ConfirmCommand.Execute());
 
             var confirm = await phone.WaitForAsync<ConfirmDeleteUserProfilePage, ConfirmDeleteUserProfilePageViewModel>();

@@ -267,6 +267,40 @@ namespace CombinedApp.Tests
         }
 
         [Fact]
+        public async Task DeviceRowOfAnotherOrganisationTakesThatOrganisationsPinAndKeepsTheOthers()
+        {
+            var (phone, _) = await OpenGuideAsync();
+            var container = ContainerLocator.Container;
+            await container.Resolve<IGuideUpdateService>().ProcessGuideUpdateResponse(await container.Resolve<IHttpService>().UpdateCheckWrapper("NFH", 1002, 0), false, new List<int> { 1002 });
+            await Tap(phone, "Infusion pump settings");
+            var pin = await phone.WaitForAsync<MedicalDevicePinPage, MedicalDevicePinPageViewModel>();
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "2468");
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+            await ContentAsync(phone, "g1000-pump");
+            phone.Instrumentation.RunOnMainSync(phone.Activity.OnBackPressed);
+            await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
+
+            // Northfield's guide, found by a search, lists its own device row.
+            await Type(phone, "paediatric");
+            await PhoneApp.Until(() => Results(phone)?[1].Any() == true);
+            var results = phone.Showing.FindByName<ListView>("SearchListView");
+            await PhoneApp.Until(() => Device.InvokeOnMainThreadAsync(() => ((ITemplatedItemsList<Cell>)results.TemplatedItems).GetGroup(1).Count > 0).Result);
+            await Device.InvokeOnMainThreadAsync(() => results.NotifyRowTapped(1, 0, null));
+            await PhoneApp.Until(() => phone.Showing.BindingContext is ContentListPageViewModel vm && vm.Items?.Any(i => i.Title == "Syringe driver settings") == true);
+            await Tap(phone, "Syringe driver settings");
+            pin = await phone.WaitForAsync<MedicalDevicePinPage, MedicalDevicePinPageViewModel>();
+
+            var alerts = PlatformDialogs.Alerts.Count;
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "1111");
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+            await PhoneApp.Until(() => PlatformDialogs.Alerts.Skip(alerts).Any(a => a.Title == "Incorrect Pin"));
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "1357");
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+            Assert.Contains("Morphine: 1 ml/h.", (await ContentAsync(phone, "g1002-pump")).HtmlSource.Html);
+            Assert.Equal(new[] { "DEMO", "NFH" }, App.UserProfile.MedicalDevicePins.Select(p => p.ShortCode).OrderBy(c => c));
+        }
+
+        [Fact]
         public async Task ListingAndDeviceRowsOpenAgainAfterComingBack()
         {
             var (phone, _) = await OpenGuideAsync();

@@ -158,21 +158,11 @@ namespace CombinedApp.Services
                         return false; ;
                     }
 
-                    try
+                    return await RetryWithRefreshedToken(async token =>
                     {
-                        updateUserRequest.AccessToken = await SecureStorage.GetAsync("access_token");
-                        var retryResult = await AmazonCognitoHelper.IdentityClientProvider.UpdateUserAttributesAsync(updateUserRequest).ConfigureAwait(false);
-                        if (retryResult.HttpStatusCode != System.Net.HttpStatusCode.OK)
-                            return false;
-                    }
-                    catch (Exception retryError)
-                    {
-                        Crashes.TrackError(retryError);
-                        return false;
-                    }
-                    await Device.InvokeOnMainThreadAsync(() =>
-                        ToastHelper.SendMessage(Resources.AppResources.ProfileUpdated));
-                    return true;
+                        updateUserRequest.AccessToken = token;
+                        return (await AmazonCognitoHelper.IdentityClientProvider.UpdateUserAttributesAsync(updateUserRequest).ConfigureAwait(false)).HttpStatusCode;
+                    });
 
                 }
                 catch (Exception x)
@@ -311,21 +301,11 @@ namespace CombinedApp.Services
 
                     // After a successful forced refresh the delete is sent once more with the new
                     // token.
-                    try
+                    return await RetryWithRefreshedToken(async token =>
                     {
-                        updateUserRequest.AccessToken = await SecureStorage.GetAsync("access_token");
-                        var retryResult = await AmazonCognitoHelper.IdentityClientProvider.DeleteUserAsync(updateUserRequest).ConfigureAwait(false);
-                        if (retryResult.HttpStatusCode != System.Net.HttpStatusCode.OK)
-                            return false;
-                    }
-                    catch (Exception retryError)
-                    {
-                        Crashes.TrackError(retryError);
-                        return false;
-                    }
-                    await Device.InvokeOnMainThreadAsync(() =>
-                        ToastHelper.SendMessage(Resources.AppResources.ProfileUpdated));
-                    return true;
+                        updateUserRequest.AccessToken = token;
+                        return (await AmazonCognitoHelper.IdentityClientProvider.DeleteUserAsync(updateUserRequest).ConfigureAwait(false)).HttpStatusCode;
+                    });
 
                 }
                 catch (Exception x)
@@ -343,5 +323,25 @@ namespace CombinedApp.Services
             return false;
         }
 
+        /// <summary>
+        /// Sends a call once more with the access token that a forced refresh has just stored. True,
+        /// with the profile-updated toast, only when the service accepts it.
+        /// </summary>
+        private static async Task<bool> RetryWithRefreshedToken(Func<string, Task<System.Net.HttpStatusCode>> send)
+        {
+            try
+            {
+                if (await send(await SecureStorage.GetAsync("access_token")) != System.Net.HttpStatusCode.OK)
+                    return false;
+            }
+            catch (Exception retryError)
+            {
+                Crashes.TrackError(retryError);
+                return false;
+            }
+            await Device.InvokeOnMainThreadAsync(() =>
+                ToastHelper.SendMessage(Resources.AppResources.ProfileUpdated));
+            return true;
+        }
     }
 }
