@@ -178,6 +178,7 @@ namespace CombinedApp.Tests
             await Device.InvokeOnMainThreadAsync(() => disclaimer.DeclineCommand.Execute());
             Assert.IsType<MoGuideListPage>(await phone.SettledAsync());
             Assert.NotEqual(1002, SavedProfile.CurrentGuideId);
+            Assert.False(list.IsBusy);
 
             await Device.InvokeOnMainThreadAsync(() => list.DownloadCommand.Execute("all"));
             disclaimer = await phone.WaitForAsync<PolicyWebView, PolicyWebViewViewModel>(60);
@@ -203,6 +204,16 @@ namespace CombinedApp.Tests
             Assert.True(((MoGuideListPageViewModel)phone.Showing.Navigation.NavigationStack[0].BindingContext).NoGuidesForOrganisation);
             Assert.Contains(PlatformDialogs.Alerts, a => a.Title == "No guides for selected Organisation");
             await PhoneApp.Until(() => others.ActiveSites?.Count == 2);
+
+            // A term cut back to two letters within the search's pause shows all sites, and its search is dropped.
+            await Device.InvokeOnMainThreadAsync(() => { others.SearchCommand.Execute("north"); others.SearchCommand.Execute("no"); });
+            await Task.Delay(1000);
+            Assert.Equal(2, others.ActiveSites.Count);
+            // The organisation's name matches in any case; a shorter term searches all sites again.
+            await Device.InvokeOnMainThreadAsync(() => others.SearchCommand.Execute("health"));
+            await PhoneApp.Until(() => others.ActiveSites.Count == 1);
+            await Device.InvokeOnMainThreadAsync(() => others.SearchCommand.Execute("hospital"));
+            await PhoneApp.Until(() => others.ActiveSites.Count == 2);
 
             await Device.InvokeOnMainThreadAsync(() => others.SearchCommand.Execute("north"));
             await PhoneApp.Until(() => others.ActiveSites.Count == 1);

@@ -56,7 +56,7 @@ namespace CombinedApp.Tests
         }
 
         /// <summary>A new user of the sign-in service signs in (on the page the app opened) from a fresh start.</summary>
-        static async Task<(PhoneApp Phone, RegistrationPageViewModel Registration, string User)> SignInAsync(string serverProfile = null)
+        static async Task<(PhoneApp Phone, RegistrationPageViewModel Registration, string User)> SignInAsync(string serverProfile = null, Action beforeCallback = null)
         {
             var phone = await PhoneApp.StartAsync();
             var user = $"u{Guid.NewGuid():N}@example.org";
@@ -69,6 +69,7 @@ namespace CombinedApp.Tests
             await PhoneApp.Until(() => Browser.Opened.Count > opened);
             using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
             var login = await http.GetAsync($"{Browser.Opened.Last()}&username={Uri.EscapeDataString(user)}&password=Secret1!");
+            beforeCallback?.Invoke();
             Callback(phone, login.Headers.Location.OriginalString);
             return (phone, await phone.WaitForAsync<RegistrationPage, RegistrationPageViewModel>(30), user);
         }
@@ -125,6 +126,18 @@ namespace CombinedApp.Tests
             Assert.Equal("Demo Hospital", SavedProfile.CurrentMO.Name);
             Assert.Equal(("Dr Test", user, Sub(user)), (App.UserProfile.Name, App.UserProfile.Email, App.UserProfile.UserGuid));
             Assert.Contains("MK-DEMO", await LocalServer.GetAsync("api/App/Profile?uniqueId=" + Sub(user)));
+        }
+
+        [Fact]
+        public async Task ASignInWhoseUserCannotBeReadGoesOnWithTheLocalProfile()
+        {
+            // The sign-in service refuses the new session's token as soon as it is given (revoked at once).
+            var (phone, registration, _) = await SignInAsync(beforeCallback: () => MessagingCenter.Subscribe<Prism.PrismApplicationBase>(typeof(OnboardingTests), "LoginSuccess",
+                _ => Store.Update(d => d.AccessTokens.Remove(SecureStorage.GetAsync("access_token").Result))));
+            MessagingCenter.Unsubscribe<Prism.PrismApplicationBase>(typeof(OnboardingTests), "LoginSuccess");
+
+            Assert.Equal(UserState.LoggedIn, App.UserProfile.UserState);
+            Assert.Null(App.UserProfile.Name);
         }
 
         [Fact]
@@ -281,6 +294,12 @@ namespace CombinedApp.Tests
             await Type(phone.Showing, "Northfield");
             await PhoneApp.Until(() => select.SearchResults != nearSites);
             Assert.All(select.SearchResults, s => Assert.StartsWith("Northfield", s.Name));
+            await PhoneApp.Until(() => select.GeoLocation == new Point(53.3811, -1.4701));
+            // A first result without coordinates centres the map on the default place.
+            await Type(phone.Showing, "Ambulance");
+            await PhoneApp.Until(() => select.GeoLocation == new Point(52.637494, -1.125598));
+            await Type(phone.Showing, "Northfield");
+            await PhoneApp.Until(() => select.SearchResults.Any(s => s.Name == "Northfield General Hospital"));
 
             await ConfirmAsync(select, "Northfield General Hospital");
 
@@ -295,6 +314,9 @@ namespace CombinedApp.Tests
             {
                 var legacy = Directory.CreateDirectory(Path.Combine(appData, "legacy", "abx")).FullName;
                 File.WriteAllText(Path.Combine(legacy, "info.json"), "{\"trust\":{\"shortname\":\"RDM\"},\"guide\":{\"code\":\"ABX\"}}");
+                // Others of the old install that can't be read are passed over.
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(appData, "legacy", "cut")).FullName, "info.json"), "{\"trust\":");
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(appData, "legacy", "bare")).FullName, "info.json"), "{\"guide\":{\"code\":\"X\"}}");
             });
             Assert.Equal(("RDM", "ABX"), (App.OldGuideInfoList.Single().TrustShortCode, App.OldGuideInfoList.Single().GuideCode));
             Answer(true);
@@ -305,6 +327,19 @@ namespace CombinedApp.Tests
             Assert.Equal("Restore existing guides?", PlatformDialogs.Alerts.Last().Title);
             await PhoneApp.Until(() => myGuides.Packages?.Count > 0);
             Assert.Equal(new[] { 1000 }, myGuides.Packages.Select(p => p.GuideId));
+        }
+
+        [Fact]
+        public async Task ALegacyInstallWithNothingToRestoreGoesOnToTheGuideList()
+        {
+            var (phone, select) = await StartOnSelectMoAsync(appData => File.WriteAllText(
+                Path.Combine(Directory.CreateDirectory(Path.Combine(appData, "legacy", "old")).FullName, "info.json"), "{\"trust\":{\"shortname\":\"RZZ\"},\"guide\":{\"code\":\"OLD\"}}"));
+            Assert.Single(App.OldGuideInfoList);
+
+            await ConfirmAsync(select, "Demo Hospital");
+
+            await phone.WaitForAsync<MoGuideListPage, MoGuideListPageViewModel>();
+            Assert.Equal("MK-DEMO", SavedProfile.CurrentMoMasterKey);
         }
     }
 }
