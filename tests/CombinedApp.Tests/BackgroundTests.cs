@@ -108,14 +108,18 @@ namespace CombinedApp.Tests
         public async Task GuideUpdateEventUpdatesTheGuideAndTellsTheUser()
         {
             var phone = await OpenGuideAsync();
+            var chart = Path.Combine(phone.AppData, "UserImages", "DEMO", "chart.png");
             int downloads;
             using (var db = new DataContext())
             {
                 db.Packages.Find(2000).Version = "2";
                 db.PackageRows.RemoveRange(db.PackageRows.Where(r => r.PackageId == 2000));
+                // The organisation's image zip ended failed, as the downloader leaves it after its last attempt.
+                db.FileDownloads.Single(d => d.Shortcode == "DEMO" && d.SourceUrl.EndsWith(".zip")).IsFailed = true;
                 db.SaveChanges();
                 downloads = db.FileDownloads.Count();
             }
+            File.Delete(chart);
 
             var alerts = PlatformDialogs.Alerts.Count;
             Push(Event("GU", "PB", new { GuideId = 1000, PackageId = 2000 }));
@@ -129,6 +133,7 @@ namespace CombinedApp.Tests
                 Assert.Equal(downloads, db.FileDownloads.Count());
             }
             await PhoneApp.Until(() => phone.Showing is ContentListPage);
+            await PhoneApp.Until(() => File.Exists(chart));
         }
 
         [Fact]
@@ -273,6 +278,20 @@ namespace CombinedApp.Tests
         {
             using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             return new StreamReader(stream).ReadToEnd();
+        }
+
+        [Fact]
+        public async Task AGuideOpenedAgainLeavesOnlyItsNewMenuToHandleTheScreenTurning()
+        {
+            var phone = await OpenGuideAsync();
+            var replaced = phone.Activity.ShownPage.BindingContext;
+            await OpenGuideAsync(phone);
+            Assert.NotSame(replaced, phone.Activity.ShownPage.BindingContext);
+
+            var handlers = ((Delegate)typeof(Xamarin.Essentials.DeviceDisplay).GetField(nameof(Xamarin.Essentials.DeviceDisplay.MainDisplayInfoChanged),
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).GetInvocationList().Select(h => h.Target);
+            Assert.Contains(phone.Activity.ShownPage.BindingContext, handlers);
+            Assert.DoesNotContain(replaced, handlers);
         }
 
         [Fact]

@@ -302,6 +302,21 @@ namespace CombinedApp.Tests
 
             await TapButton(phone.Showing, "App settings");
             Assert.Equal(Android.Provider.Settings.ActionApplicationDetailsSettings, Android.App.Instrumentation.StartedActivities.Last().Action);
+
+            // Android recreates the activity (a configuration change it does not handle itself): the new one opens the app settings, once.
+            var started = Android.App.Instrumentation.StartedActivities.Count;
+            var recreated = (CombinedApp.Droid.MainActivity)phone.Instrumentation.NewActivity(typeof(CombinedApp.Droid.MainActivity), phone.Activity.Intent);
+            phone.Instrumentation.CallActivityOnPause(phone.Activity);
+            phone.Instrumentation.CallActivityOnStop(phone.Activity);
+            phone.Instrumentation.CallActivityOnDestroy(phone.Activity);
+            phone.Instrumentation.CallActivityOnCreate(recreated, new Bundle());
+            phone.Instrumentation.CallActivityOnStart(recreated);
+            phone.Instrumentation.CallActivityOnResume(recreated);
+            await PhoneApp.Until(() => PhoneApp.Leaf(recreated.ShownPage) is ContentListPage);
+            await TapButton(((MasterDetailPage)recreated.ShownPage).Master, AppResources.Settings);
+            await PhoneApp.Until(() => PhoneApp.Leaf(recreated.ShownPage).BindingContext is SettingsViewViewModel);
+            await TapButton(PhoneApp.Leaf(recreated.ShownPage), "App settings");
+            Assert.Equal(new[] { Android.Provider.Settings.ActionApplicationDetailsSettings }, Android.App.Instrumentation.StartedActivities.Skip(started).Select(i => i.Action));
         }
 
         [Fact]
