@@ -99,7 +99,8 @@ namespace CombinedApp.Tests
 
             await Tap(phone, "Infections");
             var intro = await phone.WaitForAsync<ContentListPageWithContent, ContentListPageWithContentViewModel>();
-            await PhoneApp.Until(() => intro.Items != null);
+            // The rows are listed before the intro's HTML is built.
+            await PhoneApp.Until(() => intro.Items != null && intro.HtmlSource != null);
             Assert.Contains("Choose an infection.", intro.HtmlSource.Html);
             Assert.Equal($"file://{FileSystem.AppDataDirectory}/", intro.HtmlSource.BaseUrl);
             Assert.Equal(new[] { "Pneumonia", "UTI" }, intro.Items.Select(i => i.Title));

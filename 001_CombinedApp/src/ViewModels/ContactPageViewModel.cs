@@ -41,7 +41,7 @@ namespace CombinedApp.ViewModels
 
         private void ExecuteTextChangedCommand()
         {
-            // Accepts a dotted local part, then either a domain ending in a 2 to 4 letter label or
+            // Accepts a dotted local part, then either a domain ending in a label of 2 or more letters or
             // a dotted four-part numeric address.
             var patternEmail = "^[\\w!#$%&'*+\\-/=?\\^_`{|}~]+(\\.[\\w!#$%&'*+\\-/=?\\^_`{|}~]+)*@((([\\-\\w]+\\.)+[a-zA-Z]{2,})|(([0-9]{1,3}\\.){3}[0-9]{1,3}))$";
 

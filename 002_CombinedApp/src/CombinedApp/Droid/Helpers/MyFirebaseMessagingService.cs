@@ -98,13 +98,13 @@ namespace CombinedApp.Droid.Helpers
                 Logger.Error(ex, "Push Notification Exception");
             }
         }
-        public static void SendNotification(string messageBody, IDictionary<string, string> data)
+        public static void SendNotification(string messageBody, IDictionary<string, string> data, string title = "MicroGuide")
         {
             if (App.IsInForeground)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var appName = "MicroGuide";
+                    var appName = title;
                     var notificationDialog = new Android.App.AlertDialog.Builder(MainActivity.Instance).Create();
                     notificationDialog.SetTitle(appName);
                     notificationDialog.SetMessage(messageBody);
@@ -127,7 +127,7 @@ namespace CombinedApp.Droid.Helpers
                 var notificationBuilder = new NotificationCompat.Builder(MainActivity.Instance, MainActivity.CHANNEL_ID)
                     .SetSmallIcon(Resource.Drawable.appicon)
                     .SetColor(ContextCompat.GetColor(MainActivity.Instance, Resource.Color.microGuideRed))
-                    .SetContentTitle("MicroGuide")
+                    .SetContentTitle(title)
                     .SetContentText(messageBody)
                     .SetStyle(new NotificationCompat.BigTextStyle().BigText(messageBody))
                     .SetAutoCancel(true)

@@ -10,8 +10,7 @@ namespace CombinedApp.Droid.Helpers
     {
         public void DisplayPushNotification(string title, string body, object data = null)
         {
-            // The notification carries the app's own name as its title, and the data as extras.
-            MyFirebaseMessagingService.SendNotification(body, data as IDictionary<string, string> ?? new Dictionary<string, string>());
+            MyFirebaseMessagingService.SendNotification(body, data as IDictionary<string, string> ?? new Dictionary<string, string>(), title);
         }
 
         public bool IsRegistered()
