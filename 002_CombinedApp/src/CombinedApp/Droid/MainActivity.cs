@@ -33,6 +33,7 @@ namespace CombinedApp.Droid
 {
     [Activity(Label = "MicroGuide", Icon = "@mipmap/ic_launcher", Theme = "@style/MainTheme",
         LaunchMode = LaunchMode.SingleTop, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    [Service(Exported = true)]
     public class MainActivity : FormsAppCompatActivity
     {
         static readonly string TAG = "CombinedApp";
