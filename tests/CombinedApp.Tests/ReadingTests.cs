@@ -82,6 +82,20 @@ namespace CombinedApp.Tests
             return await ContentAsync(phone, uniqueId);
         }
 
+        /// <summary>Gets Northfield's guide (1002) through the app's update check, as the search tests need it beside the open one.</summary>
+        static async Task DownloadNorthfieldGuideAsync()
+        {
+            var container = ContainerLocator.Container;
+            await container.Resolve<IGuideUpdateService>().ProcessGuideUpdateResponse(await container.Resolve<IHttpService>().UpdateCheckWrapper("NFH", 1002, 0), false, new List<int> { 1002 });
+        }
+
+        /// <summary>The user types a PIN on the medical device PIN page and submits it.</summary>
+        static async Task SubmitPinAsync(MedicalDevicePinPageViewModel pin, string code)
+        {
+            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = code);
+            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+        }
+
         static int MetricCount(MetricType type)
         {
             using var scope = ContainerLocator.Container.CreateScope();
@@ -163,8 +177,7 @@ namespace CombinedApp.Tests
         public async Task SearchRanksSplitsByOrganisationOpensWithTheTermAndKeepsRecentSearches()
         {
             var (phone, list) = await OpenGuideAsync();
-            var container = ContainerLocator.Container;
-            await container.Resolve<IGuideUpdateService>().ProcessGuideUpdateResponse(await container.Resolve<IHttpService>().UpdateCheckWrapper("NFH", 1002, 0), false, new List<int> { 1002 });
+            await DownloadNorthfieldGuideAsync();
 
             // "uti" is the UTI row's title but only in the content of Pneumonia: the title match ranks first.
             await Type(phone, "uti");
@@ -248,13 +261,11 @@ namespace CombinedApp.Tests
             await Tap(phone, "Infusion pump settings");
             var pin = await phone.WaitForAsync<MedicalDevicePinPage, MedicalDevicePinPageViewModel>();
 
-            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "1111");
-            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+            await SubmitPinAsync(pin, "1111");
             await PhoneApp.Until(() => PlatformDialogs.Alerts.LastOrDefault()?.Title == "Incorrect Pin");
             Assert.IsType<MedicalDevicePinPage>(phone.Showing);
 
-            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "2468");
-            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+            await SubmitPinAsync(pin, "2468");
             Assert.Contains("Vancomycin: 10 ml/h.", (await ContentAsync(phone, "g1000-pump")).HtmlSource.Html);
             Assert.Equal("DEMO", App.UserProfile.MedicalDevicePins.Single().ShortCode);
 
@@ -271,12 +282,10 @@ namespace CombinedApp.Tests
         public async Task DeviceRowOfAnotherOrganisationTakesThatOrganisationsPinAndKeepsTheOthers()
         {
             var (phone, _) = await OpenGuideAsync();
-            var container = ContainerLocator.Container;
-            await container.Resolve<IGuideUpdateService>().ProcessGuideUpdateResponse(await container.Resolve<IHttpService>().UpdateCheckWrapper("NFH", 1002, 0), false, new List<int> { 1002 });
+            await DownloadNorthfieldGuideAsync();
             await Tap(phone, "Infusion pump settings");
             var pin = await phone.WaitForAsync<MedicalDevicePinPage, MedicalDevicePinPageViewModel>();
-            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "2468");
-            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+            await SubmitPinAsync(pin, "2468");
             await ContentAsync(phone, "g1000-pump");
             phone.Instrumentation.RunOnMainSync(phone.Activity.OnBackPressed);
             await phone.WaitForAsync<ContentListPage, ContentListPageViewModel>();
@@ -292,11 +301,9 @@ namespace CombinedApp.Tests
             pin = await phone.WaitForAsync<MedicalDevicePinPage, MedicalDevicePinPageViewModel>();
 
             var alerts = PlatformDialogs.Alerts.Count;
-            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "1111");
-            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+            await SubmitPinAsync(pin, "1111");
             await PhoneApp.Until(() => PlatformDialogs.Alerts.Skip(alerts).Any(a => a.Title == "Incorrect Pin"));
-            await Device.InvokeOnMainThreadAsync(() => pin.PinCode = "1357");
-            await Device.InvokeOnMainThreadAsync(() => pin.SubmitCommand.Execute());
+            await SubmitPinAsync(pin, "1357");
             Assert.Contains("Morphine: 1 ml/h.", (await ContentAsync(phone, "g1002-pump")).HtmlSource.Html);
             Assert.Equal(new[] { "DEMO", "NFH" }, App.UserProfile.MedicalDevicePins.Select(p => p.ShortCode).OrderBy(c => c));
         }

@@ -450,10 +450,7 @@ namespace CombinedApp.ViewModels
             }
             else
             {
-                if (Navigate == "false")
-                    await NavigationService.GoBackAsync();
-                else
-                    NavigateToNextScreen(false);
+                await NavigateOn();
             }
 
             // Sent after the navigation call in every branch, so subscribers learn of the change
@@ -462,7 +459,7 @@ namespace CombinedApp.ViewModels
         }
 
         /// <summary>
-        /// As a choice with no old guides to restore: back when the page was opened with
+        /// After a choice with no old guides to restore: back when the page was opened with
         /// navigate=false, else on to the next screen.
         /// </summary>
         private async Task NavigateOn()
