@@ -108,10 +108,10 @@ namespace CombinedApp.Droid
             {
                 // This await hands control back to Android, so OnCreate returns before the token
                 // arrives and the code below runs later.
-                var t = await FirebaseMessaging.Instance.GetToken();
+                var token = await FirebaseMessaging.Instance.GetToken();
 
-                Android.Util.Log.Debug(TAG, "CurrentToken: " + t);
-                MessagingCenter.Send(PrismApplicationBase.Current, "RefreshedToken", t.ToString());
+                Android.Util.Log.Debug(TAG, "CurrentToken: " + token);
+                MessagingCenter.Send(PrismApplicationBase.Current, "RefreshedToken", token.ToString());
             }
             catch (Exception e)
             {
@@ -182,10 +182,9 @@ namespace CombinedApp.Droid
         void InitializeNLog()
         {
             var thisAssembly = GetType().Assembly;
-            // The assembly's short name serves as the application id given to the log service.
-            var appGuid = thisAssembly.GetName().Name;
+            var assemblyName = thisAssembly.GetName().Name;
             var logService = new LogService();
-            logService.Initialize(thisAssembly, appGuid);
+            logService.Initialize(thisAssembly, assemblyName);
         }
 
         void AndroidEnvironmentOnUnhandledException(object sender, RaiseThrowableEventArgs e)
@@ -270,8 +269,7 @@ namespace CombinedApp.Droid
                 new Android.Content.Res.Configuration(@base.Resources.Configuration);
             configuration.FontScale = 1f;// IMPORTANT
             // The configuration context is built from @base, the activity's own context.
-            var c = @base.CreateConfigurationContext(configuration);
-            base.AttachBaseContext(c);
+            base.AttachBaseContext(@base.CreateConfigurationContext(configuration));
         }
 
         /// <summary>

@@ -23,11 +23,10 @@ namespace CombinedApp.Droid.Helpers
     {
         private NLog.Logger Logger = LogManager.GetCurrentClassLogger();
         private const string TAG = "MyFirebaseMsgService";
-        public override void OnNewToken(string s)
+        public override void OnNewToken(string deviceToken)
         {
-            base.OnNewToken(s);
-            var deviceToken = s;
-            Logger.Info("DeviceToken: " + s);
+            base.OnNewToken(deviceToken);
+            Logger.Info("DeviceToken: " + deviceToken);
             MessagingCenter.Send(Prism.PrismApplicationBase.Current, "RefreshedToken", deviceToken);
         }
 
@@ -62,7 +61,7 @@ namespace CombinedApp.Droid.Helpers
                             MessagingCenter.Send(Prism.PrismApplicationBase.Current, "pushNotification", eventMessage);
 
                             Task.Run(async () => {
-                                if (!(App.IsInForeground))
+                                if (!App.IsInForeground)
                                 {
                                     if (eventMessage.MessageType == "GU")
                                     {
@@ -104,9 +103,8 @@ namespace CombinedApp.Droid.Helpers
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var appName = title;
                     var notificationDialog = new Android.App.AlertDialog.Builder(MainActivity.Instance).Create();
-                    notificationDialog.SetTitle(appName);
+                    notificationDialog.SetTitle(title);
                     notificationDialog.SetMessage(messageBody);
                     notificationDialog.SetIcon(Resource.Drawable.appicon);
                     notificationDialog.SetButton("OK", (c, ev) =>

@@ -18,15 +18,15 @@ namespace CombinedApp.Droid.Helpers
     {
         public OidcCallbackActivity()
         {
-            Log.Debug("OidcCallbackActivity", $"constructing OidcCallbackActivity");
+            Log.Debug("OidcCallbackActivity", "constructing OidcCallbackActivity");
         }
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            var activity = new Intent(this, typeof(MainActivity));
-            activity.AddFlags(ActivityFlags.ReorderToFront);
-            activity.PutExtra("uri", Intent.Data.ToString());
+            var intent = new Intent(this, typeof(MainActivity));
+            intent.AddFlags(ActivityFlags.ReorderToFront);
+            intent.PutExtra("uri", Intent.Data.ToString());
             if(Intent.Data.Path == "/oauthLogoutRedirect")
             {
                 MessagingCenter.Send(PrismApplicationBase.Current, "UserLoggedOut");
@@ -39,7 +39,7 @@ namespace CombinedApp.Droid.Helpers
             {
                 MessagingCenter.Send(PrismApplicationBase.Current, "UserLoggedIn", Intent.Data.Query.ToString());
             }
-            StartActivity(activity);
+            StartActivity(intent);
             Finish();
         }
 

@@ -16,8 +16,8 @@ namespace CombinedApp.Droid.Helpers
             }
             string text;
             var activity = MainActivity.Instance;
-            var natu = activity.Assets.Open(filename);
-            using (StreamReader sr = new StreamReader(natu))
+            var stream = activity.Assets.Open(filename);
+            using (StreamReader sr = new StreamReader(stream))
             {
                 text = sr.ReadToEnd();
             }
