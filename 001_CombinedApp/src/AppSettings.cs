@@ -9,6 +9,6 @@ namespace CombinedApp
         /// <summary>
         /// Static and mutable, so every reader sees the same file name.
         /// </summary>
-        public static string DatabaseName = $"CombinedAppDb.db";
+        public static string DatabaseName = "CombinedAppDb.db";
     }
 }

@@ -21,8 +21,7 @@ namespace CombinedApp.DAL
 
 			// Includes Guides so callers see each active site's guides, which a plain base query
 			// would not load.
-			var data = await dbset.Include(a => a.Guides).ToListAsync();
-			return data;
+			return await dbset.Include(a => a.Guides).ToListAsync();
 		}
 	}
 }

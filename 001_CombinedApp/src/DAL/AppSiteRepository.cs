@@ -21,8 +21,7 @@ namespace CombinedApp.DAL
 			Logger.Info("GetAsync AppSite");
 			// Includes Packages so the returned site carries its packages; returns null when no
 			// site has this id.
-			var data = await dbset.Include(ds => ds.Packages).FirstOrDefaultAsync(a => a.Id == id);
-			return data;
+			return await dbset.Include(ds => ds.Packages).FirstOrDefaultAsync(a => a.Id == id);
 		}
 		public async Task<ICollection<AppSiteModel>> FindAllAsync(Expression<Func<AppSiteModel, bool>> match)
 		{
@@ -30,16 +29,14 @@ namespace CombinedApp.DAL
 
 			// The filter runs in the database before Packages are loaded, so only matching sites
 			// and their packages are fetched.
-			var data = await dbset.Where(match).Include(a => a.Packages).ToListAsync();
-			return data;
+			return await dbset.Where(match).Include(a => a.Packages).ToListAsync();
 		}
 		public override async Task<ICollection<AppSiteModel>> GetAllAsync()
 		{
 			Logger.Info("GetAllAsync AppSite");
 
 			// Loads every site with all of its packages in one query.
-			var data = await dbset.Include(ds => ds.Packages).ToListAsync();
-			return data;
+			return await dbset.Include(ds => ds.Packages).ToListAsync();
 		}
 
 

@@ -23,7 +23,7 @@ namespace CombinedApp.DAL
 
         public override async Task<PackageModel> UpdateAsync(PackageModel t, object key)
         {
-            Logger.Info($"UpdateAsync Package");
+            Logger.Info("UpdateAsync Package");
 
             // The saved entity is read back so the caller gets it with AppSite loaded.
             await base.UpdateAsync(t, key);
@@ -33,7 +33,7 @@ namespace CombinedApp.DAL
 
         public override async Task<PackageModel> AddOrUpdateAsync(PackageModel t, object key)
         {
-            Logger.Info($"AddOrUpdateAsync Package");
+            Logger.Info("AddOrUpdateAsync Package");
 
             await base.AddOrUpdateAsync(t, key);
             return await GetAsync(t.PackageId);
@@ -41,7 +41,7 @@ namespace CombinedApp.DAL
 
         public override PackageModel Get(int id)
         {
-            Logger.Info($"Get Package");
+            Logger.Info("Get Package");
 
             // AppSite is loaded with the package; returns null when no package has this id.
             return dbset.Include(ds => ds.AppSite).FirstOrDefault(a => a.PackageId == id);
@@ -49,28 +49,25 @@ namespace CombinedApp.DAL
 
         public override async Task<PackageModel> GetAsync(int id)
         {
-            Logger.Info($"GetAsync Package");
+            Logger.Info("GetAsync Package");
 
             return await dbset.Include(ds => ds.AppSite).FirstOrDefaultAsync(a => a.PackageId == id);
         }
 
         public override async Task<ICollection<PackageModel>> GetAllAsync()
         {
-            Logger.Info($"GetAllAsync Package");
+            Logger.Info("GetAllAsync Package");
 
-            var p = await dbset.Include(ds => ds.AppSite).ToListAsync();
-            return p;
+            return await dbset.Include(ds => ds.AppSite).ToListAsync();
         }
 
         public override async Task<PackageModel> FindAsync(System.Linq.Expressions.Expression<Func<PackageModel, bool>> match)
         {
-            Logger.Info($"FindAsync Package");
+            Logger.Info("FindAsync Package");
 
             // SingleOrDefault throws if more than one package matches, and returns null when none
             // does.
-            var p = await dbset.Include(ds => ds.AppSite).SingleOrDefaultAsync(match);
-
-            return p;
+            return await dbset.Include(ds => ds.AppSite).SingleOrDefaultAsync(match);
         }
 
         public async Task<bool> GuideExists(int guideId)

@@ -331,7 +331,7 @@ namespace CombinedApp.Helpers
             get 
             {
                 if (LocalServer != null) return $"{LocalServer}files/corefiles.zip";
-                return string.Format($"https://{CurrentEnvironment}-core-files.s3.eu-west-2.amazonaws.com/corefiles.zip");
+                return $"https://{CurrentEnvironment}-core-files.s3.eu-west-2.amazonaws.com/corefiles.zip";
 			}
 		}
 
@@ -601,7 +601,7 @@ namespace CombinedApp.Helpers
 			{
 				// Fallback to the shared project's resource. If this name is also missing, the
 				// same exception leaves this method uncaught.
-				Stream privacy = assembly.GetManifestResourceStream($"CombinedApp.Resources.PrivacyPolicyUK.html");
+				Stream privacy = assembly.GetManifestResourceStream("CombinedApp.Resources.PrivacyPolicyUK.html");
 				string privacyHtml = "";
 				using (var reader = new StreamReader(privacy))
 				{

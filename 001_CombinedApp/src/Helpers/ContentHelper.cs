@@ -201,7 +201,7 @@ namespace CombinedApp.Helpers
 
                     // A null or empty list shows only the parent HTML. A null parent then gives an
                     // empty body.
-                    if ((contentItems?.Count > 0))
+                    if (contentItems?.Count > 0)
                     {
                         // Items are sorted by Order and joined with <br/>. For example, items with
                         // Order 2 and 1 give "item1<br/>item2". A null parent adds nothing in
@@ -235,15 +235,13 @@ namespace CombinedApp.Helpers
         /// </summary>
         private static string GetRxParentItemHtml(PackageRow parentItem)
         {
-            var parentHtml = $@"
+            return $@"
             <div class=""parentTitle"">
         	    <h3>{parentItem.Title}</h3>
        	    </div>
             <div class=""parentContent"">
         	    {parentItem.ContentHtml}
        	    </div>";
-
-            return parentHtml;
         }
 
         /// <summary>
@@ -258,18 +256,18 @@ namespace CombinedApp.Helpers
             // Process all the contentItems
             foreach (var contentItem in items)
             {
-                var isOpenUnit = contentItem.IsOpen ? "" : "collapsed";
-                var isOpen = contentItem.IsOpen ? "in" : "";
+                var headingClass = contentItem.IsOpen ? "" : "collapsed";
+                var bodyClass = contentItem.IsOpen ? "in" : "";
 
                 bodyhtml += $@"<div class=""accordion-group"" style="""">
 	                                    <div class=""accordion-heading headerBanner"">
 		                                    <div style=""display:inline-block; width:100%"">
-			                                    <a data-statId=""1"" style="""" class=""accordion-toggle {isOpenUnit}"" data-toggle=""collapse"" href=""#{contentItem.Id.ToString()}"">
+			                                    <a data-statId=""1"" style="""" class=""accordion-toggle {headingClass}"" data-toggle=""collapse"" href=""#{contentItem.Id.ToString()}"">
 				                                    {contentItem.Title}
 			                                    </a>
 		                                    </div>
 	                                    </div>
-	                                    <div id=""{contentItem.Id.ToString()}"" class=""accordion-body collapse {isOpen}"">
+	                                    <div id=""{contentItem.Id.ToString()}"" class=""accordion-body collapse {bodyClass}"">
 		                                    <div class=""accordion-inner"">
 			                                    {contentItem.ContentHtml}
 		                                    </div>

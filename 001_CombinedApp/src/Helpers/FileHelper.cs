@@ -86,7 +86,7 @@ namespace CombinedApp.Helpers
                         }
                         else
                         {
-                            Logger.Error(e, $"ExtractZipFile exception");
+                            Logger.Error(e, "ExtractZipFile exception");
                             Crashes.TrackError(e);
                         }
                         return false;
@@ -129,7 +129,7 @@ namespace CombinedApp.Helpers
             catch (Exception ex)
             {
                 Crashes.TrackError(ex, new Dictionary<string, string>{
-                             {"FileException", $"UnZipError"}
+                             {"FileException", "UnZipError"}
                             });
                 Console.WriteLine("File Unzip Exception " + ex);
                 return false;
@@ -156,16 +156,16 @@ namespace CombinedApp.Helpers
 
                 string path;
                 var coreFileExists = File.Exists(path = Path.Combine(pathSegment.ToArray()));
-                if (coreFileExists == true)
+                if (coreFileExists)
                 {
                     File.Delete(path);
                     Logger.Debug("Core File - ActionComplete");
                     var fileEntries = Directory.GetFileSystemEntries(Path.Combine(FileSystem.AppDataDirectory, "global"));
-                    Logger.Debug($"**********" + Path.Combine(FileSystem.AppDataDirectory, "global") + " : " + fileEntries.Length);
+                    Logger.Debug("**********" + Path.Combine(FileSystem.AppDataDirectory, "global") + " : " + fileEntries.Length);
                     fileEntries = Directory.GetFileSystemEntries(Path.Combine(FileSystem.AppDataDirectory, "calc"));
-                    Logger.Debug($"**********" + Path.Combine(FileSystem.AppDataDirectory, "calc") + " : " + fileEntries.Length);
+                    Logger.Debug("**********" + Path.Combine(FileSystem.AppDataDirectory, "calc") + " : " + fileEntries.Length);
                     fileEntries = Directory.GetFileSystemEntries(Path.Combine(FileSystem.AppDataDirectory, "images"));
-                    Logger.Debug($"**********" + Path.Combine(FileSystem.AppDataDirectory, "images") + " : " + fileEntries.Length);
+                    Logger.Debug("**********" + Path.Combine(FileSystem.AppDataDirectory, "images") + " : " + fileEntries.Length);
                 }
             }
             catch (Exception e)
@@ -180,11 +180,11 @@ namespace CombinedApp.Helpers
         /// maps to AppDataDirectory/UserImages/ABC/img/x.png. The logged count comes from the
         /// profile's current short code folder, not from the shortcode parameter.
         /// </summary>
-        public static async Task DeleteOrgFile(AppFile coreFile, string shortcode)
+        public static async Task DeleteOrgFile(AppFile orgFile, string shortcode)
         {
             try
             {
-                var pathSegment = coreFile.Filename.Split('/').ToList();
+                var pathSegment = orgFile.Filename.Split('/').ToList();
                 var itemToRemove = pathSegment.Last();
                 pathSegment.InsertRange(0, new List<string>() { FileSystem.AppDataDirectory, "UserImages", shortcode });
 
@@ -193,7 +193,7 @@ namespace CombinedApp.Helpers
                 {
                     File.Delete(path);
                     var fileEntries = Directory.GetFileSystemEntries(Path.Combine(FileSystem.AppDataDirectory, "UserImages", App.UserProfile.CurrentShortCode));
-                    Logger.Debug($"**********" + App.UserProfile.CurrentShortCode + " : " + fileEntries.Length);
+                    Logger.Debug("**********" + App.UserProfile.CurrentShortCode + " : " + fileEntries.Length);
                 }
             }
             catch (Exception e)

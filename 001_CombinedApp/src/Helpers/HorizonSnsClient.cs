@@ -21,9 +21,9 @@ namespace CombinedApp.Helpers
     {
         private INetworkService _networkService;
 
-        public HorizonSnsClient(INetworkService ns)
+        public HorizonSnsClient(INetworkService networkService)
         {
-            _networkService = ns;
+            _networkService = networkService;
         }
 
         /// <summary>
@@ -199,9 +199,9 @@ namespace CombinedApp.Helpers
         {
             // Each call builds fresh Cognito credentials and an SNS client and disposes both, so
             // no client is shared between calls.
-            using (var cognitoResult = new CognitoAWSCredentials(Constants.AwsIdentityPoolId, Constants.CognitoIdentityRegion))
+            using (var credentials = new CognitoAWSCredentials(Constants.AwsIdentityPoolId, Constants.CognitoIdentityRegion))
             {
-                using (var snsClient = new AmazonSimpleNotificationServiceClient(cognitoResult, Constants.SnsRegionEndpoint))
+                using (var snsClient = new AmazonSimpleNotificationServiceClient(credentials, Constants.SnsRegionEndpoint))
                 {
                     // Blocks on the SDK task inside an async method. The caller's await only
                     // resumes after the request has completed on this thread.
@@ -228,9 +228,9 @@ namespace CombinedApp.Helpers
         public static async Task<SubscribeResponse> SubscribeAsync(string topicArn, string protocol, string endpoint,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            using (var cognitoResult = new CognitoAWSCredentials(Constants.AwsIdentityPoolId, Constants.CognitoIdentityRegion))
+            using (var credentials = new CognitoAWSCredentials(Constants.AwsIdentityPoolId, Constants.CognitoIdentityRegion))
             {
-                using (var snsClient = new AmazonSimpleNotificationServiceClient(cognitoResult, Constants.SnsRegionEndpoint))
+                using (var snsClient = new AmazonSimpleNotificationServiceClient(credentials, Constants.SnsRegionEndpoint))
                 {
                     return snsClient.SubscribeAsync(topicArn, protocol, endpoint, cancellationToken).ConfigureAwait(false).GetAwaiter().GetResult();
                 }
@@ -253,9 +253,9 @@ namespace CombinedApp.Helpers
         public static async Task<SubscribeResponse> SubscribeAsync(SubscribeRequest request,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            using (var cognitoResult = new CognitoAWSCredentials(Constants.AwsIdentityPoolId, Constants.CognitoIdentityRegion))
+            using (var credentials = new CognitoAWSCredentials(Constants.AwsIdentityPoolId, Constants.CognitoIdentityRegion))
             {
-                using (var snsClient = new AmazonSimpleNotificationServiceClient(cognitoResult, Constants.SnsRegionEndpoint))
+                using (var snsClient = new AmazonSimpleNotificationServiceClient(credentials, Constants.SnsRegionEndpoint))
                 {
                     return snsClient.SubscribeAsync(request, cancellationToken).ConfigureAwait(false).GetAwaiter().GetResult();
                 }
@@ -278,9 +278,9 @@ namespace CombinedApp.Helpers
         public static async Task<UnsubscribeResponse> UnsubscribeAsync(UnsubscribeRequest request,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            using (var cognitoResult = new CognitoAWSCredentials(Constants.AwsIdentityPoolId, Constants.CognitoIdentityRegion))
+            using (var credentials = new CognitoAWSCredentials(Constants.AwsIdentityPoolId, Constants.CognitoIdentityRegion))
             {
-                using (var snsClient = new AmazonSimpleNotificationServiceClient(cognitoResult, Constants.SnsRegionEndpoint))
+                using (var snsClient = new AmazonSimpleNotificationServiceClient(credentials, Constants.SnsRegionEndpoint))
                 {
                     return snsClient.UnsubscribeAsync(request, cancellationToken).ConfigureAwait(false).GetAwaiter().GetResult();
                 }

@@ -9,10 +9,7 @@ public enum MetricType
     OpenGuide = 102,
     ApplicationStart = 103,
     GuideDownload = 104,
-    /// <summary>
-    /// 175 is 0xAF in hex.
-    /// </summary>
-    CalculatorAccess = 175, //0xAF
+    CalculatorAccess = 175,
     LogicalDrugPageHit = 115,
     SearchTerm = 125,
     SearchComplete = 1001,

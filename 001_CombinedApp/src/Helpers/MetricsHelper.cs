@@ -20,13 +20,13 @@ namespace CombinedApp.Helpers
     public class MetricsHelper : IMetricsService
     {
         private MetricsClient _metricClient;
-        private RenreliaHttpClientFactory _hspcf;
+        private RenreliaHttpClientFactory _clientFactory;
 
         private ILogger Logger = LogManager.GetLogger("MetricsHelper");
 
-        public MetricsHelper(RenreliaHttpClientFactory cf)
+        public MetricsHelper(RenreliaHttpClientFactory clientFactory)
         {
-            this._hspcf = cf;
+            this._clientFactory = clientFactory;
             Logger.Info("MetricsHelper has been constructed");
         }
 
@@ -54,7 +54,7 @@ namespace CombinedApp.Helpers
 
                 try
                 {
-                    _metricClient = _hspcf.CreateRenreliaMetricsClient();
+                    _metricClient = _clientFactory.CreateRenreliaMetricsClient();
 
                     // Without a current guide the organisation is sent as the literal text "NULL".
                     var result = await  _metricClient.RecordMetricsAsync(App.UserProfile?.CurrentGuide?.OrganisationShortCode ?? "NULL", metrics);

@@ -73,10 +73,9 @@ namespace CombinedApp.Helpers
 
                     if (cert != null)
                     {
-                        var certificate = cert;
                         // Thumbprint is an uppercase hex string. Contains uses ordinal comparison,
                         // so the listed values must keep that exact casing.
-                        if (validThumbprints.Contains(certificate.Thumbprint))
+                        if (validThumbprints.Contains(cert.Thumbprint))
                         {
                             return true;
                         }
@@ -108,8 +107,7 @@ namespace CombinedApp.Helpers
             client.DefaultRequestHeaders.AcceptLanguage.Add(new StringWithQualityHeaderValue(CultureInfo.CurrentCulture.TwoLetterISOLanguageName));
             client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
             client.Timeout = TimeSpan.FromMilliseconds(-1);//We use polly for timeouts
-            var appClient = new AppClient(new ApiClientConfig(), client) { ReadResponseAsString = readResponseAsString };
-            return appClient;
+            return new AppClient(new ApiClientConfig(), client) { ReadResponseAsString = readResponseAsString };
         }
 
         public MetricsClient CreateRenreliaMetricsClient()
@@ -119,9 +117,7 @@ namespace CombinedApp.Helpers
             client.DefaultRequestHeaders.AcceptLanguage.Add(new StringWithQualityHeaderValue(CultureInfo.CurrentCulture.TwoLetterISOLanguageName));
             client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
             client.Timeout = TimeSpan.FromMilliseconds(-1);//We use polly for timeouts
-            var client2 = new ApiClientConfig();
-            var appClient = new MetricsClient(client2, client);
-            return appClient;
+            return new MetricsClient(new ApiClientConfig(), client);
         }
     }
 }

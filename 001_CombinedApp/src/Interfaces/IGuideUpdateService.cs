@@ -16,5 +16,5 @@ public interface IGuideUpdateService
 
 	Task<bool> SetPackageAsCurrentGuide(int packageId, int guideId);
 
-	Task LoadPackage(int guideId, int PackageId);
+	Task LoadPackage(int guideId, int packageId);
 }

@@ -19,7 +19,7 @@ namespace CombinedApp.Services
     /// </summary>
     public class EventProcessor:IEventProcessor
     {
-        private FileDownloadService _dl;
+        private FileDownloadService _fileDownloadService;
         private static Logger Logger = LogManager.GetCurrentClassLogger();
 
         public EventProcessor()
@@ -48,7 +48,7 @@ namespace CombinedApp.Services
                 var repo = sc.Resolve<IEventMessageRepository>();
 
                 //service resolution
-                _dl = sc.Resolve<FileDownloadService>();
+                _fileDownloadService = sc.Resolve<FileDownloadService>();
 
                 //---record event---//
                 await repo.AddOrUpdateAsync(message, message.Id);
@@ -74,7 +74,7 @@ namespace CombinedApp.Services
                     case "CF":
                         if (message.Content.TryParseJsonToType<AppFile>(out var coreFile))
                         {
-                            await sc.Resolve<IDownloadTaskManager>().ScheduleDownloads(await _dl.ProcessCoreFileEvents(new List<EventMessage> { message }), true);
+                            await sc.Resolve<IDownloadTaskManager>().ScheduleDownloads(await _fileDownloadService.ProcessCoreFileEvents(new List<EventMessage> { message }), true);
                         }
 
                         break;
@@ -111,7 +111,7 @@ namespace CombinedApp.Services
                     case "MF":
                         if (message.Content.TryParseJsonToType<AppFile>(out var moFile))
                         {
-                            await sc.Resolve<IDownloadTaskManager>().ScheduleDownloads(await _dl.ProcessOrganisationFileEvents(new List<EventMessage> { message}, message.ShortCode), true);
+                            await sc.Resolve<IDownloadTaskManager>().ScheduleDownloads(await _fileDownloadService.ProcessOrganisationFileEvents(new List<EventMessage> { message}, message.ShortCode), true);
                         }
 
                         break;

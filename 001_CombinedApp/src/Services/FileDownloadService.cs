@@ -52,9 +52,9 @@ namespace CombinedApp.Services
             await _dl.ScheduleDownloads(await ProcessCoreFileEvents(guide), true);
 
             var guideFilesForDownload = await ProcessOrgFileEvents(guide);
-            foreach (var orgMo in guideFilesForDownload)
+            foreach (var download in guideFilesForDownload)
             {
-                Logger.Debug($"Creating download task for {orgMo.Id}:{orgMo.Shortcode}:{orgMo.SourceUrl}");
+                Logger.Debug($"Creating download task for {download.Id}:{download.Shortcode}:{download.SourceUrl}");
             }
 
             // Persists again after both passes so the stored max ids match what is about to be
@@ -91,12 +91,12 @@ namespace CombinedApp.Services
             }
 
             // The key is guaranteed by the lines above, so the fallback to 0 never applies.
-            var storedUoMaxId = App.MaxEvents.ContainsKey(guide.ShortCode) ? App.MaxEvents[guide.ShortCode]["MF"] : 0;
+            var storedMoMaxId = App.MaxEvents.ContainsKey(guide.ShortCode) ? App.MaxEvents[guide.ShortCode]["MF"] : 0;
 
             var moFileEvents = guide.NewEvents.Where(e => e.MessageType == "MF").ToList();
             // With no MF events the stored id is kept. For example, events 40, 41 and 45 make it
             // 45.
-            App.MaxEvents[guide.ShortCode]["MF"] = moFileEvents.Any() ? moFileEvents.Max(a => a.Id) : storedUoMaxId;
+            App.MaxEvents[guide.ShortCode]["MF"] = moFileEvents.Any() ? moFileEvents.Max(a => a.Id) : storedMoMaxId;
             var moMaxEventId = App.MaxEvents[guide.ShortCode]["MF"];
 
             // Saved before any download is created, so the max id advances even if scheduling
@@ -109,9 +109,9 @@ namespace CombinedApp.Services
                 await _semaphore.WaitAsync();
                 using (var sc = ContainerLocator.Container.CreateScope())
                 {
-                    var dl = sc.Resolve<IFileDownloadRepository>();
+                    var repository = sc.Resolve<IFileDownloadRepository>();
 
-                    var moFileDownload = dl.Find(d => d.Shortcode == guide.ShortCode
+                    var moFileDownload = repository.Find(d => d.Shortcode == guide.ShortCode
                     && d.SourceUrl == guide.UserImagesZipFile);
                     // 1. If we don't have a zip file then create one
                     if (moFileDownload == null)
@@ -119,7 +119,7 @@ namespace CombinedApp.Services
                         Logger.Debug("Create FileDownload for " + guide.ShortCode);
                         // The new record carries the current max id, so events up to that id count
                         // as covered by the full archive.
-                        createdTasks.Add(await dl.AddAsync(new FileDownload(
+                        createdTasks.Add(await repository.AddAsync(new FileDownload(
                             shortcode: guide.ShortCode,
                             sourceUrl: guide.UserImagesZipFile,
                             unzipPath: "",
@@ -147,7 +147,7 @@ namespace CombinedApp.Services
                             // Resetting the existing record reuses its id, so there is still one
                             // zip record per shortcode and URL.
                             ResetFileDownload(moFileDownload, moMaxEventId);
-                            createdTasks.Add(await dl.UpdateAsync(moFileDownload, moFileDownload.Id));
+                            createdTasks.Add(await repository.UpdateAsync(moFileDownload, moFileDownload.Id));
                         }
                     }
 
@@ -212,8 +212,8 @@ namespace CombinedApp.Services
 
             using (var sc = ContainerLocator.Container.CreateScope())
             {
-                var _db = sc.Resolve<IFileDownloadRepository>();
-                var coreFileDownload = _db.Find(d => d.SourceUrl == Constants.EnvirontmentCoreFilesZipUrl);
+                var repository = sc.Resolve<IFileDownloadRepository>();
+                var coreFileDownload = repository.Find(d => d.SourceUrl == Constants.EnvirontmentCoreFilesZipUrl);
                 if (coreFileDownload == null)
                 {
                     // With no core record at all, the full bundle is fetched no matter how many
@@ -260,13 +260,13 @@ namespace CombinedApp.Services
 
             using (var sc = ContainerLocator.Container.CreateScope())
             {
-                var _db = sc.Resolve<IFileDownloadRepository>();
-                var coreZipDownload = await _db.FindAsync(f => f.Shortcode == "_"
+                var repository = sc.Resolve<IFileDownloadRepository>();
+                var coreZipDownload = await repository.FindAsync(f => f.Shortcode == "_"
                     && f.SourceUrl == Constants.EnvirontmentCoreFilesZipUrl);
 
                 if (coreZipDownload == null)
                 {
-                    coreZipDownload = await _db.AddAsync(new FileDownload(
+                    coreZipDownload = await repository.AddAsync(new FileDownload(
                         shortcode: "_",
                         sourceUrl: Constants.EnvirontmentCoreFilesZipUrl,
                         maxEventId: coMaxEventId));
@@ -274,7 +274,7 @@ namespace CombinedApp.Services
                 else if (coreZipDownload.IsComplete && (coreZipDownload.IsFailed || coreZipDownload.MaxEventId < coMaxEventId))
                 {
                     ResetFileDownload(coreZipDownload, coMaxEventId);
-                    await _db.UpdateAsync(coreZipDownload, coreZipDownload.Id);
+                    await repository.UpdateAsync(coreZipDownload, coreZipDownload.Id);
                 }
                 else
                 {
@@ -282,7 +282,7 @@ namespace CombinedApp.Services
                 }
                 // Persists the add or reset before scheduling, so the downloader sees the saved
                 // record.
-                await _db.SaveAsync();
+                await repository.SaveAsync();
 
                 if (downloadRequired)
                 {
@@ -447,8 +447,8 @@ namespace CombinedApp.Services
                 }
                 using (var sc = ContainerLocator.Container.CreateScope())
                 {
-                    var _db = sc.Resolve<IFileDownloadRepository>();
-                    return await _db.AddAsync(new FileDownload(
+                    var repository = sc.Resolve<IFileDownloadRepository>();
+                    return await repository.AddAsync(new FileDownload(
                         shortcode: shortcode,
                         sourceUrl: Path.Combine(orgFile.Url + orgFile.Filename),
                         unzipPath: unzipPath,

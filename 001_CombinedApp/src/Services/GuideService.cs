@@ -45,15 +45,15 @@ namespace CombinedApp.Services
         public async Task<List<CmsMigrationRequestModel>> PopulaeteOldGuidesList()
         {
             var guideinfo = new List<CmsMigrationRequestModel>();
-            foreach (string subdir in GetAllFiles(FileSystem.AppDataDirectory, "info.json").ToArray())
+            foreach (string infoFile in GetAllFiles(FileSystem.AppDataDirectory, "info.json").ToArray())
             {
-                if (subdir.Contains("info.json") && File.Exists(subdir))
+                if (infoFile.Contains("info.json") && File.Exists(infoFile))
                 {
                     try
                     {
                         // A file that is not valid JSON, or that lacks a "trust" or "guide" object,
                         // is skipped and the scan goes on.
-                        var info = JObject.Parse(File.ReadAllText(subdir));
+                        var info = JObject.Parse(File.ReadAllText(infoFile));
                         if ((string)info["trust"]["shortname"] != null && (string)info["guide"]["code"] != null)
                         {
 

@@ -196,11 +196,11 @@ namespace CombinedApp.Services
         /// <summary>
         /// Makes the package current and opens it on the guide's content tab.
         /// </summary>
-        public async Task LoadPackage(int guideId, int PackageId)
+        public async Task LoadPackage(int guideId, int packageId)
         {
-            if (!await SetPackageAsCurrentGuide(PackageId, guideId))
+            if (!await SetPackageAsCurrentGuide(packageId, guideId))
             {
-                Logger.Error($"Package {PackageId} of guide {guideId} is not stored");
+                Logger.Error($"Package {packageId} of guide {guideId} is not stored");
                 return;
             }
 

@@ -24,8 +24,8 @@ namespace CombinedApp.Services
     public class HttpService : IHttpService, IDisposable
     {
         private AppClient _appClient;
-        private readonly RenreliaHttpClientFactory _hspcf;
-        private readonly INetworkService _ns;
+        private readonly RenreliaHttpClientFactory _clientFactory;
+        private readonly INetworkService _networkService;
         public static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
         public static bool IsNoNetwork => Connectivity.NetworkAccess == NetworkAccess.None;
         public static bool HasWifi => Connectivity.ConnectionProfiles.Contains(ConnectionProfile.WiFi);
@@ -41,17 +41,17 @@ namespace CombinedApp.Services
         /// </summary>
         public bool ReadResponseAsString { get; set; }
 
-        public HttpService(INetworkService ns, RenreliaHttpClientFactory cf)
+        public HttpService(INetworkService networkService, RenreliaHttpClientFactory clientFactory)
         {
-            _ns = ns;
-            _hspcf = cf;
+            _networkService = networkService;
+            _clientFactory = clientFactory;
         }
 
         public async Task<AppUpdateResponse> UpdateCheckOnlyAsync(string shortcode, int guideId, int? oldPackageId)
         {
             if (ConnectivityIsValid)
             {
-                var recModel = new UpdateRequestModel
+                var updateRequest = new UpdateRequestModel
                 {
                     GuideId = guideId,
                     PackageId = oldPackageId ?? 0,
@@ -59,11 +59,11 @@ namespace CombinedApp.Services
                     SyncId = null,
                     UniqueId = null
                 };
-                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
-                Logger.Debug("Sending:" + JsonConvert.SerializeObject( recModel));
-                // Retry count comes from _ns; the delay is a fixed 1 second whatever attempt index
+                _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
+                Logger.Debug("Sending:" + JsonConvert.SerializeObject( updateRequest));
+                // Retry count comes from _networkService; the delay is a fixed 1 second whatever attempt index
                 // i is.
-                return await _ns.WaitAndRetry(async () => await _appClient.UpdateCheckAsync(recModel),
+                return await _networkService.WaitAndRetry(async () => await _appClient.UpdateCheckAsync(updateRequest),
                     i => TimeSpan.FromSeconds(1));
             }
 
@@ -155,9 +155,9 @@ namespace CombinedApp.Services
             {
                 // The awaited return keeps the client alive until the retries finish; it is
                 // disposed only afterwards.
-                using var http = _hspcf.CreateRenreliaClient();
+                using var http = _clientFactory.CreateRenreliaClient();
                 return await Task.Run(async () =>
-                    await _ns.WaitAndRetry(async () => await http.GetStringAsync(jsonUrl),
+                    await _networkService.WaitAndRetry(async () => await http.GetStringAsync(jsonUrl),
                         i => TimeSpan.FromSeconds(1)));
             }
             catch (Exception e)
@@ -176,7 +176,7 @@ namespace CombinedApp.Services
 
         public async Task DownloadFileAsync(string sourceUrl, string filename)
         {
-            using var http = _hspcf.CreateRenreliaClient();
+            using var http = _clientFactory.CreateRenreliaClient();
             // An invalid or relative URL throws here, outside any catch.
             var downloadUri = new Uri(sourceUrl);
             
@@ -190,7 +190,7 @@ namespace CombinedApp.Services
         {
             var fileError = false;
 
-            using var http = _hspcf.CreateRenreliaClient();
+            using var http = _clientFactory.CreateRenreliaClient();
             var downloadUri = new Uri(sourceUrl);
             var leftPart = downloadUri.GetLeftPart(UriPartial.Path);
 
@@ -220,22 +220,22 @@ namespace CombinedApp.Services
             // attempted, even if it came back empty.
             if (!App.ActiveGuides.PublisherSites.Any() && Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
-                var ag = await ActiveGuidesAsync();
-                ag.PublisherSites = ag.PublisherSites.OrderBy(ps => ps.OrganisationName).ToList();
+                var activeGuides = await ActiveGuidesAsync();
+                activeGuides.PublisherSites = activeGuides.PublisherSites.OrderBy(ps => ps.OrganisationName).ToList();
                 // An empty result leaves the current App.ActiveGuides and the stored sites
                 // untouched.
-                if (ag.PublisherSites.Count > 0)
+                if (activeGuides.PublisherSites.Count > 0)
                 {
-                    App.ActiveGuides = ag;
+                    App.ActiveGuides = activeGuides;
                     // Scoped resolution so the repository is disposed right after the save.
-                    using (var s = ContainerLocator.Container.CreateScope())
+                    using (var scope = ContainerLocator.Container.CreateScope())
                     {
-                        var activeSiteRepository = s.Resolve<IActiveSiteRepository>();
+                        var activeSiteRepository = scope.Resolve<IActiveSiteRepository>();
                         // Each guide brings its own copy of its site; the context tracks one per key.
                         var appSites = new Dictionary<int, AppSiteModel>();
-                        foreach (var guide in ag.PublisherSites.SelectMany(ps => ps.Guides).Where(g => g.AppSite != null))
+                        foreach (var guide in activeGuides.PublisherSites.SelectMany(ps => ps.Guides).Where(g => g.AppSite != null))
                             guide.AppSite = appSites.TryGetValue(guide.AppSite.Id, out var site) ? site : appSites[guide.AppSite.Id] = guide.AppSite;
-                        activeSiteRepository.UpdateRange(ag.PublisherSites);
+                        activeSiteRepository.UpdateRange(activeGuides.PublisherSites);
                     }
                 }
 
@@ -249,13 +249,13 @@ namespace CombinedApp.Services
         {
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
-                return await _ns.WaitAndRetry(async () => await _appClient.ActiveGuidesAsync(),
+                _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
+                return await _networkService.WaitAndRetry(async () => await _appClient.ActiveGuidesAsync(),
                     i => TimeSpan.FromSeconds(1));
             }
             // Offline gives an empty list, never null, so callers can enumerate the result
             // directly.
-            Logger.Warn($"ActiveGuidesAsync failed or no connectivity");
+            Logger.Warn("ActiveGuidesAsync failed or no connectivity");
             return new ActiveGuidesResponse
             {
                 PublisherSites = new List<ActiveSiteModel>()
@@ -264,16 +264,16 @@ namespace CombinedApp.Services
 
         public async Task<bool> CheckPinAsync(CheckSecureGuideModel model)
         {
-            Logger.Info($"CheckPinAsync Called");
+            Logger.Info("CheckPinAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
+                _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
                 // No retry here, unlike update, active-guides and reset calls. Offline returns
                 // false, the same as a rejected PIN.
                 return await _appClient.CheckPinAsync(model);
             }
 
-            Logger.Info($"CheckPinAsync Failed or no connectivity");
+            Logger.Info("CheckPinAsync Failed or no connectivity");
             return false;
         }
 
@@ -281,7 +281,7 @@ namespace CombinedApp.Services
         {
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
+                _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _appClient.CheckPinAsync(model, cancellationToken);
             }
             return false;
@@ -289,14 +289,14 @@ namespace CombinedApp.Services
 
         public async Task<CmsMigrationResponse> CmsMigrationAsync(IEnumerable<CmsMigrationRequestModel> migrations)
         {
-            Logger.Info($"CmsMigrationAsync Called");
+            Logger.Info("CmsMigrationAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
+                _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
                 // The sequence is enumerated only when online.
                 return await _appClient.CmsMigrationAsync(migrations.ToList());
             }
-            Logger.Info($"CmsMigrationAsync Failed or no connectivity");
+            Logger.Info("CmsMigrationAsync Failed or no connectivity");
             return new CmsMigrationResponse
             {
                 MigrationResponses = new List<CmsMigration>()
@@ -310,7 +310,7 @@ namespace CombinedApp.Services
             {
                 try
                 {
-                    _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
+                    _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
                     return await _appClient.GetGuidesBySiteMasterKeyAsync(masterkey);
                 }
                 catch (ApiException e)
@@ -335,19 +335,19 @@ namespace CombinedApp.Services
                     throw;
                 }
             }
-            Logger.Info($"GetGuidesBySiteMasterKeyAsync Failed or no connectivity");
+            Logger.Info("GetGuidesBySiteMasterKeyAsync Failed or no connectivity");
             return null;
         }
 
         public async Task<SearchSitesResponse> NearSitesAsync(DistanceQueryRequestModel request)
         {
-            Logger.Info($"NearSitesAsync Called");
+            Logger.Info("NearSitesAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
+                _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _appClient.NearSitesAsync(request);
             }
-            Logger.Info($"NearSitesAsync Failed or no connectivity");
+            Logger.Info("NearSitesAsync Failed or no connectivity");
             return new SearchSitesResponse
             {
                 Query = string.Empty,
@@ -357,29 +357,29 @@ namespace CombinedApp.Services
 
         public async Task<ResetResponse> ResetAsync()
         {
-            Logger.Info($"ResetAsync Called");
+            Logger.Info("ResetAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
-                return await _ns.WaitAndRetry(async () => await _appClient.ResetAsync(),
+                _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
+                return await _networkService.WaitAndRetry(async () => await _appClient.ResetAsync(),
                     i => TimeSpan.FromSeconds(1));
             }
-            Logger.Info($"ResetAsync Failed or no connectivity");
+            Logger.Info("ResetAsync Failed or no connectivity");
             return null;
         }
 
         public async Task<FileResponse> SaveProfileAsync(ProfileModel model)
         {
-            Logger.Info($"SaveProfileAsync Called");
+            Logger.Info("SaveProfileAsync Called");
             // Every failure, online or not, ends as null; errors are only logged.
             try
             {
                 if (ConnectivityIsValid)
                 {
-                    _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
+                    _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
                     return await _appClient.SaveProfileAsync(model);
                 }
-                Logger.Info($"SaveProfileAsync Failed or no connectivity");
+                Logger.Info("SaveProfileAsync Failed or no connectivity");
             }
             catch (Exception e)
             {
@@ -390,13 +390,13 @@ namespace CombinedApp.Services
 
         public async Task<SearchSitesResponse> SearchSitesAsync(string query)
         {
-            Logger.Info($"SearchSitesAsync Called");
+            Logger.Info("SearchSitesAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
+                _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _appClient.SearchSitesAsync(query);
             }
-            Logger.Info($"SearchSitesAsync Failed or no connectivity");
+            Logger.Info("SearchSitesAsync Failed or no connectivity");
             return new SearchSitesResponse
             {
                 Query = query, 
@@ -410,13 +410,13 @@ namespace CombinedApp.Services
         public async Task<ICollection<ActiveMasterSiteModel>> GetSitesByRegionAndLevelOfCareAsync(string masterKey, int region,
             int levelOfCare)
         {
-            Logger.Info($"GetSitesByRegionAndLevelOfCareAsync Called");
+            Logger.Info("GetSitesByRegionAndLevelOfCareAsync Called");
             if (ConnectivityIsValid)
             {
-                _appClient = _hspcf.CreateRenreliaAppClient(ReadResponseAsString);
+                _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
                 return await _appClient.GetSitesByRegionAndLevelOfCareAsync(masterKey, region, levelOfCare);
             }
-            Logger.Info($"GetSitesByRegionAndLevelOfCareAsync Failed or no connectivity");
+            Logger.Info("GetSitesByRegionAndLevelOfCareAsync Failed or no connectivity");
             return new List<ActiveMasterSiteModel>();
         }
 

@@ -155,7 +155,7 @@ namespace CombinedApp.Services
                             ToastHelper.SendWarning("Session expired, please login again to continue");
                             await _navigationService.NavigateAsync("/SignInPage");
                         });
-                        return false; ;
+                        return false;
                     }
 
                     return await RetryWithRefreshedToken(async token =>
@@ -245,15 +245,15 @@ namespace CombinedApp.Services
 
 
 
-                var updateUserRequest = new DeleteUserRequest
+                var deleteUserRequest = new DeleteUserRequest
                 { AccessToken = await SecureStorage.GetAsync("access_token") };
 
                 try
                 {
-                    var updateResult = await AmazonCognitoHelper.IdentityClientProvider.DeleteUserAsync(
-                            updateUserRequest)
+                    var deleteResult = await AmazonCognitoHelper.IdentityClientProvider.DeleteUserAsync(
+                            deleteUserRequest)
                         .ConfigureAwait(false);
-                    if (updateResult.HttpStatusCode != System.Net.HttpStatusCode.OK)
+                    if (deleteResult.HttpStatusCode != System.Net.HttpStatusCode.OK)
                     {
                         await Device.InvokeOnMainThreadAsync(
                             () => ToastHelper.SendError("Delete profile failed, support notified"));
@@ -267,7 +267,7 @@ namespace CombinedApp.Services
                             },
                             {
                                 "HttpResponse",
-                                JsonConvert.SerializeObject(updateResult, Newtonsoft.Json.Formatting.Indented)
+                                JsonConvert.SerializeObject(deleteResult, Newtonsoft.Json.Formatting.Indented)
                             }
                         });
                         return false;
@@ -296,15 +296,15 @@ namespace CombinedApp.Services
                             ToastHelper.SendWarning("Session expired, please login again to continue");
                             await _navigationService.NavigateAsync("/SignInPage");
                         });
-                        return false; ;
+                        return false;
                     }
 
                     // After a successful forced refresh the delete is sent once more with the new
                     // token.
                     return await RetryWithRefreshedToken(async token =>
                     {
-                        updateUserRequest.AccessToken = token;
-                        return (await AmazonCognitoHelper.IdentityClientProvider.DeleteUserAsync(updateUserRequest).ConfigureAwait(false)).HttpStatusCode;
+                        deleteUserRequest.AccessToken = token;
+                        return (await AmazonCognitoHelper.IdentityClientProvider.DeleteUserAsync(deleteUserRequest).ConfigureAwait(false)).HttpStatusCode;
                     });
 
                 }

@@ -704,9 +704,9 @@ public class ContentWebViewPageViewModel : ViewModelBase
         // Rows below level 50 open as a list page, and level 50 and above open as a content page;
         // the link handler uses the same threshold.
         if (SearchSelectedItem.Level < 50)
-            await NavigationService.NavigateAsync($"ContentListPage", navigationParams, false, false);
+            await NavigationService.NavigateAsync("ContentListPage", navigationParams, false, false);
         else
-            await NavigationService.NavigateAsync($"ContentWebViewPage", navigationParams, false, false);
+            await NavigationService.NavigateAsync("ContentWebViewPage", navigationParams, false, false);
 
 
         using (var scope = ContainerLocator.Container.CreateScope())

@@ -165,13 +165,13 @@ namespace CombinedApp.ViewModels
             {
                 using (var sc = ContainerLocator.Container.CreateScope())
                 {
-                    var _db = sc.Resolve<IAppSiteRepository>();
+                    var repository = sc.Resolve<IAppSiteRepository>();
                     var site = sites.SelectedSite;
                     // The site returned for the current master key becomes the current site and is
                     // stored locally under its own id.
                     App.UserProfile.CurrentMO = site;
                     Logger.Debug($"Add/Update AppSite -  {site.Id}:{site.Name}");
-                    await _db.AddOrUpdateAsync(site, site.Id);
+                    await repository.AddOrUpdateAsync(site, site.Id);
                 }
             }
 

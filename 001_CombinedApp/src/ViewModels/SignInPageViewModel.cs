@@ -79,7 +79,7 @@ namespace CombinedApp.ViewModels
 
         private async Task ExecuteTermsCommand()
         {
-            await NavigationService.NavigateAsync($"PolicyWebView?title=Terms and Conditions");
+            await NavigationService.NavigateAsync("PolicyWebView?title=Terms and Conditions");
         }
 
         private async Task ExecuteLoginCommand()

@@ -88,9 +88,9 @@ namespace CombinedApp.DAL.Entities
 
 				// A scope is created so the repository and its context are released when the
 				// lookup ends.
-				using (var dataContext = ContainerLocator.Container.CreateScope()) //needs to be the same connection for all queries
+				using (var scope = ContainerLocator.Container.CreateScope()) //needs to be the same connection for all queries
 				{
-					var guideRepo = dataContext.Resolve<IPackageRepository>();
+					var guideRepo = scope.Resolve<IPackageRepository>();
 					// If no package matches, the cache stays null and the next read queries again.
 					_currentGuide = guideRepo.Get(CurrentPackageId);
 

@@ -12,7 +12,7 @@ namespace CombinedApp.Helpers.Behaviours
     public class UserProfileDataFormBehaviour : Behavior<ContentPage>
     {
         SfDataForm DataForm;
-        private EditUserProfilePageViewModel _bcc;
+        private EditUserProfilePageViewModel _viewModel;
 
         protected override void OnAttachedTo(ContentPage bindable)
         {
@@ -20,7 +20,7 @@ namespace CombinedApp.Helpers.Behaviours
 
             // The option lists are read from this view model when items are generated. It must
             // therefore be set before the form builds its items.
-            _bcc = (bindable.BindingContext as EditUserProfilePageViewModel);
+            _viewModel = bindable.BindingContext as EditUserProfilePageViewModel;
             
             DataForm = bindable.FindByName<SfDataForm>("DataForm");
             DataForm.LayoutManager = new DataFormLayoutManagerExt(DataForm);
@@ -43,21 +43,21 @@ namespace CombinedApp.Helpers.Behaviours
             {
                 (e.DataFormItem as DataFormPickerItem).DisplayMemberPath = nameof(LookupOption.Title);
                 (e.DataFormItem as DataFormPickerItem).ValueMemberPath = nameof(LookupOption.Id);
-                (e.DataFormItem as DataFormPickerItem).ItemsSource = _bcc.ProfessionOptions;
+                (e.DataFormItem as DataFormPickerItem).ItemsSource = _viewModel.ProfessionOptions;
             }
 
             if (e.DataFormItem != null && e.DataFormItem.Name == "GradeId")
             {
                 (e.DataFormItem as DataFormPickerItem).DisplayMemberPath = nameof(LookupOption.Title);
                 (e.DataFormItem as DataFormPickerItem).ValueMemberPath = nameof(LookupOption.Id);
-                (e.DataFormItem as DataFormPickerItem).ItemsSource = _bcc.GradeOptions;
+                (e.DataFormItem as DataFormPickerItem).ItemsSource = _viewModel.GradeOptions;
             }
 
             if (e.DataFormItem != null && e.DataFormItem.Name == "PracticeAreaId")
             {
                 (e.DataFormItem as DataFormPickerItem).DisplayMemberPath = nameof(LookupOption.Title);
                 (e.DataFormItem as DataFormPickerItem).ValueMemberPath = nameof(LookupOption.Id);
-                (e.DataFormItem as DataFormPickerItem).ItemsSource = _bcc.PracticeAreaOptions;
+                (e.DataFormItem as DataFormPickerItem).ItemsSource = _viewModel.PracticeAreaOptions;
             }
         }
     }

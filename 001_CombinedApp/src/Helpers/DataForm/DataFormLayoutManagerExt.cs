@@ -19,8 +19,8 @@ namespace CombinedApp.Helpers.DataForm
             var v = base.GenerateViewForLabel(dataFormItem);
             if (v is Label)
             {
-                ((v as Label)!).BackgroundColor = (Color)Application.Current.Resources["DisplayBgColor"];
-                ((v as Label)!).TextColor = (Color)Application.Current.Resources["FgTextColor"];
+                (v as Label).BackgroundColor = (Color)Application.Current.Resources["DisplayBgColor"];
+                (v as Label).TextColor = (Color)Application.Current.Resources["FgTextColor"];
             }
             return v;
         }
@@ -29,7 +29,7 @@ namespace CombinedApp.Helpers.DataForm
         {
             if (editor is Entry)
             {
-                ((editor as Entry)!).TextColor = (Color)Application.Current.Resources["FgTextColor"];
+                (editor as Entry).TextColor = (Color)Application.Current.Resources["FgTextColor"];
             }
 
             if (editor is Picker)
