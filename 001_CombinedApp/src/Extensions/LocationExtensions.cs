@@ -7,12 +7,12 @@ namespace CombinedApp.Extensions
     public static class LocationExtensions
     {
         // Calculate the distance between two lat longs in the given units.
-        public static double DistanceFrom(this Location cLocation, Point nLocation, DistanceUnits units)
+        public static double DistanceFrom(this Location location, Point point, DistanceUnits units)
         {
             // The Point carries latitude in X and longitude in Y.
-            double radlat1 = Math.PI * cLocation.Latitude / 180;
-            double radlat2 = Math.PI * nLocation.X / 180;
-            double theta = cLocation.Longitude - nLocation.Y;
+            double radlat1 = Math.PI * location.Latitude / 180;
+            double radlat2 = Math.PI * point.X / 180;
+            double theta = location.Longitude - point.Y;
             double radtheta = Math.PI * theta / 180;
             double dist =
                 Math.Sin(radlat1) * Math.Sin(radlat2) + Math.Cos(radlat1) * Math.Cos(radlat2) * Math.Cos(radtheta);

@@ -10,14 +10,14 @@ namespace CombinedApp.Extensions
         /// </summary>
         public static Dictionary<string, int> GetShortcodeMaxEvents(this Dictionary<string, Dictionary<string, int>> maxEvents, string shortCode)
         {
-            var retval = App.MaxEvents.ContainsKey("_") ? new Dictionary<string, int>(App.MaxEvents["_"]) : new Dictionary<string, int>();
+            var retval = maxEvents.ContainsKey("_") ? new Dictionary<string, int>(maxEvents["_"]) : new Dictionary<string, int>();
 
             if (string.IsNullOrEmpty(shortCode)) return retval;
             
             //if it exist, replace "_" keys provided by short code keys
-            if (App.MaxEvents.ContainsKey(shortCode))
+            if (maxEvents.ContainsKey(shortCode))
             {
-                foreach (var pair in App.MaxEvents[shortCode])
+                foreach (var pair in maxEvents[shortCode])
                 {
                     retval[pair.Key] = pair.Value;
                 }

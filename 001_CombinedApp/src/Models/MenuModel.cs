@@ -1,8 +1,5 @@
 namespace CombinedApp.Models
 {
-    /// <summary>
-    /// No access modifier makes this internal, so only this assembly can use it.
-    /// </summary>
     class MenuModel
     {
         public int Id { get; set; }

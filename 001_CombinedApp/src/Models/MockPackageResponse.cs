@@ -27,7 +27,6 @@ namespace CombinedApp.Models
                 new List<MockPackage>
                 {
                     new MockPackage {
-                        // Every id fits in int; the largest, 1200000350, is below 2147483647.
                         GuideId =1000000092,
                         PackageId =1200000235,
                         CentreName="Sample Org - Test Trust Data for Demo Purposes Only",

@@ -65,7 +65,7 @@ namespace CombinedApp.Models
                 }
                 else
                 {
-                    FormattedString fString = new FormattedString
+                    model.FormattedLabel = new FormattedString
                     {
                         Spans =
                     {
@@ -75,7 +75,6 @@ namespace CombinedApp.Models
                         }
                     }
                     };
-                    model.FormattedLabel = fString;
                 }
 
                 if (!string.IsNullOrEmpty(model.IconPath))

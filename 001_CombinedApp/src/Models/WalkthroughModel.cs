@@ -13,9 +13,6 @@ namespace CombinedApp.Models
 
         public bool IsLastScreen { get; set; }
         public FormattedString FormattedDescription { get; set; }
-        /// <summary>
-        /// The attribute does not set the value; a bool already starts false.
-        /// </summary>
         [DefaultValue(false)]
         public bool IsFormatted { get; set; }
     }

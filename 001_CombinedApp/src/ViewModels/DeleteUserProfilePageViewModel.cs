@@ -110,10 +110,10 @@ namespace CombinedApp.ViewModels
                     // Stored secrets are removed only after the remote calls above, which read the
                     // access token.
                     SecureStorage.RemoveAll();
-                    Preferences.Set("currentStage", 0);
-                    Preferences.Set("currentPage", 1);
-                    App.CurrentStage = 0;
-                    App.CurrentPage = 1;
+                    Preferences.Set("currentStage", (int)Stage.LoginScreens);
+                    Preferences.Set("currentPage", (int)LoginScreens.SignInPage);
+                    App.CurrentStage = (int)Stage.LoginScreens;
+                    App.CurrentPage = (int)LoginScreens.SignInPage;
                     // The absolute URI resets the navigation stack, so Back cannot return to pages
                     // that held the old profile.
                     await NavigationService.NavigateAsync("myapp:///NavigationPage/ConfirmDeleteUserProfilePage");

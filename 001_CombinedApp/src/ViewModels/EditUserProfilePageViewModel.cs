@@ -171,10 +171,10 @@ namespace CombinedApp.ViewModels
                 }
 
                 SecureStorage.RemoveAll();
-                Preferences.Set("currentStage", 0);
-                Preferences.Set("currentPage", 1);
-                App.CurrentStage = 0;
-                App.CurrentPage = 1;
+                Preferences.Set("currentStage", (int)Stage.LoginScreens);
+                Preferences.Set("currentPage", (int)LoginScreens.SignInPage);
+                App.CurrentStage = (int)Stage.LoginScreens;
+                App.CurrentPage = (int)LoginScreens.SignInPage;
                 // The absolute URI replaces the whole stack with the sign-in page.
                 await NavigationService.NavigateAsync("myapp:///NavigationPage/SignInPage");
 

@@ -319,10 +319,10 @@ namespace CombinedApp.ViewModels
                     await Task.Delay(1000);
                     // Stage and page are written both to preferences and to App so the next screen
                     // and a later restart agree.
-                    Preferences.Set("currentStage", 0);
-                    Preferences.Set("currentPage", 1);
-                    App.CurrentStage = 0;
-                    App.CurrentPage = 1;
+                    Preferences.Set("currentStage", (int)Stage.LoginScreens);
+                    Preferences.Set("currentPage", (int)LoginScreens.SignInPage);
+                    App.CurrentStage = (int)Stage.LoginScreens;
+                    App.CurrentPage = (int)LoginScreens.SignInPage;
                     var result = await NavigateToNextScreen(false);
                     if (!result.Success)
                     {

@@ -1,4 +1,5 @@
 using CombinedApp.ApiClient;
+using CombinedApp.Helpers;
 using Prism.Commands;
 using Prism.Navigation;
 using System;
@@ -188,10 +189,10 @@ namespace CombinedApp.ViewModels
 
             // The stage and page are persisted as well as set in memory, so a restart resumes at
             // this step.
-            Preferences.Set("currentStage", 1);
+            Preferences.Set("currentStage", (int)Stage.RegistrationScreens);
             Preferences.Set("currentPage", 1);
 
-            App.CurrentStage = 1;
+            App.CurrentStage = (int)Stage.RegistrationScreens;
             App.CurrentPage = 1;
 
             var navType = parameters.GetNavigationMode();

@@ -133,9 +133,9 @@ namespace CombinedApp.ViewModels
 
             // Stage and page are recorded in preferences and on App, so onboarding can resume at
             // this step.
-            Preferences.Set("currentStage", 1);
+            Preferences.Set("currentStage", (int)Stage.RegistrationScreens);
             Preferences.Set("currentPage", 6);
-            App.CurrentStage = 1;
+            App.CurrentStage = (int)Stage.RegistrationScreens;
             App.CurrentPage = 6;
 
 

@@ -223,10 +223,10 @@ namespace CombinedApp.ViewModels
             }
 
             SecureStorage.RemoveAll();
-            Preferences.Set("currentStage", 0);
-            Preferences.Set("currentPage", 1);
-            App.CurrentStage = 0;
-            App.CurrentPage = 1;
+            Preferences.Set("currentStage", (int)Stage.LoginScreens);
+            Preferences.Set("currentPage", (int)LoginScreens.SignInPage);
+            App.CurrentStage = (int)Stage.LoginScreens;
+            App.CurrentPage = (int)LoginScreens.SignInPage;
             // The absolute URI resets the navigation stack, so back cannot return to the profile.
             await NavigationService.NavigateAsync("myapp:///NavigationPage/SignInPage");
         }

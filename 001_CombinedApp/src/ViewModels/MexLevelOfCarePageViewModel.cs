@@ -63,9 +63,9 @@ namespace CombinedApp.ViewModels
         {
             base.OnNavigatedTo(parameters);
 
-            Preferences.Set("currentStage", 1);
+            Preferences.Set("currentStage", (int)Stage.RegistrationScreens);
             Preferences.Set("currentPage", 3);
-            App.CurrentStage = 1;
+            App.CurrentStage = (int)Stage.RegistrationScreens;
             App.CurrentPage = 3;
 
             var navigationMode = parameters.GetNavigationMode();

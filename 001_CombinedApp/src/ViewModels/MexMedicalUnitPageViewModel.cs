@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CombinedApp.ApiClient;
+using CombinedApp.Helpers;
 using CombinedApp.Services;
 using Newtonsoft.Json;
 using Prism.Commands;
@@ -67,9 +68,9 @@ namespace CombinedApp.ViewModels
 	        base.OnNavigatedTo(parameters);
 	        // Stage 1, page 4 is recorded before the back-navigation check so the resume point
 	        // updates on every visit, including returns.
-	        Preferences.Set("currentStage", 1);
+	        Preferences.Set("currentStage", (int)Stage.RegistrationScreens);
 	        Preferences.Set("currentPage", 4);
-	        App.CurrentStage = 1;
+	        App.CurrentStage = (int)Stage.RegistrationScreens;
 	        App.CurrentPage = 4;
 
 			// Going back keeps the loaded list and selection instead of refetching.

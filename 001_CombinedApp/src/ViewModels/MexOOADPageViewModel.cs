@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CombinedApp.ApiClient;
+using CombinedApp.Helpers;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Navigation;
@@ -59,9 +60,9 @@ namespace CombinedApp.ViewModels
 		public override void OnNavigatedTo(INavigationParameters parameters)
 		{
 			base.OnNavigatedTo(parameters);
-			Preferences.Set("currentStage", 1);
+			Preferences.Set("currentStage", (int)Stage.RegistrationScreens);
 			Preferences.Set("currentPage", 2);
-			App.CurrentStage = 1;
+			App.CurrentStage = (int)Stage.RegistrationScreens;
 			App.CurrentPage = 2;
 
 			// On back navigation the existing list and selection are kept.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CombinedApp.ApiClient;
+using CombinedApp.Helpers;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Navigation;
@@ -59,9 +60,9 @@ namespace CombinedApp.ViewModels
 			base.OnNavigatedTo(parameters);
 			// Stage 1, page 5 is saved before the back check so resuming returns here even after
 			// navigating back.
-			Preferences.Set("currentStage", 1);
+			Preferences.Set("currentStage", (int)Stage.RegistrationScreens);
 			Preferences.Set("currentPage", 5);
-			App.CurrentStage = 1;
+			App.CurrentStage = (int)Stage.RegistrationScreens;
 			App.CurrentPage = 5;
 
 			if (parameters.GetNavigationMode() == NavigationMode.Back) return;

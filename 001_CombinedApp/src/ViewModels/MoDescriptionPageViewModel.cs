@@ -1,3 +1,4 @@
+using CombinedApp.Helpers;
 using Prism.Commands;
 using Prism.Navigation;
 using Xamarin.Essentials;
@@ -29,10 +30,10 @@ namespace CombinedApp.ViewModels
 		    base.OnNavigatedTo(parameters);
 		    // Stage 2, page 0 is stored on every visit, including back navigation, so the app
 		    // resumes here.
-		    Preferences.Set("currentStage", 2);
-		    Preferences.Set("currentPage", 0);
-		    App.CurrentStage = 2;
-		    App.CurrentPage = 0;
+		    Preferences.Set("currentStage", (int)Stage.OrganisationScreens);
+		    Preferences.Set("currentPage", (int)OrganisationScreens.MoDescriptionPage);
+		    App.CurrentStage = (int)Stage.OrganisationScreens;
+		    App.CurrentPage = (int)OrganisationScreens.MoDescriptionPage;
 	    }
     }
 

@@ -7,6 +7,7 @@ using Prism.Commands;
 using Prism.Ioc;
 using Prism.Navigation;
 using CombinedApp.DAL;
+using CombinedApp.Helpers;
 using CombinedApp.ApiClient;
 using CombinedApp.Services;
 using Newtonsoft.Json;
@@ -165,10 +166,10 @@ namespace CombinedApp.ViewModels
         {
             // Arriving at this page always resets the stored stage to 1 and the page to 0, on back
             // navigation too.
-            Preferences.Set("currentStage", 1);
-            Preferences.Set("currentPage", 0);
-            App.CurrentStage = 1;
-            App.CurrentPage = 0;
+            Preferences.Set("currentStage", (int)Stage.RegistrationScreens);
+            Preferences.Set("currentPage", (int)RegistrationScreens.RegistrationPage);
+            App.CurrentStage = (int)Stage.RegistrationScreens;
+            App.CurrentPage = (int)RegistrationScreens.RegistrationPage;
             // The lookup lists are reloaded only on forward navigation; on back navigation they
             // and the current selections are kept.
             if (parameters.GetNavigationMode() != NavigationMode.Back)

@@ -9,6 +9,7 @@ using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
 using CombinedApp.ApiClient;
+using CombinedApp.Helpers;
 using CombinedApp.Services;
 using Syncfusion.SfMaps.XForms;
 using Xamarin.Forms;
@@ -158,11 +159,11 @@ namespace CombinedApp.ViewModels
             base.OnNavigatedTo(parameters);
 
             //store in preferences
-            Preferences.Set("currentStage", 2);
-            Preferences.Set("currentPage", 1);
+            Preferences.Set("currentStage", (int)Stage.OrganisationScreens);
+            Preferences.Set("currentPage", (int)OrganisationScreens.SelectMoPage);
 
-            App.CurrentStage = 2;
-            App.CurrentPage = 1;
+            App.CurrentStage = (int)Stage.OrganisationScreens;
+            App.CurrentPage = (int)OrganisationScreens.SelectMoPage;
 
             // A "navigate" value of "false" makes a confirmed choice go back instead of forward.
             // Any other value, or none, moves on to the next screen.

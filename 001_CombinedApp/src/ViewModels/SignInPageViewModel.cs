@@ -60,11 +60,11 @@ namespace CombinedApp.ViewModels
         {
             // Entering sign-in resets progress to stage 0, page 1, both in stored preferences and
             // in the in-memory copy on App, so the two stay in step.
-            Preferences.Set("currentStage", 0);
-            Preferences.Set("currentPage", 1);
+            Preferences.Set("currentStage", (int)Stage.LoginScreens);
+            Preferences.Set("currentPage", (int)LoginScreens.SignInPage);
 
-            App.CurrentStage = 0;
-            App.CurrentPage = 1;
+            App.CurrentStage = (int)Stage.LoginScreens;
+            App.CurrentPage = (int)LoginScreens.SignInPage;
 
             base.OnNavigatedTo(parameters);
         }

@@ -57,10 +57,10 @@ namespace CombinedApp.ViewModels
 
             if (_isRegistration)
             {
-                Preferences.Set("currentStage", 0);
-                Preferences.Set("currentPage", 0);
-                App.CurrentStage = 0;
-                App.CurrentPage = 0;
+                Preferences.Set("currentStage", (int)Stage.LoginScreens);
+                Preferences.Set("currentPage", (int)LoginScreens.WalkthroughCarouselPage);
+                App.CurrentStage = (int)Stage.LoginScreens;
+                App.CurrentPage = (int)LoginScreens.WalkthroughCarouselPage;
             }
         }
 

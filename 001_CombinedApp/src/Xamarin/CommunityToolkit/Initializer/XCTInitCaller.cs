@@ -8,7 +8,7 @@ namespace Xamarin.CommunityToolkit.Initializer
 {
 	/// <summary>
 	/// Preserve with AllMembers keeps the linker from stripping this class and its members, since
-	/// nothing in the shown code calls it directly.
+	/// nothing calls it directly.
 	/// </summary>
 	[Xamarin.Forms.Internals.Preserve(AllMembers = true)]
 	internal sealed class XCTInitCaller
