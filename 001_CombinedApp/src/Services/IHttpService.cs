@@ -43,7 +43,7 @@ public interface IHttpService
     Task DownloadFileAsync(string sourceUrl, string filename);
 
     /// <summary>
-    /// Returns whether the file was saved into the output directory.
+    /// Returns true when the file could not be downloaded or saved, and false on success.
     /// </summary>
     Task<bool> DownloadFileToLocalFolderAsync(string sourceUrl, string outputDirectory);
 }

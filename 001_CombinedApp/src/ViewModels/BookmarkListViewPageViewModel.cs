@@ -131,21 +131,21 @@ namespace CombinedApp.ViewModels
 
         private async void ExecuteItemTappedCommand(object obj)
         {
-            var selectedItem = obj as Syncfusion.ListView.XForms.ItemTappedEventArgs;
-            var itemTapped = selectedItem.ItemData as Bookmark;
+            var tappedEventArgs = obj as Syncfusion.ListView.XForms.ItemTappedEventArgs;
+            var itemTapped = tappedEventArgs.ItemData as Bookmark;
             if (itemTapped == null) return;
             Logger.Debug("Tapped Item is : " + itemTapped.Title);
             using (var sc = ContainerLocator.Container.CreateScope())
             {
                 var _packageRowDb = sc.Resolve<IPackageRowRepository>();
 
-                var package = await _packageRowDb.FindAsync(f => f.UniqueId == itemTapped.UniqueId);
+                var packageRow = await _packageRowDb.FindAsync(f => f.UniqueId == itemTapped.UniqueId);
                 NavigationParameters navParams = new NavigationParameters();
-                navParams.Add("parentItem", package);
-                if (package != null)
+                navParams.Add("parentItem", packageRow);
+                if (packageRow != null)
                 {
                     // Rows with Level below 50 open as a content list and the rest as a web page.
-                    if (package.Level < 50)
+                    if (packageRow.Level < 50)
                         await NavigationService.NavigateAsync("ContentListPage", navParams, false, false);
                     else
                         await NavigationService.NavigateAsync("ContentWebViewPage", navParams, false, false);

@@ -166,11 +166,11 @@ namespace CombinedApp.ViewModels
                 stringBuilder.AppendLine("ACTIVITY LOG:");
                 // Only the first match is read, and Union keeps enumeration order, so files
                 // directly in the app data directory come before those in subdirectories.
-                var logFile = File.ReadAllText(logFiles.First());
+                var logText = File.ReadAllText(logFiles.First());
                 // Keeps at most the last 100000 characters of the log. For a 250000-character log
                 // the start is 150000 and the length is 100000; for a 4000-character log the start
                 // is 0 and the whole text is kept.
-                stringBuilder.AppendLine(logFile.Substring(Math.Max(0, logFile.Length - 100000), Math.Min(logFile.Length, 100000)));
+                stringBuilder.AppendLine(logText.Substring(Math.Max(0, logText.Length - 100000), Math.Min(logText.Length, 100000)));
             }
 
             return stringBuilder.ToString();

@@ -194,7 +194,7 @@ namespace CombinedApp.ViewModels
             IsRedirectBannerVisible = false;
             BravivexInstalled = false;
 
-            RedirectCommand = new DelegateCommand(OnViewCommandExecuted);
+            RedirectCommand = new DelegateCommand(OnRedirectCommandExecuted);
             DismissCommand = new DelegateCommand(OnDismissCommandExecuted);
             InstallCommand = new DelegateCommand(OnInstallCommandExecuted);
 
@@ -467,8 +467,7 @@ namespace CombinedApp.ViewModels
 
                 if (searchHistory.Count() > 0)
                 {
-                    var recentSearches = searchResultRepository.GetRecentSearchAsync(1);
-                    var recentSearchesList = await recentSearches;
+                    var recentSearchesList = await searchResultRepository.GetRecentSearchAsync(1);
 
                     var packageRowRepository = sc.Resolve<IPackageRowRepository>();
                     // Only rows whose ids appear in the recent searches are looked up. The recent
@@ -481,18 +480,18 @@ namespace CombinedApp.ViewModels
                     {
                         // Each history group counts as one entry, ordered by how many times it
                         // occurs, most first. Its first record supplies the term and tapped row.
-                        var sls = searchHistory.OrderByDescending(o => o.Count()).Select(p => p.FirstOrDefault());
-                        var srv = sls.Where(o => guideList.Select(u => u.Id).Contains(o.TappedRowId));
+                        var topSearches = searchHistory.OrderByDescending(o => o.Count()).Select(p => p.FirstOrDefault());
+                        var matchedSearches = topSearches.Where(o => guideList.Select(u => u.Id).Contains(o.TappedRowId));
 
-                        if (srv == null)
+                        if (matchedSearches == null)
                             return;
 
                         var recentSearchResultVm = new List<PackageRow>();
 
-                        foreach (var result in srv)
+                        foreach (var result in matchedSearches)
                         {
-                            // First cannot fail here, because srv holds only entries whose
-                            // TappedRowId is in guideList.
+                            // First cannot fail here, because matchedSearches holds only entries
+                            // whose TappedRowId is in guideList.
                             var matchingGuide = guideList.First(o => o.Id == result.TappedRowId);
 
                             var recentResult = new PackageRow
@@ -861,7 +860,7 @@ namespace CombinedApp.ViewModels
             return null;
         }
 
-        private async void OnViewCommandExecuted()
+        private async void OnRedirectCommandExecuted()
         {
             App.BrowserLauncher.LaunchBrowser(_redirectUrl);
         }

@@ -274,8 +274,8 @@ public class ContentWebViewPageViewModel : ViewModelBase
 
                             if (Xamarin.Essentials.Connectivity.NetworkAccess == NetworkAccess.Internet)
                             {
-                                var resC = await _pageDialogService.DisplayAlertAsync(AppResources.MissingImagesFound,AppResources.MissingImagesDownload , AppResources.Download, AppResources.Skip);
-                                if (resC)
+                                var downloadNow = await _pageDialogService.DisplayAlertAsync(AppResources.MissingImagesFound,AppResources.MissingImagesDownload , AppResources.Download, AppResources.Skip);
+                                if (downloadNow)
                                 {
                                     IsBusy = true;
                                     BusyIndicatorText = AppResources.Downloading + "...";
@@ -283,8 +283,8 @@ public class ContentWebViewPageViewModel : ViewModelBase
                                     var userImagesPath = Path.Combine(FileSystem.AppDataDirectory, "UserImages", App.UserProfile.CurrentShortCode);
                                     foreach (var item in missingImages)
                                     {
-                                        var success = await http.DownloadFileToLocalFolderAsync(item, userImagesPath);
-                                        if (success)
+                                        var failed = await http.DownloadFileToLocalFolderAsync(item, userImagesPath);
+                                        if (failed)
                                             fileErrors.Add(item);
                                     }
 
@@ -420,8 +420,8 @@ public class ContentWebViewPageViewModel : ViewModelBase
         {
             var _noteDb = scope.Resolve<INoteRepository>();
             var navigationParams = new NavigationParameters();
-            var notes = await _noteDb.FindAsync(n => n.UniqueId == ParentItem.UniqueId);
-            navigationParams.Add("note", notes);
+            var note = await _noteDb.FindAsync(n => n.UniqueId == ParentItem.UniqueId);
+            navigationParams.Add("note", note);
             navigationParams.Add("parentItem", ParentItem);
             await NavigationService.NavigateAsync("EditNotePage", navigationParams).ConfigureAwait(false);
         }
@@ -633,12 +633,11 @@ public class ContentWebViewPageViewModel : ViewModelBase
 
     public async Task SendEmail(string url)
     {
-        var input = url;
-        var containsSubject = input.Contains("?");
+        var containsSubject = url.Contains("?");
         // The seven characters "mailto:" are removed from the address part; any query after '?' is
         // parsed for subject, body, cc and bcc.
-        var mailTo = (containsSubject ? input.Split('?')[0] : input).Remove(0, 7);
-        var parameters = containsSubject ? HttpUtility.ParseQueryString(input.Split('?')[1]) : new System.Collections.Specialized.NameValueCollection();
+        var mailTo = (containsSubject ? url.Split('?')[0] : url).Remove(0, 7);
+        var parameters = containsSubject ? HttpUtility.ParseQueryString(url.Split('?')[1]) : new System.Collections.Specialized.NameValueCollection();
         var subject = parameters["subject"];
         var body = parameters["body"];
         var cc = parameters["cc"];
@@ -787,16 +786,16 @@ public class ContentWebViewPageViewModel : ViewModelBase
                 var generalContent = res.Where(i => i.OrganisationShortCode != App.UserProfile.CurrentShortCode)
                     .ToList().ToFormattedPackageRows(searchTerm);
 
-                var r = new PackageRowList();
+                var organisationResults = new PackageRowList();
                 // Results are capped at 30 from the current organisation and 20 from all others,
                 // so at most 50 rows are shown.
-                r.AddRange(organisationContent.Take(30));
-                r.Heading = App.UserProfile.CurrentGuideSite.OrganisationName;
-                var r1 = new PackageRowList();
-                r1.AddRange(generalContent.Take(20));
-                r1.Heading = "Other Organisations";
+                organisationResults.AddRange(organisationContent.Take(30));
+                organisationResults.Heading = App.UserProfile.CurrentGuideSite.OrganisationName;
+                var otherResults = new PackageRowList();
+                otherResults.AddRange(generalContent.Take(20));
+                otherResults.Heading = "Other Organisations";
 
-                var searchResults = new List<PackageRowList> { r, r1 };
+                var searchResults = new List<PackageRowList> { organisationResults, otherResults };
                 Device.BeginInvokeOnMainThread(() => SearchItems = searchResults);
             }
 

@@ -43,7 +43,7 @@ namespace CombinedApp.ViewModels
                 return;
             }
 
-            var propertyValue = new NavigationParameters()
+            var navigationParams = new NavigationParameters()
             {
                 { "parentItem",SelectedItem}
             };
@@ -52,11 +52,11 @@ namespace CombinedApp.ViewModels
             // content pages have level 50 see SP Get_Package_SubTree_ByUniqueid_Level
             if (SelectedItem.Level < 50)
             {
-                await NavigationService.NavigateAsync("ContentListPage", propertyValue, animated: false);
+                await NavigationService.NavigateAsync("ContentListPage", navigationParams, animated: false);
             }
             else
             {
-                await NavigationService.NavigateAsync("ContentWebViewPage", propertyValue, animated: false);
+                await NavigationService.NavigateAsync("ContentWebViewPage", navigationParams, animated: false);
             }
 
             // The selection is cleared so the same row can be tapped again when the user comes

@@ -278,7 +278,7 @@ namespace CombinedApp.ViewModels
                     PracticeAreaOptions = practiceAreas.ToList();
                 }
 
-                UserName = App.UserProfile.Name ?? null;
+                UserName = App.UserProfile.Name;
 
                 SelectedGrade = App.UserProfile.Grade;
                 SelectedPracticeArea = App.UserProfile.PracticeArea;

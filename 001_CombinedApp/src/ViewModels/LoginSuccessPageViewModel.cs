@@ -25,11 +25,11 @@ namespace CombinedApp.ViewModels
         private readonly IStartupPageService _startupPageService;
         private readonly IHttpService _http;
 
-        public LoginSuccessPageViewModel(INavigationService navigationService, IHttpService http, IStartupPageService startupPage) : base(navigationService)
+        public LoginSuccessPageViewModel(INavigationService navigationService, IHttpService http, IStartupPageService startupPageService) : base(navigationService)
         {
             Title = AppResources.LoginComplete;
             _http = http;
-            _startupPageService = startupPage;
+            _startupPageService = startupPageService;
             BusyIndicatorColor = (Color)Application.Current.Resources["ControlFgColor"];
         }
 
@@ -165,13 +165,13 @@ namespace CombinedApp.ViewModels
             {
                 using (var sc = ContainerLocator.Container.CreateScope())
                 {
-                    var repository = sc.Resolve<IAppSiteRepository>();
+                    var _db = sc.Resolve<IAppSiteRepository>();
                     var site = sites.SelectedSite;
                     // The site returned for the current master key becomes the current site and is
                     // stored locally under its own id.
                     App.UserProfile.CurrentMO = site;
                     Logger.Debug($"Add/Update AppSite -  {site.Id}:{site.Name}");
-                    await repository.AddOrUpdateAsync(site, site.Id);
+                    await _db.AddOrUpdateAsync(site, site.Id);
                 }
             }
 

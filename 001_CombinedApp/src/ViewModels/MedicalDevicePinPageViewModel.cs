@@ -90,8 +90,8 @@ namespace CombinedApp.ViewModels
                 
                 using (var sc = ContainerLocator.Container.CreateScope())
                 {
-                    var cognito = sc.Resolve<IProfileService>();
-                    await cognito.UpdateCognitoProfile(true, true);
+                    var profileService = sc.Resolve<IProfileService>();
+                    await profileService.UpdateCognitoProfile(true, true);
                     // Back navigation runs inside the scope, so it happens only after the profile
                     // update has finished. IsBusy is not cleared on this path.
                     await NavigationService.GoBackAsync(navigationParams);

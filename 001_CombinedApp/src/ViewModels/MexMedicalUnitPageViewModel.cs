@@ -11,7 +11,6 @@ using Xamarin.Essentials;
 
 namespace CombinedApp.ViewModels
 {
-	#region refactored
 	/// <summary>
 	/// Step where the user picks a medical unit; the list depends on the institution, region and
 	/// level of care already held in App.UserProfile, so those must be set before this page opens.
@@ -89,5 +88,4 @@ namespace CombinedApp.ViewModels
 			_http = httpService;
 		}
     }
-    #endregion
 }

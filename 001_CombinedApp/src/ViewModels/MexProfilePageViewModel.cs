@@ -9,7 +9,6 @@ using Xamarin.Essentials;
 
 namespace CombinedApp.ViewModels
 {
-	#region refactored
 	public class MexProfilePageViewModel : ViewModelBase
 	{
 		private List<ProfileType> _profileTypes;
@@ -79,5 +78,4 @@ namespace CombinedApp.ViewModels
 				
 		}
 	}
-    #endregion
 }

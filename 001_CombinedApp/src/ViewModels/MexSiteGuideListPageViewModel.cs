@@ -16,7 +16,6 @@ using Xamarin.Forms;
 
 namespace CombinedApp.ViewModels
 {
-	#region refactored
 	/// <summary>
 	/// Lists guidance packages for the chosen medical unit's organisation and downloads all or a
 	/// selection of them.
@@ -208,7 +207,7 @@ namespace CombinedApp.ViewModels
 
 				if (isSuccess)
 				{
-					BusyIndicatorText = @AppResources.Loading + " " + AppResources.Guide + "...";
+					BusyIndicatorText = AppResources.Loading + " " + AppResources.Guide + "...";
 					// Loads only if a response matches the selected guide's id.
 					var guideUpdate = newGuides.FirstOrDefault(g => g.GuideId == selectedPackages.FirstOrDefault()?.GuideId);
 					if (guideUpdate != null)
@@ -239,5 +238,4 @@ namespace CombinedApp.ViewModels
 		}
 		#endregion
 	}
-	#endregion
 }

@@ -5,7 +5,6 @@ using Xamarin.Essentials;
 
 namespace CombinedApp.ViewModels
 {
-	#region refactored
 
 	
 
@@ -37,5 +36,4 @@ namespace CombinedApp.ViewModels
 	    }
     }
 
-	#endregion
 }

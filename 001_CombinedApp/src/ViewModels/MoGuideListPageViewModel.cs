@@ -103,7 +103,7 @@ namespace CombinedApp.ViewModels
             BusyIndicatorText = AppResources.Loading + @"...";
             IsBusy = false;
             _http = http;
-            _dialogService = pageDialogService; ;
+            _dialogService = pageDialogService;
             SelectedGuides = new ObservableCollection<object>();
             IsItemSelected = false;
             NoGuidesForOrganisation = false;

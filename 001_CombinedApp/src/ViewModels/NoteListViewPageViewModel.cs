@@ -93,14 +93,14 @@ namespace CombinedApp.ViewModels
             // result is not guarded.
             if (args.ItemData is not Note item) return;
 
-            var s = await _packageRowDb.FindAsync(f => f.UniqueId == item.UniqueId);
+            var parentItem = await _packageRowDb.FindAsync(f => f.UniqueId == item.UniqueId);
             var navParams = new NavigationParameters
             {
                 {
                     "note", item
                 },
                 {
-                    "parentItem", s
+                    "parentItem", parentItem
                 }
             };
 
@@ -171,15 +171,15 @@ namespace CombinedApp.ViewModels
                         // A note is shown only if its guide has an active package; the others are
                         // collected and removed after the loop, because the list cannot be changed
                         // while it is being enumerated.
-                        var s = await _packageDb.FindAsync(p => p.GuideId == item.GuideId && p.IsActive );
-                        if (s == null)
+                        var activePackage = await _packageDb.FindAsync(p => p.GuideId == item.GuideId && p.IsActive );
+                        if (activePackage == null)
                         {
                             missingNotes.Add(item);
                         }
                         else
                         {
-                            item.OrganisationName = s.AppSite.OrganisationName;
-                            item.SectorName = s.SectorName;
+                            item.OrganisationName = activePackage.AppSite.OrganisationName;
+                            item.SectorName = activePackage.SectorName;
                         }
                     }
 

@@ -174,7 +174,7 @@ namespace CombinedApp.ViewModels
         
             // Location is requested only on the first visit. The flag is kept both in memory and
             // in preferences so later visits reuse the stored position.
-            if (App.LocationReuested == false)
+            if (!App.LocationReuested)
             {
                 ExecuteGetLocation();
                 // ConfigureAwait(false) means the flag updates below may run off the main thread.
@@ -215,7 +215,7 @@ namespace CombinedApp.ViewModels
                 }
             );
             
-            DataTemplate template2 = new DataTemplate(() =>
+            DataTemplate popupTemplate = new DataTemplate(() =>
             {
                   _popupContent = new Label();
 
@@ -318,7 +318,7 @@ namespace CombinedApp.ViewModels
                 Padding = new Thickness(50),
                 PopupView =
                 {
-                    ContentTemplate = template2,
+                    ContentTemplate = popupTemplate,
                     HeaderTitle = "Select Organisation",
                     ShowCloseButton = false,
                     AppearanceMode = AppearanceMode.TwoButton,

@@ -42,8 +42,7 @@ namespace CombinedApp.ViewModels
                      INavigationResult navigationResult = await NavigationService.NavigateAsync($"/{AppConfig.GetMasterDetailPage}/NavigationPage/SettingsView");
                      if (!navigationResult.Success)
                      {
-                         var con = navigationResult.Exception;
-                         Crashes.TrackError(con, new System.Collections.Generic.Dictionary<string, string> { { "Navigation Exception", "MainPage from StartupPage" } });
+                         Crashes.TrackError(navigationResult.Exception, new System.Collections.Generic.Dictionary<string, string> { { "Navigation Exception", "MainPage from StartupPage" } });
                      }
                  });
             }
