@@ -201,7 +201,7 @@ namespace CombinedApp.Views.MO
 			}
 		}
 
-        private sealed partial class cg
+        private sealed partial class SiteGuideRowTemplate
         {
             internal object[] parentValues;
 
@@ -592,7 +592,7 @@ namespace CombinedApp.Views.MO
 
             // The transparent outer frame with small padding leaves a gap between rows; the inner
             // frame carries the row background.
-            var pageFrame = new Frame
+            var outerFrame = new Frame
             {
                 BackgroundColor = Color.Transparent,
                 Padding = new Thickness(4, 2, 4, 2),
@@ -609,7 +609,7 @@ namespace CombinedApp.Views.MO
             // Each row gets its own name scope, so the same names can be registered once per row
             // without clashing with other rows or the page.
             Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
-            Xamarin.Forms.Internals.NameScope.SetNameScope(pageFrame, nameScope);
+            Xamarin.Forms.Internals.NameScope.SetNameScope(outerFrame, nameScope);
             // Each registered name matches the element's StyleId; keep the two in step when
             // renaming.
             nameScope.RegisterName("grid", grid);
@@ -617,7 +617,7 @@ namespace CombinedApp.Views.MO
             nameScope.RegisterName("lockIcon", lockIcon);
             nameScope.RegisterName("unlockIcon", unlockIcon);
 
-            return pageFrame;
+            return outerFrame;
         }
     }
 }

@@ -241,8 +241,8 @@ namespace CombinedApp.Views.MO
 			var publishedText = new FormattedString ();
 			var publishedCaptionSpan = new Span ();
 			var publishedValueSpan = new Span ();
-			var GuideIcons = new StackLayout ();
-			var onSecureGuideImage = new Image ();
+			var guideIcons = new StackLayout ();
+			var selectionImage = new Image ();
 			var selectionImageSource = new FontImageSource ();
 			var secureGuideIcons = new StackLayout ();
 			var guideLockImage = new Image ();
@@ -257,8 +257,8 @@ namespace CombinedApp.Views.MO
 			((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName ("grid", grid);
 			// StyleId is only filled in when nothing has set it yet, so an earlier value is kept.
 			if (grid.StyleId == null) grid.StyleId = "grid";
-			((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName ("selectionImage", onSecureGuideImage);
-			if (onSecureGuideImage.StyleId == null) onSecureGuideImage.StyleId = "selectionImage";
+			((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName ("selectionImage", selectionImage);
+			if (selectionImage.StyleId == null) selectionImage.StyleId = "selectionImage";
 			((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName ("lockIcon", guideLockImage);
 			if (guideLockImage.StyleId == null) guideLockImage.StyleId = "lockIcon";
 			((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName ("unlockIcon", guideUnLockImage);
@@ -323,20 +323,20 @@ namespace CombinedApp.Views.MO
 			detailsLayout.Children.Add (infoLayout);
 			grid.Children.Add (detailsLayout);
 
-			Grid.SetColumn (GuideIcons, 1);
-			GuideIcons.Orientation = StackOrientation.Vertical;
-			GuideIcons.VerticalOptions = LayoutOptions.Center;
-			GuideIcons.BackgroundColor = (Color)GetStaticResource ("ItemBgColor");
+			Grid.SetColumn (guideIcons, 1);
+			guideIcons.Orientation = StackOrientation.Vertical;
+			guideIcons.VerticalOptions = LayoutOptions.Center;
+			guideIcons.BackgroundColor = (Color)GetStaticResource ("ItemBgColor");
 
 			// This icon is always shown and does not depend on the guide being secure.
-			onSecureGuideImage.IsVisible = true;
-			onSecureGuideImage.Margin = new Thickness (0, 0, 10, 0);
+			selectionImage.IsVisible = true;
+			selectionImage.Margin = new Thickness (0, 0, 10, 0);
 			selectionImageSource.Color = Color.LightGray;
 			selectionImageSource.Size = 30;
 			selectionImageSource.FontFamily = (string)GetStaticResource ("FontelloFontFamily");
 			selectionImageSource.Glyph = "\uE810";
-			onSecureGuideImage.Source = selectionImageSource;
-			GuideIcons.Children.Add (onSecureGuideImage);
+			selectionImage.Source = selectionImageSource;
+			guideIcons.Children.Add (selectionImage);
 
 			// When IsSecureGuide is false, the whole lock/unlock group is hidden whatever
 			// IsUnlocked holds.
@@ -364,8 +364,8 @@ namespace CombinedApp.Views.MO
 			guideUnLockImage.Source = unlockImageSource;
 			secureGuideIcons.Children.Add (guideUnLockImage);
 
-			GuideIcons.Children.Add (secureGuideIcons);
-			grid.Children.Add (GuideIcons);
+			guideIcons.Children.Add (secureGuideIcons);
+			grid.Children.Add (guideIcons);
 
 			guideFrame.Content = grid;
 			rootFrame.Content = guideFrame;
@@ -421,28 +421,26 @@ namespace CombinedApp.Views.MO
             frame.HasShadow = false;
             frame.Padding = new Thickness(0);
 
-            #region PageRow1
-
             // Column 0 takes the remaining width for the text, and column 1 is sized to its icons.
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-            var stkPage1Col0 = new StackLayout
+            var detailsLayout = new StackLayout
             {
                 Padding = new Thickness(15, 15, 15, 15),
                 BackgroundColor = (Color)Application.Current.Resources["ItemBgColor"]
             };
-            Grid.SetColumn(stkPage1Col0, 0);
+            Grid.SetColumn(detailsLayout, 0);
 
             var lblSectorName = new Label
             {
                 TextColor = (Color)Application.Current.Resources["PrimaryTitle"],
-                FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Medium"),
-                FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold")
+                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
+                FontAttributes = FontAttributes.Bold
             };
             lblSectorName.SetBinding(Label.TextProperty, new Binding("SectorName"));
 
-            stkPage1Col0.Children.Add(lblSectorName);
+            detailsLayout.Children.Add(lblSectorName);
 
 
             var lblOrg = new Label
@@ -454,90 +452,90 @@ namespace CombinedApp.Views.MO
             // template runs; if no element is called "PageRoot", the source is null and the label
             // stays empty.
             lblOrg.SetBinding(Label.TextProperty, new Binding { Source = FindByName("PageRoot"), Path = "BindingContext.Site.OrganisationName" });
-            stkPage1Col0.Children.Add(lblOrg);
+            detailsLayout.Children.Add(lblOrg);
 
-            var stkPage2Info = new StackLayout
+            var infoLayout = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.Fill
             };
 
-            var lblGuideAccessSub = new Label { HorizontalOptions = LayoutOptions.Start };
+            var versionLabel = new Label { HorizontalOptions = LayoutOptions.Start };
 
-            var lblGuideAccessSubSpan = new Span
+            var versionCaptionSpan = new Span
             {
                 Text = "Version: ",
                 TextColor = (Color)Application.Current.Resources["SecondaryTitle"]
             };
-            var lblGuideAccessSubValue = new Span
+            var versionValueSpan = new Span
             {
                 TextColor = (Color)Application.Current.Resources["SecondaryTitle"]
             };
-            lblGuideAccessSubValue.SetBinding(Span.TextProperty, new Binding { Path = "Version" });
-            var formattedStringAccessSub = new FormattedString();
-            formattedStringAccessSub.Spans.Add(lblGuideAccessSubSpan);
-            formattedStringAccessSub.Spans.Add(lblGuideAccessSubValue);
-            lblGuideAccessSub.FormattedText = formattedStringAccessSub;
-            stkPage2Info.Children.Add(lblGuideAccessSub);
+            versionValueSpan.SetBinding(Span.TextProperty, new Binding { Path = "Version" });
+            var versionText = new FormattedString();
+            versionText.Spans.Add(versionCaptionSpan);
+            versionText.Spans.Add(versionValueSpan);
+            versionLabel.FormattedText = versionText;
+            infoLayout.Children.Add(versionLabel);
 
             // EndAndExpand pushes the published date to the right edge of the info line, with the
             // version kept on the left.
-            var lblGuideAccessSubValueDate = new Label { HorizontalOptions = LayoutOptions.EndAndExpand };
-            var lblGuideAccessSubValueDateSpan = new Span
+            var publishedLabel = new Label { HorizontalOptions = LayoutOptions.EndAndExpand };
+            var publishedCaptionSpan = new Span
             {
                 Text = "Published: ",
                 TextColor = (Color)Application.Current.Resources["SecondaryTitle"]
             };
-            var lblGuideAccessSubValueDateValueSpan = new Span
+            var publishedValueSpan = new Span
             {
                 TextColor = (Color)Application.Current.Resources["SecondaryTitle"]
             };
-            lblGuideAccessSubValueDateValueSpan.SetBinding(Span.TextProperty, new Binding { Path = "LastPublishHumanised" });
-            var formattedStringAccessSubValueDate = new FormattedString();
-            formattedStringAccessSubValueDate.Spans.Add(lblGuideAccessSubValueDateSpan);
-            formattedStringAccessSubValueDate.Spans.Add(lblGuideAccessSubValueDateValueSpan);
-            lblGuideAccessSubValueDate.FormattedText = formattedStringAccessSubValueDate;
-            stkPage2Info.Children.Add(lblGuideAccessSubValueDate);
-            stkPage1Col0.Children.Add(stkPage2Info);
+            publishedValueSpan.SetBinding(Span.TextProperty, new Binding { Path = "LastPublishHumanised" });
+            var publishedText = new FormattedString();
+            publishedText.Spans.Add(publishedCaptionSpan);
+            publishedText.Spans.Add(publishedValueSpan);
+            publishedLabel.FormattedText = publishedText;
+            infoLayout.Children.Add(publishedLabel);
+            detailsLayout.Children.Add(infoLayout);
 
-            var stkPage1Col1 = new StackLayout
+            var iconsLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 VerticalOptions = LayoutOptions.Center
             };
-            Grid.SetColumn(stkPage1Col1, 1);
+            Grid.SetColumn(iconsLayout, 1);
 
             // The selection mark starts visible and is not bound here. Code that shows or hides it
             // per row finds it by the name "selectionImage" in the row's scope.
-            var lblSelectionImage = new Image
+            var selectionImage = new Image
             {
-                IsVisible = (bool)new VisualElement.VisibilityConverter().ConvertFromInvariantString("True"),
+                IsVisible = true,
                 Margin = new Thickness(0, 0, 10, 0),
                 Source = new FontImageSource
                 {
                     Color = (Color)Application.Current.Resources["Success"],
-                    Size = (double)new FontSizeConverter().ConvertFromInvariantString("30"),
+                    Size = 30,
                     FontFamily = (string)Application.Current.Resources["FontelloFontFamily"],
                     Glyph = "\uE810"
                 }
             };
-            ((INameScope)nameScope).RegisterName("selectionImage", lblSelectionImage);
-            if (lblSelectionImage.StyleId == null)
-                lblSelectionImage.StyleId = "selectionImage";
-            stkPage1Col1.Children.Add(lblSelectionImage);
+            ((INameScope)nameScope).RegisterName("selectionImage", selectionImage);
+            if (selectionImage.StyleId == null)
+                selectionImage.StyleId = "selectionImage";
+            iconsLayout.Children.Add(selectionImage);
 
             var stkLockIcons = new StackLayout();
             // The parent stack hides both lock icons for guides that are not secure, whatever
             // IsUnlocked holds.
             stkLockIcons.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsSecureGuide" });
 
-            var lblLockIcon = new Image
+            var lockIcon = new Image
             {
                 Margin = new Thickness(0, 0, 10, 0),
                 Source = new FontImageSource
                 {
                     Color = (Color)Application.Current.Resources["Primary"],
-                    Size = (double)new FontSizeConverter().ConvertFromInvariantString("30"),
+                    Size = 30,
                     FontFamily = (string)Application.Current.Resources["FontelloFontFamily"],
                     Glyph = "\uE823"
                 }
@@ -545,36 +543,35 @@ namespace CombinedApp.Views.MO
             // The lock and unlock icons use the same glyph and differ only in colour. Exactly one
             // shows at a time: the lock when IsUnlocked is false, via the inverting converter from
             // application resources, and the unlock when it is true.
-            lblLockIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsUnlocked", Converter = (IValueConverter)Application.Current.Resources["InvertBooleanConverter"] });
-            ((INameScope)nameScope).RegisterName("lockIcon", lblLockIcon);
-            if (lblLockIcon.StyleId == null)
-                lblLockIcon.StyleId = "lockIcon";
-            stkLockIcons.Children.Add(lblLockIcon);
+            lockIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsUnlocked", Converter = (IValueConverter)Application.Current.Resources["InvertBooleanConverter"] });
+            ((INameScope)nameScope).RegisterName("lockIcon", lockIcon);
+            if (lockIcon.StyleId == null)
+                lockIcon.StyleId = "lockIcon";
+            stkLockIcons.Children.Add(lockIcon);
 
-            var lblUnLockIcon = new Image
+            var unlockIcon = new Image
             {
                 Margin = new Thickness(0, 0, 10, 0),
                 Source = new FontImageSource
                 {
                     Color = (Color)Application.Current.Resources["Success"],
-                    Size = (double)new FontSizeConverter().ConvertFromInvariantString("30"),
+                    Size = 30,
                     FontFamily = (string)Application.Current.Resources["FontelloFontFamily"],
                     Glyph = "\uE823"
                 }
             };
-            lblUnLockIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsUnlocked" });
-            ((INameScope)nameScope).RegisterName("unlockIcon", lblUnLockIcon);
-            if (lblUnLockIcon.StyleId == null)
-                lblUnLockIcon.StyleId = "unlockIcon";
-            stkLockIcons.Children.Add(lblUnLockIcon);
-            stkPage1Col1.Children.Add(stkLockIcons);
+            unlockIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding { Path = "IsUnlocked" });
+            ((INameScope)nameScope).RegisterName("unlockIcon", unlockIcon);
+            if (unlockIcon.StyleId == null)
+                unlockIcon.StyleId = "unlockIcon";
+            stkLockIcons.Children.Add(unlockIcon);
+            iconsLayout.Children.Add(stkLockIcons);
 
 
-            grid.Children.Add(stkPage1Col0);
-            grid.Children.Add(stkPage1Col1);
+            grid.Children.Add(detailsLayout);
+            grid.Children.Add(iconsLayout);
 
             frame.Content = grid;
-            #endregion
             return holderFrame;
         });
     }
