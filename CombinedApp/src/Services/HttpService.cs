@@ -61,8 +61,8 @@ namespace CombinedApp.Services
                 };
                 _appClient = _clientFactory.CreateRenreliaAppClient(ReadResponseAsString);
                 Logger.Debug("Sending:" + JsonConvert.SerializeObject( updateRequest));
-                // Retry count comes from _networkService; the delay is a fixed 1 second whatever attempt index
-                // i is.
+                // Retry count comes from _networkService; the delay is a fixed 1 second whatever
+                // attempt index i is.
                 return await _networkService.WaitAndRetry(async () => await _appClient.UpdateCheckAsync(updateRequest),
                     i => TimeSpan.FromSeconds(1));
             }
